@@ -26,7 +26,10 @@ namespace Common
         /// <summary>
         /// 艾思欧电机
         /// </summary>
-        IMC6xE
+        IMC6xE,
+        Seltara,
+        AutoSearch,
+        NIC
     }
 
     public interface ICommandParser
@@ -67,7 +70,11 @@ namespace Common
         /// <summary>
         /// 平台出错,一般是电机异常,需要重启驱动
         /// </summary>
-        err
+        err,
+        WORK,
+        STOP,
+        Initialized,
+        Running
     }
     /// <summary>
     /// 平台抽象类,每种不同的驱动模式可以生成该实现
@@ -79,19 +86,19 @@ namespace Common
         /// <summary>
         /// 平台事件发生时
         /// </summary>
-        public event EventHandler PlatformEvent;
+        public EventHandler PlatformEvent;
         /// <summary>
         /// 收到一条新的驱动命令
         /// </summary>
-        public event EventHandler NewCommand;
+        public EventHandler NewCommand;
         /// <summary>
         /// 设置错误命令
         /// </summary>
-        public event EventHandler CommandError;
+        public EventHandler CommandError;
         /// <summary>
         /// 向脚本返回响应
         /// </summary>
-        public event EventHandler ResponseEvent;
+        public EventHandler ResponseEvent;
         /// <summary>
         /// 平台参数
         /// </summary>
@@ -271,7 +278,7 @@ namespace Common
         {
             if (curpos_pulse == null)
                 curpos_pulse = new int[curpos_mm.Length];
-            if (Parameter.legtype == StewartPlat.Enum_LegType.平动伸缩杆)
+            if (Parameter.legtype == StewartPlat.Enum_LegType.cylinder)
             {
                 for (int i = 0; i < curpos_mm.Length; i++)
                 {

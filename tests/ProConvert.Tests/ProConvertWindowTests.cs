@@ -1,0 +1,238 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Common;
+using StewartPlat;
+using ProConvert;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>One Form1 behind the licence check, as Program starts it with a count, on its own UI thread.</summary>
+public sealed class ProConvertWindow : IDisposable
+{
+    public readonly UdpPeer Board = new UdpPeer(7408);   // plat.xml DriverEx
+    public readonly UdpPeer Forward = new UdpPeer(9900); // appset udp转发端口
+    public readonly UdpPeer Game = new UdpPeer();
+    public const int ServicePort = 9801;                 // appset udp服务端口
+    public readonly byte[] StartFrame;
+    public Form1 Form;
+
+    public ProConvertWindow()
+    {
+        var shown = new ManualResetEventSlim();
+        var ui = new Thread(() =>
+        {
+            Form = new Form1(5);
+            Form.Shown += (s, e) => shown.Set();
+            Application.Run(Form);
+        });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.IsBackground = true;
+        ui.Start();
+        StartFrame = Board.Next(15000);
+        Assert.True(shown.Wait(15000));
+    }
+
+    public object Field(string name) =>
+        typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+
+    public string Text(string name) => (string)Form.Invoke(new Func<string>(() => (string)Field(name).GetType().GetProperty("Text").GetValue(Field(name))));
+
+    public object Call(string method, params object[] args) => Form.Invoke(new Func<object>(() =>
+        typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args)));
+
+    public string Command(string text)
+    {
+        Game.Drain();
+        Game.Send(ServicePort, text);
+        return Game.NextText();
+    }
+
+    public void Dispose()
+    {
+        Form.Invoke(new Action(Form.Close));
+        Board.Dispose();
+        Forward.Dispose();
+        Game.Dispose();
+    }
+}
+
+public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
+{
+    readonly ProConvertWindow w;
+
+    public ProConvertWindowTests(ProConvertWindow window)
+    {
+        w = window;
+        w.Board.Drain();
+        w.Forward.Drain();
+    }
+
+    static int[] Pulses(byte[] frame)
+    {
+        Assert.Equal(0x55, frame[0]);
+        Assert.Equal(0xAA, frame[1]);
+        Assert.Equal(0x14, frame[4]);
+        Assert.Equal(1, frame[7]);
+        Assert.Equal(50, frame.Length);
+        return Enumerable.Range(0, 6).Select(i => BigEndian(frame, 20 + 4 * i)).ToArray();
+    }
+
+    static int BigEndian(byte[] b, int at) => (b[at] << 24) | (b[at + 1] << 16) | (b[at + 2] << 8) | b[at + 3];
+
+    static int[] Expected(params double[] pose) =>
+        Algo.Get6dof(Platform.Current.Parameter, pose).Select(mm => (int)Math.Round(3000 * mm)).ToArray();
+
+    static void Eventually(Func<bool> ok)
+    {
+        for (int i = 0; i < 100 && !ok(); i++) Thread.Sleep(50);
+        Assert.True(ok());
+    }
+
+    [Fact]
+    public void Start_script_sends_the_neutral_pose_to_the_board()
+    {
+        Assert.Equal(Enumerable.Repeat(300000, 6), Pulses(w.StartFrame));
+        Assert.Equal(1, BigEndian(w.StartFrame, 12));
+        Assert.Equal(50, BigEndian(w.StartFrame, 16));
+    }
+
+    [Fact]
+    public void Udp_command_runs_is_answered_forwarded_and_shown()
+    {
+        string reply = w.Command("A6 0 5 0 0 0 0");
+        Assert.Matches(@"^\d+:ok\r\n$", reply);
+        Assert.Equal("A6 0 5 0 0 0 0", Encoding.Default.GetString(w.Forward.Next()));
+        int[] legs = Pulses(w.Board.Next());
+        Assert.Equal(Expected(0, 5, 0, 0, 0, 0), legs);
+        Assert.NotEqual(legs[0], legs[2]);
+        Eventually(() => w.Text("txtry") == 5.0.ToString("N2"));
+
+        int errors = int.Parse(w.Text("lblerrcnt"));
+        Assert.Matches(@"^\d+:err\r\n$", w.Command("XYZ 1 2"));
+        Eventually(() => int.Parse(w.Text("lblerrcnt")) == errors + 1);
+    }
+
+    [Fact]
+    public void Hash_command_runs_the_named_script_only_inside_the_script_folder()
+    {
+        Assert.EndsWith(":ok\r\n", w.Command("#启动"));
+        Assert.Equal(Enumerable.Repeat(300000, 6), Pulses(w.Board.Next()));
+        Assert.EndsWith(":err\r\n", w.Command("#../配置/plat"));
+    }
+
+    [Fact]
+    public void At_command_goes_to_the_platform_and_stop_holds_it_until_start()
+    {
+        Assert.EndsWith(":ok\r\n", w.Command("@A6:0,0,0,0,0,3#"));
+        Assert.Equal(Expected(0, 0, 0, 0, 0, 3), Pulses(w.Board.Next()));
+
+        w.Command("@stop#");
+        Assert.EndsWith(":err\r\n", w.Command("@A6:0,0,0,0,0,3#"));
+        w.Command("@start#");
+        w.Command("@A6:0,0,45,0,0,0#");
+        Assert.Equal(Expected(0, 0, 30, 0, 0, 0), Pulses(w.Board.Next()));
+    }
+
+    [Fact]
+    public void Script_verbs_move_by_pose_length_and_time()
+    {
+        var me = Executor.My;
+        Assert.True(me.ExecuteScript("C6M 10 20 30 40 50 60 400\nTM 0\nL 1 1 1 1 1 1\nRST"));
+        byte[] c6m = w.Board.Next();
+        Assert.Equal(new[] { 30000, 60000, 90000, 120000, 150000, 180000 }, Pulses(c6m));
+        Assert.Equal(400, BigEndian(c6m, 16));
+        Assert.Equal(Enumerable.Repeat(3000, 6), Pulses(w.Board.Next()));
+        byte[] rst = w.Board.Next();
+        Assert.Equal(new int[6], Pulses(rst));
+        Assert.Equal(3000, BigEndian(rst, 16));
+    }
+
+    [Fact]
+    public void Xplane_and_dcs_packets_become_poses()
+    {
+        try
+        {
+            Executor.数据协议 = ProtocalEnum.xplane;
+            var data = new byte[5 + 36];
+            Encoding.ASCII.GetBytes("DATA").CopyTo(data, 0);
+            BitConverter.GetBytes(17).CopyTo(data, 5);
+            BitConverter.GetBytes(4f).CopyTo(data, 9);
+            BitConverter.GetBytes(-3f).CopyTo(data, 13);
+            w.Game.Send(ProConvertWindow.ServicePort, data);
+            Assert.Equal(Expected(4, -3, 0, 0, 0, 0), Pulses(w.Board.Next()));
+            Eventually(() => w.Text("txtrx") == 4.0.ToString("N2") && w.Text("txtry") == (-3.0).ToString("N2"));
+
+            Executor.数据协议 = ProtocalEnum.dcs;
+            w.Game.Send(ProConvertWindow.ServicePort, ":1=2,1,0,0,0,6,");
+            Assert.Equal(Expected(2, 1, 6, 0, 0, 0), Pulses(w.Board.Next()));
+        }
+        finally { Executor.数据协议 = ProtocalEnum.默认; }
+    }
+
+    [Fact]
+    public void A_board_reply_raises_the_response_event()
+    {
+        byte[] got = null;
+        EventHandler h = (s, e) => got = (byte[])s;
+        Platform.Current.ResponseEvent += h;
+        try
+        {
+            var reply = new byte[] { 0x55, 0xAA, 0, 0, 0x14, 0x02, 0, 1, 0xFF, 0xFF, 0, 0 };
+            w.Game.Send(8411, reply);
+            Eventually(() => got != null);
+            Assert.Equal(reply, got);
+        }
+        finally { Platform.Current.ResponseEvent -= h; }
+    }
+
+    [Fact]
+    public void Gyro_angles_frame_becomes_the_platform_command()
+    {
+        var frame = new byte[11];
+        frame[0] = 0x55; frame[1] = 0x53;
+        BitConverter.GetBytes((short)(-1820)).CopyTo(frame, 4); // rx = +10 degrees
+        BitConverter.GetBytes((short)910).CopyTo(frame, 6);     // ry = +5 degrees
+        w.Form.Invoke(new Action(() =>
+        {
+            ((CheckBox)w.Field("chkrxen")).Checked = true;
+            ((CheckBox)w.Field("chkryen")).Checked = true;
+        }));
+        w.Call("DecodeData", frame);
+        w.Call("runplat");
+        var rx = (double)w.Field("rx");
+        Assert.Equal(10, rx, 1);
+        Assert.Equal(Expected(Math.Round(rx, 2), (double)w.Field("ry"), 0, 0, 0, 10), Pulses(w.Board.Next()));
+    }
+
+    [Fact]
+    public void Action_file_loads_into_the_grid_and_its_rows_drive_the_platform()
+    {
+        string act = Path.Combine(Path.GetTempPath(), "pc_test.act");
+        File.WriteAllLines(act, new[] { "T100", "I50", "10-20-30-40-50-60", "1-2-3-4-5-6" });
+        w.Call("loadfile", act);
+        var grid = (DataGridView)w.Field("grid");
+        Assert.Equal(2, (int)w.Form.Invoke(new Func<int>(() => grid.Rows.Count)));
+        var file = (ActFile2)w.Field("curactfile");
+        Assert.Equal(TimeSpan.FromMilliseconds(50), file.actdata.Rows[1]["时间"]);
+        file.seteffect(1, 10);
+        string cmd = file.getcmdstr(1);
+        Assert.Equal("@C6:1,2,3,4,5,6,0A#", cmd);
+        Assert.True(Platform.Current.ProcessCmd(cmd));
+        Assert.Equal(new[] { 3000, 6000, 9000, 12000, 15000, 18000 }, Pulses(w.Board.Next()));
+    }
+
+    [Fact]
+    public void Closing_runs_the_end_script()
+    {
+        w.Call("Form1_FormClosing", w.Form, new FormClosingEventArgs(CloseReason.UserClosing, false));
+        byte[] rst = w.Board.Next();
+        Assert.Equal(new int[6], Pulses(rst));
+        Assert.Equal(3000, BigEndian(rst, 16));
+    }
+}
