@@ -51,6 +51,8 @@ public sealed class EventLoopTimer : IDisposable
         if (intervalEventId == 0)
         {
             intervalEventId = Interlocked.Increment(ref _eventBaseId);
+            // Registered at once, so a ClearInterval before the first wait is not lost.
+            _intervalEvents[intervalEventId] = 0;
         }
 
         Task.Run(async () =>
@@ -63,7 +65,9 @@ public sealed class EventLoopTimer : IDisposable
                 var waitEvent = Wait(intervalTime);
                 // The interval id stays fixed while the inner timeout id changes every cycle;
                 // mapping it here lets ClearInterval cancel the wait that is currently pending.
-                _intervalEvents.AddOrUpdate(intervalEventId, waitEvent.Id, (_, _) => waitEvent.Id);
+                // Only an id still registered is updated: a ClearInterval from the callback stays.
+                if (_intervalEvents.TryGetValue(intervalEventId, out var previousId))
+                    _intervalEvents.TryUpdate(intervalEventId, waitEvent.Id, previousId);
                 await waitEvent.Task;
                 // If ClearInterval ran during the wait, the key is gone and the chain stops
                 // instead of rescheduling.
@@ -180,7 +184,8 @@ public sealed class EventLoopTimer : IDisposable
             // completed, so no awaiter is left hanging.
             while (_eventsQueue.Count > 0)
             {
-                if (_eventsQueue.TryDequeue(out var timerEvent, out _) && timerEvent != null)
+                // An event already cancelled by ClearTimeout is only dropped.
+                if (_eventsQueue.TryDequeue(out var timerEvent, out _) && timerEvent != null && !timerEvent.Task.IsCompleted)
                 {
                     var now = DateTimeOffset.Now;
                     if (now.ToUnixTimeMilliseconds() < timerEvent.WakeupTimestamp)

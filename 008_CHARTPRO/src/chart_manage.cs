@@ -148,9 +148,7 @@ namespace CHARTPRO
                 }
             }
             this.chart.Series.Add(new System.Windows.Forms.DataVisualization.Charting.Series());
-            // serial_num is used as the new series' index, so it must equal Series.Count here;
-            // removing a series other than the last breaks that match, and the properties land on
-            // the wrong series.
+            // serial_num is used as the new series' index, so it must equal Series.Count here.
             this.chart.Series[serial_num].Name = name;
             this.chart.Series[serial_num].ToolTip = "#VALX\r#VAL";
             this.chart.Series[serial_num].ChartType = System.Windows.Forms.DataVisualization.Charting.SeriesChartType.Spline;
@@ -165,10 +163,12 @@ namespace CHARTPRO
             {
                 if (this.chart.Series[i].Name == name)
                 {
-                    // The lowered count lets the next add reuse this index, which is only right
-                    // when the removed series was the last one.
+                    // The lowered count lets the next add reuse the last index; the bound slots
+                    // after i move down with the series.
                     serial_num--;
                     this.chart.Series.RemoveAt(i);
+                    Array.Copy(list_x_local, i + 1, list_x_local, i, list_x_local.Length - i - 1);
+                    Array.Copy(list_y_local, i + 1, list_y_local, i, list_y_local.Length - i - 1);
                     return;
                 }
             }
@@ -179,8 +179,7 @@ namespace CHARTPRO
             {
                 if (this.chart.Series[i].Name == name)
                 {
-                    // The data lists are stored by series position, so removing a series shifts
-                    // Series indexes while these slots stay put.
+                    // The data lists are stored by series position.
                     list_x_local[i] = list_x;
                     list_y_local[i] = list_y;
                     return;
