@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 public class Program
 {
     /// <summary>
-    /// Cancelled only by the Ctrl+C handler; Main passes its token to StartAsync, which returns as
-    /// soon as the receive thread has been started.
+    /// Cancelled only by the Ctrl+C handler; StartAsync returns as soon as the receive thread has
+    /// been started, and Main then waits on this token.
     /// </summary>
     private static readonly CancellationTokenSource _cancellationTokenSource = new 
         CancellationTokenSource();
@@ -42,6 +42,8 @@ public class Program
             // The ports must match the sending game's output port and the receiving application's
             // input port; the bind fails if 6776 is already taken.
             await _forwarder.StartAsync(_cancellationTokenSource.Token);
+            // Runs until Ctrl+C cancels the token.
+            await Task.Delay(Timeout.Infinite, _cancellationTokenSource.Token);
         }
         catch (OperationCanceledException)
         {

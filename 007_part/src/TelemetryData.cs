@@ -76,3 +76,45 @@ public struct Car
     public Suspension suspensionLB_;
     public Suspension suspensionRB_;
 }
+
+[StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+public struct TireSegment
+{
+    public float wear_;
+}
+
+[StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+public struct Tire
+{
+    public float pressure_;
+    public float temperature_;
+    public float carcassTemperature_;
+    public TireSegment segment1_;
+}
+
+[StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+public struct Wheel
+{
+    public BrakeDisk brakeDisk_;
+    public Tire tire_;
+}
+
+[StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+public struct Suspension
+{
+    public float springDeflection_;
+    public float springForce_;
+    public Damper damper_;
+    public Wheel wheel_;
+}
+
+/// <summary>
+/// 游戏发来的一帧遥测数据（收到的 UDP 包长度必须等于本结构体大小）
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
+public struct TelemetryData
+{
+    public uint totalSteps_;
+    public Control control_;
+    public Car car_;
+}

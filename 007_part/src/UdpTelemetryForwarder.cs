@@ -36,8 +36,8 @@ public class UdpTelemetryForwarder : IDisposable
             Console.WriteLine($"输出结构体大小: {Marshal.SizeOf<SPageFilePhysics>()} 字节");
             Console.WriteLine("按Ctrl+C停止服务...");
             
-            // The loop runs on a separate foreground thread that never ends, so the process keeps
-            // running after Main returns.
+            // The loop runs on a background thread that never ends; the process ends when Main
+            // returns.
             start_thread_data_receive();
         }
         catch (Exception ex)
@@ -108,6 +108,7 @@ public class UdpTelemetryForwarder : IDisposable
     }
     private void start_thread_data_receive() {
         Thread rxThread = new Thread(thread_data_receive);
+        rxThread.IsBackground = true;
         rxThread.Start();
     }
     
