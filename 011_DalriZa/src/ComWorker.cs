@@ -96,9 +96,9 @@ namespace DalriZa
         public bool WriteData(string msg)
         {
 
-            // Each char of msg has to go out as one byte. That holds where the system ANSI code
-            // page is 1252, which matches the character table in InterfacePlugin.
-            comPort.Encoding = System.Text.Encoding.Default;
+            // Each char of msg has to go out as one byte: code page 1252, the character table
+            // InterfacePlugin builds the frame from.
+            comPort.Encoding = System.Text.Encoding.GetEncoding(1252);
             
             if (!(comPort.IsOpen == true))
             {

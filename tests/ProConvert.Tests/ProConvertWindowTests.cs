@@ -18,6 +18,7 @@ public sealed class ProConvertWindow : IDisposable
     public readonly UdpPeer Board = new UdpPeer(7408);   // plat.xml DriverEx
     public readonly UdpPeer Forward = new UdpPeer(9900); // appset udp转发端口
     public readonly UdpPeer Game = new UdpPeer();
+    public readonly SerialPair Gyro = new SerialPair("/dev/ttyUSB90", "/tmp/ttyUSB90-device"); // 陀螺仪.xml
     public const int ServicePort = 9801;                 // appset udp服务端口
     public readonly byte[] StartFrame;
     public Form1 Form;
@@ -59,6 +60,7 @@ public sealed class ProConvertWindow : IDisposable
         Board.Dispose();
         Forward.Dispose();
         Game.Dispose();
+        Gyro.Dispose();
     }
 }
 
@@ -192,22 +194,18 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
     }
 
     [Fact]
-    public void Gyro_angles_frame_becomes_the_platform_command()
+    public void Gyro_frame_on_the_serial_port_becomes_the_platform_command()
     {
         var frame = new byte[11];
         frame[0] = 0x55; frame[1] = 0x53;
         BitConverter.GetBytes((short)(-1820)).CopyTo(frame, 4); // rx = +10 degrees
         BitConverter.GetBytes((short)910).CopyTo(frame, 6);     // ry = +5 degrees
-        w.Form.Invoke(new Action(() =>
-        {
-            ((CheckBox)w.Field("chkrxen")).Checked = true;
-            ((CheckBox)w.Field("chkryen")).Checked = true;
-        }));
-        w.Call("DecodeData", frame);
-        w.Call("runplat");
-        var rx = (double)w.Field("rx");
-        Assert.Equal(10, rx, 1);
-        Assert.Equal(Expected(Math.Round(rx, 2), (double)w.Field("ry"), 0, 0, 0, 10), Pulses(w.Board.Next()));
+        frame[10] = (byte)frame.Take(10).Sum(b => b);
+        using (var device = w.Gyro.OpenDevice())
+            device.Write(frame, 0, frame.Length);
+        // 陀螺仪.xml: Rx and Ry enabled, not reversed, height 50 (clamped to Z 10)
+        Assert.Equal(Expected(10, 910 / 32768.0 * 180, 0, 0, 0, 10), Pulses(w.Board.Next()));
+        Eventually(() => w.Text("lblrx") == 10.0.ToString("N2"));
     }
 
     [Fact]

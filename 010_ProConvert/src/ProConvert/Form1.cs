@@ -366,12 +366,26 @@ namespace ProConvert
                 sp.PortName = portname;
                 sp.BaudRate = baud;
                 sp.Open();
+                // Mono 的 SerialPort 不触发 DataReceived，改由线程轮询
+                if (Type.GetType("Mono.Runtime") != null) new Thread(poll_port) { IsBackground = true }.Start();
                 log("串口已打开:" + sp.PortName);
             }
             catch
             {
                 log("串口打开失败");
             }
+        }
+        private void poll_port()
+        {
+            try
+            {
+                while (sp.IsOpen)
+                {
+                    if (sp.BytesToRead >= 11) Sp_DataReceived(sp, null);
+                    Thread.Sleep(5);
+                }
+            }
+            catch { }
         }
         private void closeport()
         {
