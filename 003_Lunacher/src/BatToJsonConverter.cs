@@ -306,14 +306,15 @@ namespace Lunacher
             if (lowerFileName.Contains("_vr") || lowerContent.Contains("-need_vr_only_luncher"))
                 return "vr";
 
+            // _protect is checked before _pro, which it contains.
+            if (lowerFileName.Contains("_protect"))
+                return "protect";
+
             if (lowerFileName.Contains("_pro") || lowerContent.Contains("-need_dr_mod_flag"))
                 return "pro";
 
             if (lowerFileName.Contains("_dr"))
                 return "dr";
-
-            if (lowerFileName.Contains("_protect"))
-                return "protect";
 
             if (lowerFileName.Contains("_advanced"))
                 return "advanced";

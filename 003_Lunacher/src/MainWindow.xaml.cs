@@ -1068,13 +1068,13 @@ namespace Lunacher
             }
 
             // 检查 字典中有的数据并进行更新
-            for (int i = 0; i < batch_split.Length; i++)
+            // The final token has no value after it, so it is not matched.
+            for (int i = 0; i < batch_split.Length - 1; i++)
             {
                 for (int t = 0; t < tb.Length; t++)
                 {
                     // Contains matches on substrings, and an empty name box matches every token,
-                    // so the last token's neighbour wins. A match on the final token makes i + 1
-                    // go past the end and throw.
+                    // so the last token's neighbour wins.
                     if (batch_split[i].Contains(tb[t].Text))
                     {
                         tb_rec[t].Text = batch_split[i + 1];
@@ -2656,7 +2656,7 @@ namespace Lunacher
                 CopyKacFilesToCurrentDirectory(button.Name);
 
                 CustomMessageBox DOF4_750 = new CustomMessageBox();
-                DOF4_750.Show();
+                DOF4_750.ShowDialog();
 
                 update_all_file();
             }

@@ -17,6 +17,7 @@ namespace OscilloscopeTool.Models
         private DateTime _playbackStartTime;
         private System.Threading.Timer _playbackTimer;
         private List<DataRecord> _playbackData = new List<DataRecord>();
+        private string[] _columns;
 
         // 公开属性
         public bool IsPlaying => _isPlaying;
@@ -46,8 +47,9 @@ namespace OscilloscopeTool.Models
 
                 using (var reader = new StreamReader(filePath))
                 {
-                    // The first line is treated as a header and skipped.
+                    // The first line is the header; its fields name the columns.
                     var headerLine = await reader.ReadLineAsync();
+                    _columns = headerLine.Split(',');
 
                     string line;
                     while ((line = await reader.ReadLineAsync()) != null)
@@ -143,8 +145,8 @@ namespace OscilloscopeTool.Models
             try
             {
                 var parts = line.Split(',');
-                // Lines with fewer than 41 fields are rejected; fields beyond 41 are ignored.
-                if (parts.Length < 41) // 时间戳 + 40个通道
+                // Lines with fewer fields than the header are rejected; extra fields are ignored.
+                if (parts.Length < _columns.Length) // 时间戳 + 各通道
                     return null;
 
                 // 解析时间戳
@@ -154,11 +156,10 @@ namespace OscilloscopeTool.Models
                 var record = new DataRecord { Timestamp = timestamp };
 
                 // 解析通道数据
-                for (int i = 1; i <= 40; i++)
+                for (int i = 1; i < _columns.Length; i++)
                 {
-                    // Channels are named CH1 to CH40 by column position, not by key_type names, so
-                    // the view model's name lookup finds no matching channel for them.
-                    var channelName = $"CH{i}";
+                    // Channels are named by the header, as the recorder wrote them.
+                    var channelName = _columns[i];
                     // A value that does not parse leaves that channel out of the record rather
                     // than rejecting the whole line.
                     if (double.TryParse(parts[i], out double value))

@@ -7,8 +7,7 @@ using System.IO;
 namespace OscilloscopeTool.Models
 {
     /// <summary>
-    /// One buffered sample: the time it was taken plus channel name to value, keyed like
-    /// "CH1".."CH40".
+    /// One buffered sample: the time it was taken plus channel name to value.
     /// </summary>
     public class DataRecord
     {
@@ -27,6 +26,11 @@ namespace OscilloscopeTool.Models
         private string _currentFilePath;
         private readonly List<DataRecord> _buffer = new List<DataRecord>();
         private const int BUFFER_FLUSH_SIZE = 100;
+
+        /// <summary>
+        /// The columns after the time stamp, in order; the view model sets its channel names.
+        /// </summary>
+        public string[] ChannelNames = Enumerable.Range(1, 40).Select(i => $"CH{i}").ToArray();
 
         public bool IsRecording => _isRecording;
         public string CurrentFile => _currentFilePath;
@@ -129,17 +133,16 @@ namespace OscilloscopeTool.Models
         private string FormatRecord(DataRecord record)
         {
             // 创建CSV格式的一行数据
-            // 时间戳,CH1值,CH2值,...,CH40值
+            // 时间戳,各通道值（ChannelNames 的顺序）
             var line = new StringBuilder();
             // Millisecond precision, for example 2024-05-01 13:02:07.045 in the current culture's
             // format.
             line.Append(record.Timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
-            // Always 40 columns in CH1..CH40 order to match the header, whatever keys the sample
-            // holds.
-            for (int i = 1; i <= 40; i++)
+            // Always the ChannelNames columns in order to match the header, whatever keys the
+            // sample holds.
+            foreach (string channelName in ChannelNames)
             {
-                string channelName = $"CH{i}";
                 double value = record.ChannelData.ContainsKey(channelName) ?
                     record.ChannelData[channelName] : double.NaN;
 
@@ -157,9 +160,9 @@ namespace OscilloscopeTool.Models
 
             // The column list here must stay the same as the one FormatRecord writes.
             var headerLine = new StringBuilder("Timestamp");
-            for (int i = 1; i <= 40; i++)
+            foreach (string channelName in ChannelNames)
             {
-                headerLine.Append($",CH{i}");
+                headerLine.Append($",{channelName}");
             }
 
             _writer.WriteLine(headerLine.ToString());

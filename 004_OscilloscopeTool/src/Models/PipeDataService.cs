@@ -17,6 +17,7 @@ namespace OscilloscopeTool.Models
 
         private readonly string _pipeName;
         private NamedPipeClientStream _pipeServer;
+        private UdpClient _udpClient;
         private CancellationTokenSource _cancellationTokenSource;
         private bool _isRunning;
         public event EventHandler<PipeDataEventArgs> DataReceived;
@@ -42,6 +43,8 @@ namespace OscilloscopeTool.Models
             _isRunning = false;
             _cancellationTokenSource?.Cancel();
             _pipeServer?.Dispose();
+            // Closing the socket ends the blocked Receive and frees port 277 for the next start.
+            _udpClient?.Close();
             await Task.CompletedTask;
         }
 
@@ -51,7 +54,7 @@ namespace OscilloscopeTool.Models
             UdpClient? udpClient = null;
             // Binding fails if another process already holds the port, and that exception reaches
             // the StartAsync caller.
-            udpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(ipStr),277));
+            udpClient = _udpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(ipStr),277));
 
             IPEndPoint ipep = null;
 
@@ -69,13 +72,14 @@ namespace OscilloscopeTool.Models
                 {
                     try
                     {
-                        // Receive blocks and does not see the token, so after cancellation the
-                        // loop ends only when the next datagram arrives.
+                        // Receive blocks and does not see the token; StopAsync closes the socket,
+                        // which ends it.
                         byte[] receivedBuffer = udpClient.Receive(ref ipep);
                         string protocolData = Encoding.UTF8.GetString(receivedBuffer);
                         // The whole dictionary is replaced, so readers see either the old or the
                         // new sample, never a mix of both.
                         g_channel_data = ParseProtocolData(protocolData);
+                        DataReceived?.Invoke(this, new PipeDataEventArgs(g_channel_data));
 
                     }
                     catch (Exception)
@@ -110,8 +114,7 @@ namespace OscilloscopeTool.Models
                     // A pair with no colon or with more than one colon is skipped.
                     if (parts.Length == 2)
                     {
-                        // Names are upper-cased so they match the "CHn" keys the recorder looks
-                        // up.
+                        // Names are upper-cased so they match the channel names.
                         var channelName = parts[0].Trim().ToUpper();
                         // The number is parsed in the current culture, so a sender using '.'
                         // decimals depends on that culture.

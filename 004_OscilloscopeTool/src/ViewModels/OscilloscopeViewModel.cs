@@ -79,12 +79,13 @@ namespace OscilloscopeTool.ViewModels
 
             // 初始化服务
             _pipeService = new PipeDataService("ipc_disp_raw_data");
-            _dataRecorder = new DataRecorder();
+            _dataRecorder = new DataRecorder { ChannelNames = key_type };
             _dataPlayer = new DataPlayer();
             _zoomController = new ZoomController(PlotModel);
 
             // 绑定数据接收事件
             _pipeService.DataReceived += OnDataReceived;
+            _dataPlayer.DataPlayback += (s, record) => OnDataReceived(s, new PipeDataEventArgs(record.ChannelData));
 
             // 初始化通道
             InitializeChannels(key_type.Length);
@@ -92,8 +93,8 @@ namespace OscilloscopeTool.ViewModels
             // 启动数据服务
             _ = _pipeService.StartAsync();
 
-            // The thread is started without being stored or marked as background, and its loop has
-            // no exit condition.
+            // The thread is started without being stored, and its loop has no exit condition; it
+            // is a background thread, so it ends with the app.
             start_OnDataReceived_thread();
         }
 
@@ -168,7 +169,7 @@ namespace OscilloscopeTool.ViewModels
         }
 
         /// <summary>
-        /// Hue step is 360/count; with 34 channels that is about 10.6 degrees apart, so no two
+        /// Hue step is 1/count of the circle (FromHsv takes hue in 0..1); with 34 channels no two
         /// channels share a hue.
         /// </summary>
         private OxyColor[] GenerateDistinctColors(int count)
@@ -177,7 +178,7 @@ namespace OscilloscopeTool.ViewModels
             for (int i = 0; i < count; i++)
             {
                 // 使用HSV色彩空间生成更自然的渐变色系
-                double hue         = 360.0 * i / count;
+                double hue         = 1.0 * i / count;
                 double saturation  = 0.8; // 可调整饱和度
                 double brightness  = 1.0; // 可调整亮度
                 colors[i]          = OxyColor.FromHsv(hue, saturation, brightness);
@@ -189,6 +190,7 @@ namespace OscilloscopeTool.ViewModels
         void start_OnDataReceived_thread()
         {
             Thread thread = new Thread(OnDataReceived_thread);
+            thread.IsBackground = true;
             thread.Start();
         }
 
@@ -200,8 +202,6 @@ namespace OscilloscopeTool.ViewModels
         {
             while (true)
             {
-                // When no data has arrived yet this check is false and the loop spins without
-                // sleeping.
                 if (_pipeService.g_channel_data != null)
                 {
                     // 执行后台工作
@@ -225,8 +225,8 @@ namespace OscilloscopeTool.ViewModels
                     UpdatePlot();
 
                     _start_x++;
-                    Thread.Sleep(10);
                 }
+                Thread.Sleep(10);
             }
         }
         // 数据接收处理
@@ -371,10 +371,15 @@ namespace OscilloscopeTool.ViewModels
         }
 
         [RelayCommand]
-        private void Playback()
+        private async Task Playback()
         {
-            // StartPlayback returns without doing anything unless a file has already been loaded
-            // through LoadPlaybackFile, and nothing here loads one.
+            var dialog = new OpenFileDialog { Filter = "CSV|*.csv" };
+            if (dialog.ShowDialog() != true) return;
+            if (!await _dataPlayer.LoadPlaybackFile(dialog.FileName))
+            {
+                StatusMessage = "回放文件无效";
+                return;
+            }
             _dataPlayer.StartPlayback();
             StatusMessage = "回放数据...";
         }
