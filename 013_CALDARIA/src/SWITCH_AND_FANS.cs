@@ -87,7 +87,7 @@ namespace CALDARIA
 
                 bool read_success = false;
                 ushort address = (ushort)ADDRESS_FASN_1;
-                modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, ref read_success);
+                modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, out read_success);
             }
             catch { }
         }
@@ -102,7 +102,7 @@ namespace CALDARIA
                 Console.WriteLine("ctrl_rpm id = " + id.ToString());
                 bool read_success = false;
                 ushort address = (ushort)ADDRESS_FASN_2;
-                modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, ref read_success);
+                modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, out read_success);
             }
             catch { }
         }
@@ -142,7 +142,7 @@ namespace CALDARIA
                     return;
                 }
                 bool read_success = false;
-                modbusMaster.ReadHoldingRegisters(id, address_1, num_read, ref read_success);
+                modbusMaster.ReadHoldingRegisters(id, address_1, num_read, out read_success);
                 if (read_success || debug_mode == 1)
                 {
                     is_online = 1;
@@ -177,7 +177,7 @@ namespace CALDARIA
             try
             {
                 bool read_success = false;
-                ushort[] readdata = modbusMaster.ReadHoldingRegisters(id, address_1, num_read, ref read_success);
+                ushort[] readdata = modbusMaster.ReadHoldingRegisters(id, address_1, num_read, out read_success);
                 if (read_success)
                 {
                     if (index == 0)
@@ -211,7 +211,7 @@ namespace CALDARIA
             try
             {
                 bool read_success = false;
-                ushort[] readdata = modbusMaster.ReadHoldingRegisters(id, address_1, num_read, ref read_success);
+                ushort[] readdata = modbusMaster.ReadHoldingRegisters(id, address_1, num_read, out read_success);
                 if (read_success)
                 {
                     if (index == 0)

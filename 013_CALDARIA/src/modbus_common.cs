@@ -646,7 +646,7 @@ namespace CALDARIA
             return write_packet.Length;
         }
 
-        public ushort[] ReadHoldingRegisters(byte slaveAddress, ushort startAddress, ushort numberOfPoints, ref bool ret)
+        public ushort[] ReadHoldingRegisters(byte slaveAddress, ushort startAddress, ushort numberOfPoints, out bool ret)
         {
             ushort[] result = new ushort[numberOfPoints];
             int target_length = send_read_packet(slaveAddress, startAddress, numberOfPoints);
@@ -679,7 +679,7 @@ namespace CALDARIA
             return result;
         }
 
-        public void WriteSingleRegisters(byte slaveAddress, ushort startAddress, ushort value, ref bool ret)
+        public void WriteSingleRegisters(byte slaveAddress, ushort startAddress, ushort value, out bool ret)
         {
             int target_length = send_write_packet(slaveAddress, startAddress, value);
             // ret reports only that 8 bytes arrived. The echo and its CRC are not compared with

@@ -333,7 +333,7 @@ namespace CALDARIA
                         // stamp divided by 1000 gives the transit delay in milliseconds. This
                         // relies on both clocks agreeing. A non-numeric stamp throws out to the
                         // caller.
-                        Int64 rtn_int64_gettime = (Int64)(DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMicroseconds; //UTC时间到1970年1月1日0时0分0秒的微秒数
+                        Int64 rtn_int64_gettime = (Int64)(DateTime.UtcNow - new System.DateTime(1970, 1, 1)).Ticks / 10; //UTC时间到1970年1月1日0时0分0秒的微秒数
                         Int64 rtn_int64_deal_time = Int64.Parse(words[16]);
                         time_delay = (float)((rtn_int64_gettime - rtn_int64_deal_time) / 1000.0f);
 
@@ -369,7 +369,7 @@ namespace CALDARIA
 
                         }
 
-                        Int64 rtn_int64_gettime = (Int64)(DateTime.UtcNow - new System.DateTime(1970, 1, 1)).TotalMicroseconds; //UTC时间到1970年1月1日0时0分0秒的微秒数
+                        Int64 rtn_int64_gettime = (Int64)(DateTime.UtcNow - new System.DateTime(1970, 1, 1)).Ticks / 10; //UTC时间到1970年1月1日0时0分0秒的微秒数
                         Int64 rtn_int64_deal_time = Int64.Parse(words[22]);
                         time_delay = (float)((rtn_int64_gettime - rtn_int64_deal_time) / 1000.0f);
 
