@@ -60,7 +60,6 @@ namespace SIXSTICKPRO
             this.Controls.Add(this.button2);
             this.Controls.Add(this.button1);
             this.MaximizeBox = false;
-            this.MdiChildrenMinimizedAnchorBottom = false;
             this.MinimizeBox = false;
             this.Name = "License_load";
             this.ShowIcon = false;

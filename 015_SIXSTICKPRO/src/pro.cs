@@ -1,6 +1,3 @@
-using LibUsbDotNet;
-using LibUsbDotNet.LibUsb;
-using LibUsbDotNet.Main;
 using Newtonsoft.Json;
 using System;
 using System.IO;
