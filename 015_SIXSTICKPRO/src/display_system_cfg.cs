@@ -490,45 +490,24 @@ namespace SIXSTICKPRO
         public void display_roll_is_reverse_set(int value)
         {
             this.roll_is_reverse = value;
-
-            // Overwrites the start of the file without truncating it, so these three lines replace
-            // the first bytes, not lines 5 to 7 where display_init reads the flags; if the new
-            // text is shorter than what it covers, tails of the old lines remain. file_conten is
-            // not updated, so a later save_cfg_file writes back the reversal values read at load
-            // time.
-            wr = new StreamWriter(new FileStream(g_patch, FileMode.Open));
-            wr.BaseStream.Seek(0, SeekOrigin.Begin);
-            wr.WriteLine("roll_is_reverse:" + this.roll_is_reverse.ToString());
-            wr.WriteLine("pitch_is_reverse:" + this.pitch_is_reverse.ToString());
-            wr.WriteLine("yaw_is_reverse:" + this.yaw_is_reverse.ToString());
-            wr.Close();
+            // Line 5 of the file holds the flag; the whole file is written back.
+            file_conten[4] = "roll_is_reverse:" + value.ToString();
+            save_cfg_file();
         }
         public void display_pitch_is_reverse_set(int value)
         {
             this.pitch_is_reverse = value;
-
-            // Same in-place rewrite as the roll setter: the three flag lines land at the very
-            // start of the file, and file_conten keeps the values read at load time.
-            wr = new StreamWriter(new FileStream(g_patch, FileMode.Open));
-            wr.BaseStream.Seek(0, SeekOrigin.Begin);
-            wr.WriteLine("roll_is_reverse:" + this.roll_is_reverse.ToString());
-            wr.WriteLine("pitch_is_reverse:" + this.pitch_is_reverse.ToString());
-            wr.WriteLine("yaw_is_reverse:" + this.yaw_is_reverse.ToString());
-            wr.Close();
+            // Line 6 of the file holds the flag; the whole file is written back.
+            file_conten[5] = "pitch_is_reverse:" + value.ToString();
+            save_cfg_file();
         }
 
         public void display_yaw_is_reverse_set(int value)
         {
             this.yaw_is_reverse = value;
-
-            // Same in-place rewrite as the roll setter: the three flag lines land at the very
-            // start of the file, and file_conten keeps the values read at load time.
-            wr = new StreamWriter(new FileStream(g_patch, FileMode.Open));
-            wr.BaseStream.Seek(0, SeekOrigin.Begin);
-            wr.WriteLine("roll_is_reverse:" + this.roll_is_reverse.ToString());
-            wr.WriteLine("pitch_is_reverse:" + this.pitch_is_reverse.ToString());
-            wr.WriteLine("yaw_is_reverse:" + this.yaw_is_reverse.ToString());
-            wr.Close();
+            // Line 7 of the file holds the flag; the whole file is written back.
+            file_conten[6] = "yaw_is_reverse:" + value.ToString();
+            save_cfg_file();
         }
         /// <summary>
         /// Grows with each display_init call and is never cleared, so loading twice doubles the

@@ -2232,6 +2232,8 @@ namespace SIXSTICKPRO
                     colpink_data.write_a_arry(read.ReadBytes((int)length), (int)length);
                     cop_main();
                     read.Close();
+                    // As in load_desk_info_file_init: the loaded gains replace the built-in defaults.
+                    input_gen_config_flag = 1;
                 }
                 catch (IOException e)
                 {
