@@ -311,7 +311,7 @@ namespace SIXSTICKPRO
             return target;
         }
 
-        private void start_udp_read_auto_fly() {
+        public void start_udp_read_auto_fly() {
             thread_ip_rec_xplane = new Thread(new ThreadStart(Receive_msg_form_autofly));
             thread_ip_rec_xplane.Start();
         }

@@ -30,6 +30,7 @@ namespace SIXSTICKPRO
             listActuators = new ListBox();
             panelTuning = new FlowLayoutPanel();
             panelSliders = new FlowLayoutPanel();
+            panelSources = new FlowLayoutPanel();
             timerStatus = new System.Windows.Forms.Timer(components);
             panelStatus.SuspendLayout();
             SuspendLayout();
@@ -79,6 +80,11 @@ namespace SIXSTICKPRO
             panelSliders.AutoScroll = true;
             panelSliders.Dock = DockStyle.Fill;
             // 
+            // panelSources：其他运动来源和无人机状态
+            // 
+            panelSources.Dock = DockStyle.Top;
+            panelSources.Height = 64;
+            // 
             // timerStatus
             // 
             timerStatus.Interval = 200;
@@ -86,9 +92,10 @@ namespace SIXSTICKPRO
             // 
             // Form1
             // 
-            ClientSize = new Size(1000, 640);
+            ClientSize = new Size(1000, 720);
             Controls.Add(panelSliders);
             Controls.Add(panelTuning);
+            Controls.Add(panelSources);
             Controls.Add(listActuators);
             Controls.Add(panelStatus);
             Name = "Form1";
@@ -113,6 +120,7 @@ namespace SIXSTICKPRO
         private ListBox listActuators;
         private FlowLayoutPanel panelTuning;
         private FlowLayoutPanel panelSliders;
+        private FlowLayoutPanel panelSources;
         private System.Windows.Forms.Timer timerStatus;
     }
 }

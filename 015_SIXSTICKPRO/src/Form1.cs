@@ -30,6 +30,7 @@ namespace SIXSTICKPRO
         internal string need_cv_enable;
         internal string need_screen_enable;
         internal string need_voiced_run;
+        internal float? drone_m;
 
         public Form1(string[] args)
         {
@@ -43,13 +44,14 @@ namespace SIXSTICKPRO
                 switch (key)
                 {
                     case "-PID_FILE_NAME": v2.PID_FILE_NAME = value; break;
-                    case "-NEED_DEFAULT_DRGONE_M": vision.set_cv_modem_m(float.Parse(value)); break;
+                    case "-NEED_DEFAULT_DRGONE_M": drone_m = float.Parse(value); break;
                     case "-NEED_CV_ENABLE": need_cv_enable = value; break;
                     case "-NEED_SCREEN_ENABLE": need_screen_enable = value; break;
                     case "-NEED_VOICED_RUN": need_voiced_run = vision.VOICE_RUN_FLAG = value; break;
                 }
             }
             add_tuning_controls();
+            add_source_controls();
         }
 
         private void Form1_Load(object sender, EventArgs e)
@@ -104,6 +106,17 @@ namespace SIXSTICKPRO
             {
                 serial.open_serial_sixstick(cfg.six_control_com, 115200);
             }
+            // 屏幕识别的阻尼：启动参数，否则显示配置的 SIMULATE_M
+            vision.set_cv_modem_m(drone_m ?? cfg.SIMULATE_M);
+            // 显示配置里的遥控串口，或启动参数要求的屏幕识别，替代游戏协议作为输入
+            if (is_port(cfg.servor_rc_com))
+            {
+                start_source("遥控", cfg.servor_rc_com);
+            }
+            if (need_cv_enable == "1" || need_screen_enable == "1")
+            {
+                start_source("屏幕识别", "");
+            }
             new Thread(pipe_server) { IsBackground = true }.Start();
             new Thread(tick_loop).Start();
             checkRollReverse.Checked = cfg.roll_is_reverse == 1;
@@ -156,7 +169,7 @@ namespace SIXSTICKPRO
         /// </summary>
         internal void tick()
         {
-            read_protocol();
+            read_source();
             v2.get_agent_frame(agent.real_stick_length_src_tmp);
 
             v2.accel_happend_run_main();

@@ -78,6 +78,8 @@ public sealed class MainWindow : IDisposable
 
     public float[] Targets() => TargetLine().Skip(1).Take(6).Select(float.Parse).ToArray();
 
+    public void Ui(Action action) => Form.Invoke(action);
+
     public T Field<T>(string name) => (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 
     public void Dispose()
@@ -88,7 +90,11 @@ public sealed class MainWindow : IDisposable
     }
 }
 
-public class MotionPathTests : IClassFixture<MainWindow>
+[CollectionDefinition("main window")]
+public class MainWindowCollection : ICollectionFixture<MainWindow> { }
+
+[Collection("main window")]
+public class MotionPathTests
 {
     readonly MainWindow w;
 

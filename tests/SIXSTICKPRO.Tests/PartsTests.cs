@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Microsoft.FlightSimulator.SimConnect;
 using SIXSTICKPRO;
 using Xunit;
 using ZXing;
@@ -95,46 +94,11 @@ public class PartsTests
     }
 
     [Fact]
-    public void A_python_script_sends_a_frame_through_third_api()
-    {
-        using (var listener = new UdpPeer())
-        {
-            string script = Path.Combine(Path.GetTempPath(), "send_frame.py");
-            File.WriteAllText(script, $"set_remote_start('127.0.0.1', {listener.Port})\nsend_frame('pitch ' + py_get_pitch())\n");
-            var python = new py_runtime();
-            python.py_engine_init(new sixsticks_v2(), new third_api());
-            python.run(script);
-            Assert.Equal("pitch " + 0f.ToString("F3"), listener.NextText(20000));
-        }
-    }
-
-    [Fact]
     public void The_drone_links_timer_ticks_the_simulated_attitude()
     {
         var drone = new DroneLinkController();
         drone.dji_pitch = 100;   // tenths of a degree, eased toward the radio's value on each tick
         drone.start_high_timer_speed_calc_late();
         Until(() => drone.f_dji_pitch > 0 && drone.f_dji_pitch < 9.9f);
-    }
-
-    [Fact]
-    public void The_flight_simulator_client_receives_what_the_simulator_holds()
-    {
-        SimConnect.Variables["PLANE BANK DEGREES"] = 12.5;
-        SimConnect.Variables["PLANE PITCH DEGREES"] = -3;
-        SimConnect.Variables["ON ANY RUNWAY"] = 1;
-        SimConnect.Variables["PLANE ALTITUDE"] = 1503;
-        SimConnect.Variables["GROUND ALTITUDE"] = 1000;
-        var client = new SimConnectClient();
-        client.start_start_thread_init(IntPtr.Zero);
-        Thread.Sleep(1500);
-        Assert.Equal(0, client.msfs_connect);     // no simulator running yet
-        SimConnect.Running = true;
-        try
-        {
-            Until(() => { client.ReceiveSimConnectMessage(); return client.roll == -12.5 && client.pitch == 3 && client.height == 500; });
-            Assert.Equal(1, client.msfs_connect);
-        }
-        finally { SimConnect.Running = false; }
     }
 }

@@ -1,0 +1,307 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.FlightSimulator.SimConnect;
+using SIXSTICKPRO;
+using Xunit;
+
+/// <summary>The other motion sources, each started from the main window as a user picks it, its peer played here.</summary>
+[Collection("main window")]
+public class SourcesTests
+{
+    readonly MainWindow w;
+
+    public SourcesTests(MainWindow window)
+    {
+        w = window;
+    }
+
+    void Start(string source, string arg) => w.Ui(() => w.Form.start_source(source, arg));
+
+    void Back()
+    {
+        w.Form.source = "游戏协议";
+        Thread.Sleep(100);
+    }
+
+    /// <summary>A V1 frame as the drone's radio sends it: header, length, CRC8, route, command, payload, CRC16.</summary>
+    internal static byte[] V1(byte cmd_set, byte cmd_id, byte[] payload)
+    {
+        int length = payload.Length + 13;
+        byte[] frame = new byte[length];
+        frame[0] = 0x55;
+        frame[1] = (byte)length;
+        frame[2] = (byte)(((length >> 8) & 0x03) | 0x04);
+        frame[3] = DroneLinkController.CRC8_MAXIM(frame, 3);
+        frame[4] = 0x0E;
+        frame[5] = 0x0A;
+        frame[9] = cmd_set;
+        frame[10] = cmd_id;
+        payload.CopyTo(frame, 11);
+        DroneLinkController.CRC16_CCiTT(frame, length - 2).CopyTo(frame, length - 2);
+        return frame;
+    }
+
+    /// <summary>Reads V1 frames from the device's end until one matches.</summary>
+    static byte[] ReadFrame(Stream device, Func<byte[], bool> wanted)
+    {
+        var buffer = new List<byte>();
+        DateTime end = DateTime.Now.AddSeconds(10);
+        while (DateTime.Now < end)
+        {
+            int b = device.ReadByte();
+            if (b < 0) continue;
+            buffer.Add((byte)b);
+            while (buffer.Count > 0 && buffer[0] != 0x55) buffer.RemoveAt(0);
+            if (buffer.Count >= 3 && buffer.Count == buffer[1] + (buffer[2] & 0x03) * 256)
+            {
+                byte[] frame = buffer.ToArray();
+                buffer.Clear();
+                if (wanted(frame)) return frame;
+            }
+        }
+        throw new TimeoutException("no such frame from the drone link");
+    }
+
+    [Fact]
+    public void Drone_link_frames_become_inputs_and_the_take_off_button_sends_its_frame()
+    {
+        using (var pair = new SerialPair("/tmp/ttyDRONE", "/tmp/ttyDRONE-device"))
+        using (FileStream device = pair.OpenDevice())
+        {
+            Start("无人机", pair.Port);
+            // the radio pushes its attitude (03/44) every 20 ms: pitch, roll, yaw, height in tenths, LE
+            byte[] osd = V1(0x03, 0x44, new short[] { 125, -40, 900, -30 }.SelectMany(BitConverter.GetBytes).ToArray());
+            bool pushing = true;
+            new Thread(() => { while (pushing) { device.Write(osd, 0, osd.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
+            try
+            {
+                MainWindow.Until(() => w.Form.v2.input_pitch == 12.5f && w.Form.v2.input_roll == -4f && w.Form.v2.input_yaw == 90f && w.Form.v2.input_height == 3f);
+                w.Ui(FindButton(w.Form, "起飞").PerformClick);
+                byte[] command = ReadFrame(device, f => f[9] == 0x03 && f[10] == 0x2A);
+                Assert.Equal(new byte[] { 0x0A, 0x03 }, command.Skip(4).Take(2).ToArray());
+                Assert.Equal(0x01, command[11]);
+            }
+            finally
+            {
+                w.Form.drone.one_key_take_off = 0;
+                pushing = false;
+                Back();
+            }
+        }
+    }
+
+    static Button FindButton(Control parent, string text)
+    {
+        foreach (Control c in parent.Controls)
+        {
+            if (c is Button b && b.Text == text) return b;
+            Button inner = FindButton(c, text);
+            if (inner != null) return inner;
+        }
+        return null;
+    }
+
+    [Fact]
+    public void An_autopilot_mission_and_tour_request_start_the_tour_and_a_status_frame_comes_back()
+    {
+        int port = w.Form.cfg.TARGET_SEND_PORT[0];
+        Start("自动驾驶", port.ToString());
+        try
+        {
+            using (var planner = new UdpPeer())
+            {
+                byte[] Status() => Enumerable.Range(0, 50).Select(i => planner.Next()).First(f => f.Length == 5 && f[1] == 3);
+                byte[] tour = { 0x55, 3, 1, 0, 2 };
+                planner.Send(port, tour);
+                Assert.Equal(new byte[] { 0x55, 3, 1, 0, 0 }, Status());   // no route yet: refused
+
+                byte[] mission = new byte[] { 0x55, 1, 2, 0 }
+                    .Concat(new[] { 113.90, 22.50, 30, 0, 113.91, 22.51, 30, 90 }.SelectMany(BitConverter.GetBytes)).ToArray();
+                planner.Send(port, mission);
+                Status();
+                Assert.Equal(2, w.Form.auto.list_mark.Count);
+                planner.Send(port, tour);
+                Assert.Contains(Status()[4], new byte[] { 2, 4 });   // started; with the motors off it asks for them and ends
+                MainWindow.Until(() => w.Form.drone.one_key_take_off == 1);
+                byte[] report = Enumerable.Range(0, 50).Select(i => planner.Next()).First(f => f.Length == 68);
+                Assert.Equal(new byte[] { 0x55, 4, 2, 0 }, report.Take(4).ToArray());
+            }
+        }
+        finally
+        {
+            Back();
+            w.Form.drone.one_key_take_off = 0;
+        }
+    }
+
+    [Fact]
+    public void The_flight_simulators_values_reach_the_inputs_through_the_window_message()
+    {
+        SimConnect.Variables["PLANE BANK DEGREES"] = 12.5;
+        SimConnect.Variables["PLANE PITCH DEGREES"] = -3;
+        SimConnect.Variables["PLANE ALTITUDE"] = 1503;
+        SimConnect.Variables["GROUND ALTITUDE"] = 1000;
+        SimConnect.Variables["ON ANY RUNWAY"] = 1;   // motion starts after the aircraft has stood still on a runway
+        SimConnect.Running = true;
+        try
+        {
+            Start("飞行模拟", "");
+            MainWindow.Until(() => w.Form.v2.input_roll == -12.5f && w.Form.v2.input_pitch == 3f && w.Form.v2.input_height == 500f, 30);
+            Assert.Equal(1, w.Form.flight.msfs_connect);
+        }
+        finally
+        {
+            SimConnect.Running = false;
+            Back();
+        }
+    }
+
+    [Fact]
+    public void A_ride_simulators_reply_gives_the_attitude()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var server = new Thread(() =>
+        {
+            try
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                using (NetworkStream stream = client.GetStream())
+                {
+                    byte[] request = new byte[10];
+                    byte[] reply = new byte[85];
+                    double half = 15 * Math.PI / 180;   // 30 degrees about x: pitch
+                    float[] values = { 12, (float)Math.Sin(half), 0, 0, (float)Math.Cos(half), 0.1f, 1, 0.3f };
+                    int[] at = { 41, 57, 61, 65, 69, 73, 77, 81 };
+                    for (int i = 0; i < values.Length; i++)
+                        BitConverter.GetBytes(values[i]).Reverse().ToArray().CopyTo(reply, at[i]);
+                    while (stream.Read(request, 0, 10) == 10 && request[0] == 0x4E)
+                        stream.Write(reply, 0, reply.Length);
+                }
+            }
+            catch (IOException) { }
+        }) { IsBackground = true };
+        server.Start();
+        try
+        {
+            Start("过山车", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            MainWindow.Until(() => Math.Abs(w.Form.v2.input_pitch - 30) < 0.5f && w.Form.v2.input_fspeed == 12 && w.Form.v2.input_height == 5);
+            Assert.Equal(0, w.Form.v2.input_roll, 2);
+            Assert.Equal(0.3f, w.Form.v2.input_faccel);
+        }
+        finally
+        {
+            Back();
+            w.Form.coaster.Stop();
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void A_motion_script_moves_roll_at_its_second()
+    {
+        string path = Path.Combine(w.Folder, "roll.txt");
+        File.WriteAllText(path, "视频开始后0分1秒，roll转动15度，持续2秒\n");
+        Start("运动脚本", path);
+        try
+        {
+            Thread.Sleep(700);
+            Assert.Equal(0, w.Form.v2.input_roll, 1);
+            MainWindow.Until(() => w.Form.v2.input_roll > 5, 3);
+        }
+        finally
+        {
+            Back();
+        }
+    }
+
+    [Fact]
+    public void Screen_vision_follows_a_bright_region_on_the_screen()
+    {
+        Form screen = null;
+        Panel bright = null;
+        w.Ui(() =>
+        {
+            Rectangle bounds = Screen.PrimaryScreen.Bounds;
+            screen = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = bounds, BackColor = Color.FromArgb(40, 40, 40), TopMost = true };
+            bright = new Panel { BackColor = Color.White, Bounds = new Rectangle(bounds.Width / 2 - 100, bounds.Height / 2 - 60, 200, 120) };
+            screen.Controls.Add(bright);
+            screen.Show();
+        });
+        try
+        {
+            Thread.Sleep(500);
+            Start("屏幕识别", "");
+            Thread.Sleep(1000);
+            w.Ui(() => bright.Location = new Point(bright.Left + 300, bright.Top - 200));
+            MainWindow.Until(() => w.Form.v2.input_roll < -1 && w.Form.v2.input_pitch > 1);
+        }
+        finally
+        {
+            Back();
+            w.Ui(screen.Close);
+        }
+    }
+
+    [Fact]
+    public void A_python_script_started_from_the_window_sends_its_frame()
+    {
+        using (var listener = new UdpPeer())
+        {
+            string script = Path.Combine(w.Folder, "send.py");
+            File.WriteAllText(script, $"set_remote_start('127.0.0.1', {listener.Port})\nsend_frame('yaw ' + py_get_yaw())\n");
+            Start("Python脚本", script);
+            Assert.Equal("yaw " + w.Form.v2.input_yaw.ToString("F3"), listener.NextText(20000));
+            Assert.Equal("游戏协议", w.Form.source);
+        }
+    }
+}
+
+/// <summary>The rules the other sources rest on.</summary>
+public class SourceRulesTests
+{
+    [Fact]
+    public void V1_checksums_match_their_reference_values_and_check_out_over_a_whole_frame()
+    {
+        byte[] digits = System.Text.Encoding.ASCII.GetBytes("123456789");
+        Assert.Equal(0xFB, DroneLinkController.CRC8_MAXIM(digits, 9));
+        Assert.Equal(new byte[] { 0x09, 0x71 }, DroneLinkController.CRC16_CCiTT(digits, 9));
+        byte[] frame = SourcesTests.V1(0x03, 0x2A, new byte[] { 1 });
+        Assert.Equal(0, DroneLinkController.CRC8_MAXIM(frame, 4));
+        Assert.Equal(new byte[2], DroneLinkController.CRC16_CCiTT(frame, frame.Length));
+    }
+
+    [Fact]
+    public void The_script_parser_reads_the_start_and_each_axis_and_needs_a_start()
+    {
+        var result = Motion_Timer.VideoCommandParser.ParseVideoCommand("视频开始后1分30秒，pitch转动5.5度，持续2秒，yaw转动5度，持续1秒");
+        Assert.Equal(90000, result.StartTimeMs);
+        Assert.Equal(5.5f, result.PitchAngle);
+        Assert.Equal(2000, result.PitchDurationMs);
+        Assert.Equal(1000, result.YawDurationMs);
+        Assert.Equal(0, result.RollDurationMs);
+        Assert.Throws<ArgumentException>(() => Motion_Timer.VideoCommandParser.ParseVideoCommand("roll转动15度，持续3秒"));
+    }
+
+    [Fact]
+    public void A_quaternion_turns_into_roll_pitch_and_yaw()
+    {
+        float Half(double degrees) => (float)Math.Sin(degrees * Math.PI / 360);
+        float Cos(double degrees) => (float)Math.Cos(degrees * Math.PI / 360);
+        NOLIMITS.QuaternionToEuler_Convert(Half(30), 0, 0, Cos(30), out float roll, out float pitch, out float yaw);
+        Assert.Equal(30, pitch, 3);
+        Assert.Equal(0, yaw, 3);
+        NOLIMITS.QuaternionToEuler_Convert(0, Half(90), 0, Cos(90), out roll, out pitch, out yaw);
+        Assert.Equal(90, yaw, 3);
+        // roll about z is taken from level at 180 and quartered: 170 reads as -2.5
+        NOLIMITS.QuaternionToEuler_Convert(0, 0, Half(170), Cos(170), out roll, out pitch, out yaw);
+        Assert.Equal(-2.5f, roll, 3);
+    }
+}
