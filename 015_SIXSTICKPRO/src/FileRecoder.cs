@@ -92,9 +92,8 @@ namespace SIXSTICKPRO
         }
 
         /// <summary>
-        /// Fills the window one sample per call. Once 64 samples are stored, ready_flag stays 2,
-        /// and each later call only recomputes fft_ret from the stored window without storing the
-        /// new sample.
+        /// Fills the window one sample per call. Each time 64 samples are stored, fft_ret is
+        /// computed from them and the window fills again from the start.
         /// </summary>
         public void set_fft_fifo(float data)
         {
@@ -119,6 +118,7 @@ namespace SIXSTICKPRO
             {
                 fft_ret = FFT(fft_fifo);
                 write_num = 0;
+                ready_flag = 1;
             }
         }
 

@@ -83,7 +83,7 @@ namespace SIXSTICKPRO
             // panelSources：其他运动来源和无人机状态
             // 
             panelSources.Dock = DockStyle.Top;
-            panelSources.Height = 64;
+            panelSources.Height = 96;
             // 
             // timerStatus
             // 
@@ -92,7 +92,7 @@ namespace SIXSTICKPRO
             // 
             // Form1
             // 
-            ClientSize = new Size(1000, 720);
+            ClientSize = new Size(1000, 760);
             Controls.Add(panelSliders);
             Controls.Add(panelTuning);
             Controls.Add(panelSources);

@@ -52,6 +52,7 @@ namespace SIXSTICKPRO
             }
             add_tuning_controls();
             add_source_controls();
+            add_record_controls();
         }
 
         private void Form1_Load(object sender, EventArgs e)
@@ -117,7 +118,12 @@ namespace SIXSTICKPRO
             {
                 start_source("屏幕识别", "");
             }
-            new Thread(pipe_server) { IsBackground = true }.Start();
+            new Thread(() => pipe_server("ipc_length_target", () => pipe_line)) { IsBackground = true }.Start();
+            new Thread(() => pipe_server("ipc_fft_show_target", fft_line)) { IsBackground = true }.Start();
+            if (need_voiced_run == "1")
+            {
+                start_sound();
+            }
             new Thread(tick_loop).Start();
             checkRollReverse.Checked = cfg.roll_is_reverse == 1;
             checkPitchReverse.Checked = cfg.pitch_is_reverse == 1;
@@ -133,16 +139,16 @@ namespace SIXSTICKPRO
         }
 
         /// <summary>
-        /// CALDARIA 每次连接读一行目标
+        /// 命名管道：每次连接读一行（CALDARIA 读目标，C_CHART 读 FFT）
         /// </summary>
-        private void pipe_server()
+        private void pipe_server(string name, Func<string> line_of)
         {
             while (true)
             {
-                using (NamedPipeServerStream pipe = new NamedPipeServerStream("ipc_length_target"))
+                using (NamedPipeServerStream pipe = new NamedPipeServerStream(name))
                 {
                     pipe.WaitForConnection();
-                    byte[] line = Encoding.UTF8.GetBytes(pipe_line + "\n");
+                    byte[] line = Encoding.UTF8.GetBytes(line_of() + "\n");
                     try
                     {
                         pipe.Write(line, 0, line.Length);
@@ -169,7 +175,10 @@ namespace SIXSTICKPRO
         /// </summary>
         internal void tick()
         {
-            read_source();
+            if (!replay_frame())
+            {
+                read_source();
+            }
             v2.get_agent_frame(agent.real_stick_length_src_tmp);
 
             v2.accel_happend_run_main();
@@ -203,6 +212,7 @@ namespace SIXSTICKPRO
                 + ";P=" + v2.calc_pitch_target.ToString("F3") + ";H=" + v2.calc_height_target.ToString("F3")
                 + ";F=" + v2.calc_forward_target.ToString("F3") + ";T=" + v2.calc_transe_target.ToString("F3"));
             send_scope();
+            record(target[0]);
             if (serial.serialPort_servor.IsOpen)
             {
                 // 串口舵机板：每个电缸一个字节，-550..550 对应 0..255

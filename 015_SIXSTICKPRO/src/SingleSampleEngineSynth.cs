@@ -242,9 +242,10 @@ namespace SIXSTICKPRO
                     output[i] = (input[index] * (1 - frac)) + (input[index + 1] * frac);
                 }
 
-                // Step is 1/pitchRatio: ratio 2 spreads the first 64 of 128 inputs over the block;
-                // ratio 0.5 reads every second input and holds the last from output 64 on.
-                pos += 1.0f / pitchRatio;
+                // Step is pitchRatio: ratio 0.5 spreads the first 64 of 128 inputs over the block,
+                // an octave down; ratio 2 reads every second input and holds the last from output
+                // 64 on.
+                pos += pitchRatio;
             }
         }
 
