@@ -80,6 +80,12 @@ public sealed class MainWindow : IDisposable
 
     public void Ui(Action action) => Form.Invoke(action);
 
+    /// <summary>A button of the window, by its text.</summary>
+    public Button Button(string text) => Find(Form, text);
+
+    static Button Find(Control parent, string text) =>
+        parent.Controls.Cast<Control>().Select(c => c is Button b && b.Text == text ? b : Find(c, text)).FirstOrDefault(b => b != null);
+
     public T Field<T>(string name) => (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 
     public void Dispose()

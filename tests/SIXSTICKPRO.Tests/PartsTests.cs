@@ -24,17 +24,6 @@ public class PartsTests
         return bitmap;
     }
 
-    static void Until(Func<bool> done, int seconds = 10)
-    {
-        bool ok = done();
-        for (int i = 0; i < seconds * 20 && !ok; i++)
-        {
-            Thread.Sleep(50);
-            ok = done();
-        }
-        Assert.True(ok);
-    }
-
     [Fact]
     public void Screen_vision_turns_the_bright_region_moving_right_and_up_into_roll_and_pitch()
     {
@@ -99,6 +88,6 @@ public class PartsTests
         var drone = new DroneLinkController();
         drone.dji_pitch = 100;   // tenths of a degree, eased toward the radio's value on each tick
         drone.start_high_timer_speed_calc_late();
-        Until(() => drone.f_dji_pitch > 0 && drone.f_dji_pitch < 9.9f);
+        MainWindow.Until(() => drone.f_dji_pitch > 0 && drone.f_dji_pitch < 9.9f);
     }
 }

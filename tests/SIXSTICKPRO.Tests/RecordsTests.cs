@@ -76,7 +76,7 @@ public class RecordsTests
         {
             Environment.SetEnvironmentVariable("http_proxy", server.Proxy);
             w.Form.v2.save_file("XPLANE");
-            w.Ui(() => FindButton(w.Form, "上传增益文件").PerformClick());
+            w.Ui(() => w.Button("上传增益文件").PerformClick());
             string post = server.Next();
             Assert.StartsWith("POST http://updates.example/P2PSPEAK/binup.php", post);
             Assert.Contains("Content-Disposition: form-data; name=\"folderName\"\r\n\r\nXPLANE\r\n", post);
@@ -84,9 +84,6 @@ public class RecordsTests
             Assert.Contains("multipart/form-data; boundary=", post);
         }
     }
-
-    static Button FindButton(Control parent, string text) =>
-        parent.Controls.Cast<Control>().Select(c => c is Button b && b.Text == text ? b : FindButton(c, text)).FirstOrDefault(b => b != null);
 
     public static void Crash()
     {

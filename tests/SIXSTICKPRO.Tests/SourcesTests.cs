@@ -83,7 +83,7 @@ public class SourcesTests
             try
             {
                 MainWindow.Until(() => w.Form.v2.input_pitch == 12.5f && w.Form.v2.input_roll == -4f && w.Form.v2.input_yaw == 90f && w.Form.v2.input_height == 3f);
-                w.Ui(FindButton(w.Form, "起飞").PerformClick);
+                w.Ui(w.Button("起飞").PerformClick);
                 byte[] command = ReadFrame(device, f => f[9] == 0x03 && f[10] == 0x2A);
                 Assert.Equal(new byte[] { 0x0A, 0x03 }, command.Skip(4).Take(2).ToArray());
                 Assert.Equal(0x01, command[11]);
@@ -95,17 +95,6 @@ public class SourcesTests
                 Back();
             }
         }
-    }
-
-    static Button FindButton(Control parent, string text)
-    {
-        foreach (Control c in parent.Controls)
-        {
-            if (c is Button b && b.Text == text) return b;
-            Button inner = FindButton(c, text);
-            if (inner != null) return inner;
-        }
-        return null;
     }
 
     [Fact]
