@@ -248,6 +248,7 @@ namespace Seltara
             catch (Exception csex)
             {
                 cmderr(csex.Message + ":" + cmd);
+                return false;
             }
             State = Common.Enum_PlatFormState.WORK;
             return true;

@@ -116,9 +116,9 @@ namespace Common
             IPEndPoint remoteip = new IPEndPoint(IPAddress.Any, 0);
             string response = string.Empty;
 
-            bool isok = false;
             while (thread_flag)
             {
+                bool isok = false;
                 try
                 {
                     byte[] rec_buffer = udpAppServer.Receive(ref remoteip);

@@ -33,6 +33,21 @@ namespace Pulse
         public PulsePlatform(PlatParameter pa)
         {
             mototype = Enum_DriverType.Pulse;
+            // DriverEx is "ip" or "ip:port", as for SeltaraPlatform.
+            try
+            {
+                if (!string.IsNullOrEmpty(pa.DriverEx))
+                {
+                    string[] vs = pa.DriverEx.Split(':');
+                    IP = vs[0];
+                    if (vs.Length > 1) Port = int.Parse(vs[1]);
+                }
+            }
+            catch
+            {
+                IP = "192.168.1.255";
+                Port = 9800;
+            }
             SetParameter(pa);
             State = Enum_PlatFormState.Initialized;
         }
@@ -146,6 +161,7 @@ namespace Pulse
                 // The local socket is always bound to the fixed port 9800, whatever Port holds; a
                 // second bind on that port fails and lands in the catch with isBoardLink false.
                 udpctrlboard = new UdpClient(PCport);
+                udpctrlboard.EnableBroadcast = true;
                 isBoardLink = true;
                 if (PlatformEvent != null)
                 {

@@ -23,18 +23,33 @@ public class DriverTests
     }
 
     [Fact]
-    public void Pulse_card_gets_commands_and_interval_as_text()
+    public void Pulse_card_named_in_plat_xml_gets_the_service_commands_as_text()
     {
+        string dir = System.AppDomain.CurrentDomain.BaseDirectory + "/配置/";
+        string plat = File.ReadAllText(dir + "plat.xml"), appset = File.ReadAllText(dir + "appset.xml");
+        ProConvert.Form1 form = null;
         using (var card = new UdpPeer())
-        {
-            var pulse = (PulsePlatform)PlatFactory.CreatPlatform(Enum_DriverType.Pulse, Plat("Pulse", ""));
-            pulse.setIPPORT("127.0.0.1", card.Port);
-            Assert.True(pulse.ProcessCmd("@A6:1,2,3,0,0,0#"));
-            Assert.Equal("@A6:1,2,3,0,0,0#", card.NextText());
-            pulse.SetInterval(20);
-            Assert.Equal("@T:20#", card.NextText());
-            Assert.Equal(20, pulse.MoveTime);
-        }
+        using (var game = new UdpPeer())
+            try
+            {
+                File.WriteAllText(dir + "plat.xml", plat.Replace(">Seltara<", ">Pulse<").Replace(">127.0.0.1:7408<", ">127.0.0.1:" + card.Port + "<"));
+                File.WriteAllText(dir + "appset.xml", appset.Replace(">9801<", ">9811<")); // beside ProConvertWindow's 9801
+                Assert.True(ProConvertWindow.Open(f => form = f).Wait(15000));
+                Assert.IsType<PulsePlatform>(Platform.Current);
+                card.Drain();
+                foreach (string cmd in new[] { "@A6:1,2,3,0,0,0#", "@T:20#" })
+                {
+                    game.Send(9811, cmd);
+                    Assert.EndsWith(":ok\r\n", game.NextText());
+                    Assert.Equal(cmd, card.NextText());
+                }
+            }
+            finally
+            {
+                File.WriteAllText(dir + "plat.xml", plat);
+                File.WriteAllText(dir + "appset.xml", appset);
+                form?.Invoke(new System.Action(form.Close));
+            }
     }
 
     [Fact]

@@ -25,18 +25,26 @@ public sealed class ProConvertWindow : IDisposable
 
     public ProConvertWindow()
     {
+        var shown = Open(f => Form = f);
+        StartFrame = Board.Next(15000);
+        Assert.True(shown.Wait(15000));
+    }
+
+    /// <summary>Runs a Form1 on its own UI thread; the event is set when it is shown.</summary>
+    public static ManualResetEventSlim Open(Action<Form1> made)
+    {
         var shown = new ManualResetEventSlim();
         var ui = new Thread(() =>
         {
-            Form = new Form1(5);
-            Form.Shown += (s, e) => shown.Set();
-            Application.Run(Form);
+            var form = new Form1(5);
+            made(form);
+            form.Shown += (s, e) => shown.Set();
+            Application.Run(form);
         });
         ui.SetApartmentState(ApartmentState.STA);
         ui.IsBackground = true;
         ui.Start();
-        StartFrame = Board.Next(15000);
-        Assert.True(shown.Wait(15000));
+        return shown;
     }
 
     public object Field(string name) =>
@@ -109,7 +117,10 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
     {
         string reply = w.Command("A6 0 5 0 0 0 0");
         Assert.Matches(@"^\d+:ok\r\n$", reply);
-        Assert.Equal("A6 0 5 0 0 0 0", Encoding.Default.GetString(w.Forward.Next()));
+        string forwarded;
+        do forwarded = Encoding.Default.GetString(w.Forward.Next()); // packets of earlier tests may still arrive
+        while (forwarded != "A6 0 5 0 0 0 0" && w.Forward.Received.Count > 0);
+        Assert.Equal("A6 0 5 0 0 0 0", forwarded);
         int[] legs = Pulses(w.Board.Next());
         Assert.Equal(Expected(0, 5, 0, 0, 0, 0), legs);
         Assert.NotEqual(legs[0], legs[2]);
@@ -211,18 +222,47 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
     [Fact]
     public void Action_file_loads_into_the_grid_and_its_rows_drive_the_platform()
     {
-        string act = Path.Combine(Path.GetTempPath(), "pc_test.act");
+        string act = Path.Combine(Path.GetTempPath(), "pc_test.act"), xml = Path.Combine(Path.GetTempPath(), "pc_test.xml");
         File.WriteAllLines(act, new[] { "T100", "I50", "10-20-30-40-50-60", "1-2-3-4-5-6" });
-        w.Call("loadfile", act);
+        Assert.True(new ActFile2(act).Savexml(xml));
         var grid = (DataGridView)w.Field("grid");
-        Assert.Equal(2, (int)w.Form.Invoke(new Func<int>(() => grid.Rows.Count)));
-        var file = (ActFile2)w.Field("curactfile");
-        Assert.Equal(TimeSpan.FromMilliseconds(50), file.actdata.Rows[1]["时间"]);
-        file.seteffect(1, 10);
-        string cmd = file.getcmdstr(1);
-        Assert.Equal("@C6:1,2,3,4,5,6,0A#", cmd);
-        Assert.True(Platform.Current.ProcessCmd(cmd));
+        foreach (string file in new[] { act, xml })
+        {
+            w.Call("loadfile", file);
+            Assert.Equal(2, (int)w.Form.Invoke(new Func<int>(() => grid.Rows.Count)));
+            Assert.Equal(TimeSpan.FromMilliseconds(50), ((ActFile2)w.Field("curactfile")).actdata.Rows[1]["时间"]);
+        }
+        w.Call("lblcnt_Click", null, EventArgs.Empty);
+        Assert.EndsWith(":ok\r\n", w.Command("@C6:10,20,30,40,50,60#"));
+        Assert.Equal(new[] { 30000, 60000, 90000, 120000, 150000, 180000 }, Pulses(w.Board.Next()));
+        Assert.EndsWith(":ok\r\n", w.Command("@C6:1,2,3,4,5,6#"));
         Assert.Equal(new[] { 3000, 6000, 9000, 12000, 15000, 18000 }, Pulses(w.Board.Next()));
+        Eventually(() => (bool)w.Form.Invoke(new Func<bool>(() => grid.Rows[1].Selected)));
+    }
+
+    [Fact]
+    public void A_bad_command_is_answered_err_and_counted_once_and_a_foreign_sender_gets_err()
+    {
+        int errors = int.Parse(w.Text("lblerrcnt"));
+        Assert.EndsWith(":err\r\n", w.Command("@A6:abc#"));
+        Assert.EndsWith(":err\r\n", w.Command("@A3:1,2#"));
+        Eventually(() => int.Parse(w.Text("lblerrcnt")) == errors + 2);
+        Thread.Sleep(300);
+        Assert.Equal(errors + 2, int.Parse(w.Text("lblerrcnt")));
+
+        Assert.EndsWith(":ok\r\n", w.Command("@A6:0,0,0,0,0,2#"));
+        w.Board.Next();
+        w.Forward.Drain();
+        using (var stranger = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.2"), 0)))
+        {
+            stranger.Client.ReceiveTimeout = 5000;
+            byte[] cmd = Encoding.Default.GetBytes("@A6:0,0,0,0,0,4#");
+            stranger.Send(cmd, cmd.Length, "127.0.0.1", ProConvertWindow.ServicePort);
+            var from = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
+            Assert.EndsWith(":err\r\n", Encoding.Default.GetString(stranger.Receive(ref from)));
+        }
+        Assert.Throws<TimeoutException>(() => w.Board.Next(500));
+        Assert.Throws<TimeoutException>(() => w.Forward.Next(100));
     }
 
     [Fact]

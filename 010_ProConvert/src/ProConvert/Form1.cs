@@ -227,11 +227,8 @@ namespace ProConvert
         }
         private void AppMsgError(object sender, EventArgs e)
         {
-            errcnt++;
-            this.BeginInvoke(new MethodInvoker(() =>
-            {
-                lblerrcnt.Text = errcnt.ToString();
-            }));
+            // Attached so that cmderr logs the error; the packet that carried the command is
+            // counted once, by ErrMsg.
         }
         private void loadplat()
         {
