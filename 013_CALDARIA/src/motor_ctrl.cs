@@ -1294,6 +1294,7 @@ namespace CALDARIA
                     if (isSuccessed == true)
                     {
                         Console.WriteLine("0x0D01 1 成功");
+                        return 1;
                     }
                     else
                     {
@@ -1633,8 +1634,8 @@ namespace CALDARIA
             if (work_mod == MODE_RESET_ERROR_MOD)
             {
                 this.ctrl_rpm(0);
-                // rest_codec always returns 0, so this branch is not entered and the mode stays in
-                // reset, rewriting the clear register each tick.
+                // rest_codec returns 1 once the clear register was written; until then the mode
+                // stays in reset and writes it again each tick.
                 if(1 == this.rest_codec())
                 {
                     this.work_mod = MODE_WAIT_ERROR_RESET;

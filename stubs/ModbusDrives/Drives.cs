@@ -1,8 +1,10 @@
 // Device stand-in for CALDARIA's hardware: six Modbus-RTU servo drives in speed mode and the fan and
 // switch box (slave 7). Each drive keeps its holding registers, moves its position with the speed
 // command (0x0603) while enabled, stops at the travel ends and reports a high torque while it pushes
-// against one (CALDARIA homes on that), and reports error 0. It answers FC03 and FC06 frames whose
-// CRC checks, behind the UDP-to-RS485 gateway ports or on the device ends of pty pairs.
+// against one (CALDARIA homes on that), and keeps the error code a peer writes to 0x0B34 until a
+// second after the reset register 0x0D01 is written, as a drive takes a moment to leave its fault.
+// It answers FC03 and FC06 frames whose CRC checks, behind the UDP-to-RS485 gateway ports or on the
+// device ends of pty pairs.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,6 +25,7 @@ namespace ModbusDrives
         public readonly double Bottom, Top, CountsPerMm, CountsPerRev;
         private readonly Stopwatch clock = Stopwatch.StartNew();
         private double lastSeconds;
+        private double clearAt = double.MaxValue;
 
         /// <summary>A drive with its travel from the config (mm), resting 20 mm above its lower end.</summary>
         public Drive(byte id, double cycleStep, double cycleLength, double minLength, double maxLength)
@@ -48,6 +51,11 @@ namespace ModbusDrives
             double now = clock.Elapsed.TotalSeconds;
             Counts = Math.Max(Bottom, Math.Min(Top, Counts + Command * CountsPerRev / 60 * (now - lastSeconds)));
             lastSeconds = now;
+            if (now >= clearAt)
+            {
+                Registers[0x0B34] = 0;
+                clearAt = double.MaxValue;
+            }
         }
 
         public virtual ushort Read(ushort address)
@@ -61,7 +69,6 @@ namespace ModbusDrives
                     case 0x0B02: return (ushort)(short)(Blocked ? 300 * Math.Sign(Command) : 20 * Math.Sign(Command));
                     case 0x0B07: return (ushort)((uint)Counts & 0xFFFF);
                     case 0x0B08: return (ushort)((uint)Counts >> 16);
-                    case 0x0B34: return 0;
                 }
                 return Registers.TryGetValue(address, out ushort value) ? value : (ushort)0;
             }
@@ -73,6 +80,7 @@ namespace ModbusDrives
             {
                 Update();
                 Registers[address] = value;
+                if (address == 0x0D01 && clearAt == double.MaxValue && Registers.TryGetValue(0x0B34, out ushort error) && error != 0) clearAt = lastSeconds + 1;
             }
         }
     }
