@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
@@ -17,8 +18,7 @@ namespace OscilloscopeTool.ViewModels
     public partial class OscilloscopeViewModel : ObservableObject, IDisposable
     {
         /// <summary>
-        /// Shared across both data paths: pipe events and the polling thread both read from it and
-        /// append to the same channels.
+        /// The polling thread alone appends its values to the channels; its events only record.
         /// </summary>
         private readonly PipeDataService _pipeService;
         private readonly DataRecorder _dataRecorder;
@@ -34,9 +34,12 @@ namespace OscilloscopeTool.ViewModels
 
         /// <summary>
         /// Sample counter used as the X coordinate for every channel; it is advanced only by the
-        /// polling thread, so event-driven points reuse the current value.
+        /// polling thread, one step per poll or per played record.
         /// </summary>
         private int _start_x = 0;
+
+        /// <summary>The played record that the polling thread has not drawn yet.</summary>
+        private Dictionary<string, double> _played;
 
         // 缩放控制
         [ObservableProperty]
@@ -85,7 +88,7 @@ namespace OscilloscopeTool.ViewModels
 
             // 绑定数据接收事件
             _pipeService.DataReceived += OnDataReceived;
-            _dataPlayer.DataPlayback += (s, record) => OnDataReceived(s, new PipeDataEventArgs(record.ChannelData));
+            _dataPlayer.DataPlayback += (s, record) => _played = record.ChannelData;
 
             // 初始化通道
             InitializeChannels(key_type.Length);
@@ -196,16 +199,18 @@ namespace OscilloscopeTool.ViewModels
 
         /// <summary>
         /// Polls g_channel_data about every 10 ms and appends its current values at _start_x
-        /// whether or not they changed, so the X axis counts polls, not received samples.
+        /// whether or not they changed, so the X axis counts polls, not received samples. While a
+        /// file plays, each played record is appended once instead.
         /// </summary>
         void OnDataReceived_thread()
         {
             while (true)
             {
-                if (_pipeService.g_channel_data != null)
+                var data = _dataPlayer.IsPlaying ? Interlocked.Exchange(ref _played, null) : _pipeService.g_channel_data;
+                if (data != null)
                 {
                     // 执行后台工作
-                    foreach (var channelData in _pipeService.g_channel_data)
+                    foreach (var channelData in data)
                     {
                         // Lookup is by name, so keys that are not in key_type are ignored.
                         var channel = Channels.FirstOrDefault(c => c.Name == channelData.Key);
@@ -232,28 +237,6 @@ namespace OscilloscopeTool.ViewModels
         // 数据接收处理
         private void OnDataReceived(object sender, PipeDataEventArgs e)
         {
-            // 更新通道数据
-            foreach (var channelData in e.ChannelData)
-            {
-                // Same append-and-trim logic as the polling thread, but this one runs on the
-                // pipe's event thread, so both can write to a channel concurrently.
-                var channel = Channels.FirstOrDefault(c => c.Name == channelData.Key);
-                if (channel != null)
-                {
-                    // 添加数据点
-                    channel.AddDataPoint(_start_x, channelData.Value);
-
-                    // 检查并修剪数据
-                    while (channel.DataPoints.Count > SelectedBufferSize)
-                    {
-                        channel.DataPoints.RemoveAt(0);
-                    }
-                }
-            }
-
-            // 更新图表
-            UpdatePlot();
-
             // 记录数据
             if (_dataRecorder.IsRecording)
             {
@@ -292,37 +275,21 @@ namespace OscilloscopeTool.ViewModels
                     colorIndex++;
                 }
 
-                // 应用缩放和平移
-                ApplyZoomAndOffset();
-
-                PlotModel.Axes.Clear();
-                var xAxis = new LinearAxis
-                {
-                    Position = AxisPosition.Bottom,
-                    Title = "时间 (ms)",
-                    Maximum = _start_x + 50
-                };
-                var yAxis = new LinearAxis
-                {
-                    Position = AxisPosition.Left,
-                    Title = "Value (V)",
-                    TitleColor = OxyColors.White,
-                    TextColor = OxyColors.White,
-                    TicklineColor = OxyColors.Gray,
-                    MajorGridlineStyle = LineStyle.Solid,
-                    MinorGridlineStyle = LineStyle.Dot,
-                    MajorGridlineColor = OxyColor.FromArgb(64, 100, 100, 100),
-                    MinorGridlineColor = OxyColor.FromArgb(32, 100, 100, 100)
-                };
-                PlotModel.Axes.Add(xAxis);
-                PlotModel.Axes.Add(yAxis);
+                // The axes stay, with the zoom and offset set on them (ApplyZoomAndOffset, the wheel).
+                PlotModel.Axes[0].Maximum = _start_x + 50;
 
                 PlotModel.InvalidatePlot(true);
             });
         }
 
+        // The boxes are applied to the drawn axes when they change; an offset pans by its change.
+        partial void OnXZoomFactorChanged(double value) => ApplyZoomAndOffset(0, 0);
+        partial void OnYZoomFactorChanged(double value) => ApplyZoomAndOffset(0, 0);
+        partial void OnXOffsetChanged(double oldValue, double newValue) => ApplyZoomAndOffset(newValue - oldValue, 0);
+        partial void OnYOffsetChanged(double oldValue, double newValue) => ApplyZoomAndOffset(0, newValue - oldValue);
+
         // 应用缩放和偏移
-        private void ApplyZoomAndOffset()
+        private void ApplyZoomAndOffset(double xPan, double yPan)
         {
             // Guards the fixed index casts below: index 0 is taken as X and index 1 as Y, matching
             // the order the axes are added.
@@ -336,8 +303,9 @@ namespace OscilloscopeTool.ViewModels
                 yAxis.Zoom(YZoomFactor);
 
                 // 平移
-                xAxis.Pan(XOffset);
-                yAxis.Pan(YOffset);
+                xAxis.Pan(xPan);
+                yAxis.Pan(yPan);
+                PlotModel.InvalidatePlot(false);
             }
         }
 
