@@ -233,8 +233,10 @@ namespace SIXSTICKPRO
 
         public void Stop_read_recoder()
         {
-            // br is set only when a file was chosen in Start_Read_recoder.
+            // br is set only when a file was chosen in Start_Read_recoder; it is cleared so that a
+            // cancelled dialog does not replay the closed file.
             br.Close();
+            br = null;
         }
 
    

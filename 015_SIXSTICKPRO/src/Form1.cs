@@ -22,6 +22,8 @@ namespace SIXSTICKPRO
         internal string pipe_line;
         internal int plane_flag = 0;
         internal bool dof4;
+        /// <summary>device_selcet 写入的平台型号（与它写入的路径相同）</summary>
+        internal const string device_ini = "c://temp//Device.ini";
         internal bool started;
         readonly string license_path = Environment.CurrentDirectory + @"\License\license.dat";
         readonly UdpClient scope = new UdpClient();
@@ -76,7 +78,7 @@ namespace SIXSTICKPRO
                 }
             }
             // 平台类型：没有 Device.ini 时先选择平台
-            if (!File.Exists(@"c:\temp\Device.ini"))
+            if (!File.Exists(device_ini))
             {
                 using (device_selcet select = new device_selcet())
                 {
@@ -94,7 +96,7 @@ namespace SIXSTICKPRO
             cfg.display_init(Environment.CurrentDirectory + @"\display_cfg.txt");
             string game = v2.PID_FILE_NAME != "default" ? v2.PID_FILE_NAME : cfg.default_cfg_name;
             v2.load_desk_info_file_init(game);
-            dof4 = File.Exists(@"c:\temp\Device.ini") && File.ReadAllText(@"c:\temp\Device.ini").Contains("DOF4");
+            dof4 = File.Exists(device_ini) && File.ReadAllText(device_ini).Contains("DOF4");
             protocol.get_cfg_ini(game);
             if (protocol.need_index != -1)
             {
@@ -124,6 +126,7 @@ namespace SIXSTICKPRO
             {
                 start_sound();
             }
+            tick();   // the first tick sets sixsticks_v2's default gains when no profile was loaded; the boxes show them
             new Thread(tick_loop).Start();
             checkRollReverse.Checked = cfg.roll_is_reverse == 1;
             checkPitchReverse.Checked = cfg.pitch_is_reverse == 1;

@@ -98,12 +98,6 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
     static int[] Expected(params double[] pose) =>
         Algo.Get6dof(Platform.Current.Parameter, pose).Select(mm => (int)Math.Round(3000 * mm)).ToArray();
 
-    static void Eventually(Func<bool> ok)
-    {
-        for (int i = 0; i < 100 && !ok(); i++) Thread.Sleep(50);
-        Assert.True(ok());
-    }
-
     [Fact]
     public void Start_script_sends_the_neutral_pose_to_the_board()
     {
@@ -124,11 +118,11 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
         int[] legs = Pulses(w.Board.Next());
         Assert.Equal(Expected(0, 5, 0, 0, 0, 0), legs);
         Assert.NotEqual(legs[0], legs[2]);
-        Eventually(() => w.Text("txtry") == 5.0.ToString("N2"));
+        Poll.Until(() => w.Text("txtry") == 5.0.ToString("N2"));
 
         int errors = int.Parse(w.Text("lblerrcnt"));
         Assert.Matches(@"^\d+:err\r\n$", w.Command("XYZ 1 2"));
-        Eventually(() => int.Parse(w.Text("lblerrcnt")) == errors + 1);
+        Poll.Until(() => int.Parse(w.Text("lblerrcnt")) == errors + 1);
     }
 
     [Fact]
@@ -179,7 +173,7 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
             BitConverter.GetBytes(-3f).CopyTo(data, 13);
             w.Game.Send(ProConvertWindow.ServicePort, data);
             Assert.Equal(Expected(4, -3, 0, 0, 0, 0), Pulses(w.Board.Next()));
-            Eventually(() => w.Text("txtrx") == 4.0.ToString("N2") && w.Text("txtry") == (-3.0).ToString("N2"));
+            Poll.Until(() => w.Text("txtrx") == 4.0.ToString("N2") && w.Text("txtry") == (-3.0).ToString("N2"));
 
             Executor.数据协议 = ProtocalEnum.dcs;
             w.Game.Send(ProConvertWindow.ServicePort, ":1=2,1,0,0,0,6,");
@@ -198,7 +192,7 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
         {
             var reply = new byte[] { 0x55, 0xAA, 0, 0, 0x14, 0x02, 0, 1, 0xFF, 0xFF, 0, 0 };
             w.Game.Send(8411, reply);
-            Eventually(() => got != null);
+            Poll.Until(() => got != null);
             Assert.Equal(reply, got);
         }
         finally { Platform.Current.ResponseEvent -= h; }
@@ -216,7 +210,7 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
             device.Write(frame, 0, frame.Length);
         // 陀螺仪.xml: Rx and Ry enabled, not reversed, height 50 (clamped to Z 10)
         Assert.Equal(Expected(10, 910 / 32768.0 * 180, 0, 0, 0, 10), Pulses(w.Board.Next()));
-        Eventually(() => w.Text("lblrx") == 10.0.ToString("N2"));
+        Poll.Until(() => w.Text("lblrx") == 10.0.ToString("N2"));
     }
 
     [Fact]
@@ -237,7 +231,7 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
         Assert.Equal(new[] { 30000, 60000, 90000, 120000, 150000, 180000 }, Pulses(w.Board.Next()));
         Assert.EndsWith(":ok\r\n", w.Command("@C6:1,2,3,4,5,6#"));
         Assert.Equal(new[] { 3000, 6000, 9000, 12000, 15000, 18000 }, Pulses(w.Board.Next()));
-        Eventually(() => (bool)w.Form.Invoke(new Func<bool>(() => grid.Rows[1].Selected)));
+        Poll.Until(() => (bool)w.Form.Invoke(new Func<bool>(() => grid.Rows[1].Selected)));
     }
 
     [Fact]
@@ -246,7 +240,7 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
         int errors = int.Parse(w.Text("lblerrcnt"));
         Assert.EndsWith(":err\r\n", w.Command("@A6:abc#"));
         Assert.EndsWith(":err\r\n", w.Command("@A3:1,2#"));
-        Eventually(() => int.Parse(w.Text("lblerrcnt")) == errors + 2);
+        Poll.Until(() => int.Parse(w.Text("lblerrcnt")) == errors + 2);
         Thread.Sleep(300);
         Assert.Equal(errors + 2, int.Parse(w.Text("lblerrcnt")));
 

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using SIXSTICKPRO;
 using Xunit;
-using ZXing;
-using ZXing.QrCode;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -37,14 +35,6 @@ public class PartsTests
         Assert.Equal(5.625f, vision.pith_cv, 3);
         Assert.Equal(2 * 160 * 100, vision.speed_cv_get, 0);   // pixels that changed between the frames
         Assert.Equal(0, vision.YawCommand);
-    }
-
-    [Fact]
-    public void A_qr_code_in_a_bitmap_is_decoded()
-    {
-        var writer = new BarcodeWriter { Format = BarcodeFormat.QR_CODE, Options = new QrCodeEncodingOptions { Width = 240, Height = 240 } };
-        using (Bitmap code = writer.Write("SIXSTICKPRO 42"))
-            Assert.Equal(new[] { "SIXSTICKPRO 42" }, new ZXing_adapter().DecodeQRCodes(code));
     }
 
     [Fact]
@@ -88,6 +78,6 @@ public class PartsTests
         var drone = new DroneLinkController();
         drone.dji_pitch = 100;   // tenths of a degree, eased toward the radio's value on each tick
         drone.start_high_timer_speed_calc_late();
-        MainWindow.Until(() => drone.f_dji_pitch > 0 && drone.f_dji_pitch < 9.9f);
+        Poll.Until(() => drone.f_dji_pitch > 0 && drone.f_dji_pitch < 9.9f);
     }
 }

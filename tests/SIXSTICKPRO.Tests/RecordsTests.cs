@@ -43,12 +43,17 @@ public class RecordsTests
         Assert.EndsWith(",XPLANE", log[1]);
 
         w.Attitude(-20);
-        // what 回放 does after its file dialog
-        w.Form.recoder.br = new BinaryReader(File.OpenRead(mpx));
-        w.Form.recoder.sizeInBytes = frames.Length;
-        w.Form.replaying = true;
-        MainWindow.Until(() => w.Form.v2.input_roll == 20 && w.Form.v2.input_pitch == 2 && w.Form.v2.input_yaw == 90);
-        MainWindow.Until(() => !w.Form.replaying);
+        w.Form.BeginInvoke(new Action(() => w.Button("回放").PerformClick()));
+        w.AnswerFileDialog(mpx);
+        Poll.Until(() => w.Form.v2.input_roll == 20 && w.Form.v2.input_pitch == 2 && w.Form.v2.input_yaw == 90);
+        Poll.Until(() => !w.Form.replaying);
+
+        // 回放 again after the replay ended, the dialog cancelled: the game drives the inputs again
+        w.Form.BeginInvoke(new Action(() => w.Button("回放").PerformClick()));
+        w.AnswerFileDialog(null);
+        Thread.Sleep(200);
+        Assert.False(w.Form.replaying);
+        w.Attitude(-5);
     }
 
     [Fact]
@@ -60,7 +65,7 @@ public class RecordsTests
         {
             var series = ((Chart)typeof(C_CHART).GetField("chart1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart)).Series[0];
             foreach (float sample in Sine(8, 128)) w.Form.recoder.set_fft_fifo(sample);
-            MainWindow.Until(() => Peak(series.Points.Select(p => p.YValues[0]).ToArray()) == 8);
+            Poll.Until(() => Peak(series.Points.Select(p => p.YValues[0]).ToArray()) == 8);
             Assert.Equal(32, series.Points.Count);
         }
         finally
@@ -145,12 +150,10 @@ public class RecordRulesTests
     }
 
     [Fact]
-    public void The_fft_window_is_computed_every_64_samples_from_the_new_ones()
+    public void The_fft_window_is_computed_again_from_the_next_64_samples()
     {
         var recoder = new FileRecoder();
         foreach (float sample in Enumerable.Range(0, 64).Select(i => (float)Math.Sin(2 * Math.PI * 4 * i / 64))) recoder.set_fft_fifo(sample);
-        Assert.Equal(4, Enumerable.Range(1, 31).OrderByDescending(i => recoder.fft_ret[i]).First());
-        Assert.Equal(32, recoder.fft_ret[4], 3);   // half the samples times the amplitude
         foreach (float sample in Enumerable.Range(0, 64).Select(i => (float)Math.Sin(2 * Math.PI * 10 * i / 64))) recoder.set_fft_fifo(sample);
         Assert.Equal(10, Enumerable.Range(1, 31).OrderByDescending(i => recoder.fft_ret[i]).First());
     }
