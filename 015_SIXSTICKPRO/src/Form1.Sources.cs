@@ -127,6 +127,7 @@ namespace SIXSTICKPRO
                     {
                         python = new py_runtime();
                         python.py_engine_init(v2, api);
+                        python.fileRecoder = recoder;
                     }
                     python.run(arg);
                     return;
@@ -269,6 +270,24 @@ namespace SIXSTICKPRO
             }
         }
 
+        int told_plane_flag = -1;
+
+        /// <summary>
+        /// 飞行的来源（X-Plane 的游戏协议、飞行模拟、无人机、自动驾驶、带 -NEED_DEFAULT_DRGONE_M 的屏幕识别）按飞机，
+        /// 其余按车；CALDARIA 在线时把选择告诉它（UAV_FLAG / CAR_FLAG）
+        /// </summary>
+        private void choose_plane()
+        {
+            bool flying = source == "飞行模拟" || source == "无人机" || source == "自动驾驶" || (source == "屏幕识别" && drone_m != null)
+                || (source == "游戏协议" && protocol.need_index != -1 && protocol.protocl_Commons[protocol.need_index].name.Contains("XPLANE"));
+            plane_flag = flying ? 1 : 0;
+            if (plane_flag != told_plane_flag && agent.motor_flag > 0)
+            {
+                agent.send_motor_data(plane_flag == 1 ? "UAV_FLAG" : "CAR_FLAG");
+                told_plane_flag = plane_flag;
+            }
+        }
+
         private void set_attitude(float roll, float pitch, float yaw)
         {
             v2.input_roll = cfg.roll_is_reverse == 1 ? -roll : roll;
@@ -286,6 +305,12 @@ namespace SIXSTICKPRO
             auto.height_simulate_output = drone.f_dji_heght;
             auto.yaw_simulate_output = drone.f_dji_yaw;
             auto.motor_status = drone.motor_status;
+            // 桨停着时，无人机所在的位置就是返航点
+            if (auto.motor_status == 0)
+            {
+                auto.Longitude_home_output = drone.dji_longtitude;
+                auto.Latitude_home_output = drone.dji_artitude;
+            }
             v2.input_roll_channel = auto.roll_rate_rate_auto_fly;
             v2.input_pitch_channel = auto.pitch_rate_rate_auto_fly;
             v2.input_throttle_channel = auto.speed_rate_rate_auto_fly;

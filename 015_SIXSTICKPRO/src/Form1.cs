@@ -182,6 +182,7 @@ namespace SIXSTICKPRO
             {
                 read_source();
             }
+            choose_plane();
             v2.get_agent_frame(agent.real_stick_length_src_tmp);
 
             v2.accel_happend_run_main();

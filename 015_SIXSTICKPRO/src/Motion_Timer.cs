@@ -97,9 +97,9 @@ namespace SIXSTICKPRO
         /// </summary>
         void run_main() 
         {
+            int i = 0;
             while (true) 
             {
-                int i = 0;
                 while (i < motion_Tasks.Count) 
                 {
                     TimeSpan iSpan = DateTime.Now - date_init;

@@ -514,8 +514,9 @@ namespace SIXSTICKPRO
             }
         }
         /// <summary>
-        /// Runs forever, with a 1 ms pause between passes. The main tour and return-home each run
-        /// once and then set auto_mode_finish, which change_status will not leave.
+        /// Runs forever, with a 1 ms pause between passes. The main tour advances a stage per pass
+        /// until it has asked for the motors to stop and they are off; return-home runs to its end
+        /// in one call. Both then set auto_mode_finish, which change_status will not leave.
         /// </summary>
         public void thread_for_auto_fly()
         {
@@ -527,8 +528,10 @@ namespace SIXSTICKPRO
                 }
                 else if (auto_fly_status == (int)Fly_status_type.auto_mode_main)
                 {
-                    auto_fly_run_main();
-                    auto_fly_status = (int)Fly_status_type.auto_mode_finish;
+                    if (auto_dly_step == 3 && motor_status == 0)
+                        auto_fly_status = (int)Fly_status_type.auto_mode_finish;
+                    else
+                        auto_fly_run_main();
                 }
                 else if (auto_fly_status == (int)Fly_status_type.auto_mode_low_key_safe)
                 {

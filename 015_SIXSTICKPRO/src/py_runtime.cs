@@ -18,7 +18,7 @@ namespace SIXSTICKPRO
         ScriptEngine Engine;
         object scope;
           private sixsticks_v2 sixstickv2_temp;
-        private FileRecoder fileRecoder;
+        internal FileRecoder fileRecoder;
         third_api third_Api;
         void py_set_arg(int i) { Console.WriteLine("py_set_arg :" + i.ToString()); }
         string py_get_arg() { return "py_get_arg"; }
@@ -48,7 +48,7 @@ namespace SIXSTICKPRO
         /// </summary>
         public float py_start_a_third_part_function() {
             Process process = new Process();
-            process.StartInfo.FileName = Environment.CurrentDirectory + "\\THIRDEXE\\ProConvert.exe";
+            process.StartInfo.FileName = System.IO.Path.Combine(Environment.CurrentDirectory, "THIRDEXE", "ProConvert.exe");
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.CreateNoWindow = true;
             process.Start();

@@ -22,7 +22,11 @@ public sealed class MainWindow : IDisposable
     public readonly UdpPeer View = new UdpPeer(64);
     public readonly UdpPeer Scope = new UdpPeer(277);
     public readonly UdpPeer Game = new UdpPeer();
+    /// <summary>The drone's radio on a serial pair; the window starts its drone link once, so its tests share it.</summary>
+    public readonly Lazy<SerialPair> Drone = new Lazy<SerialPair>(() => new SerialPair("/tmp/ttyDRONE", "/tmp/ttyDRONE-device"));
     public Form1 Form;
+    /// <summary>What the boxes 增益0-8 showed when start_all had run.</summary>
+    public string[] GainBoxesAtStart;
 
     public MainWindow()
     {
@@ -36,6 +40,7 @@ public sealed class MainWindow : IDisposable
         {
             Form = new Form1(new[] { "-PID_FILE_NAME", "XPLANE" });
             Form.start_all();
+            GainBoxesAtStart = Field<List<(TextBox box, Func<float> value)>>("tuning").Take(9).Select(t => t.box.Text).ToArray();
             Form.v2.input_for_time_out_for_start = 0;   // skip the 20 s hold at the centre
             Form.Shown += (s, e) => shown.Set();
             Application.Run(Form);
@@ -46,23 +51,12 @@ public sealed class MainWindow : IDisposable
         Assert.True(shown.Wait(20000));
     }
 
-    public static void Until(Func<bool> done, int seconds = 10)
-    {
-        bool ok = done();
-        for (int i = 0; i < seconds * 20 && !ok; i++)
-        {
-            Thread.Sleep(50);
-            ok = done();
-        }
-        Assert.True(ok);
-    }
-
     /// <summary>X-Plane's DATA row 17: pitch, roll, heading.</summary>
     public void Attitude(float roll, float pitch = 0, float heading = 0)
     {
         byte[] packet = Encoding.ASCII.GetBytes("DATA\0").Concat(BitConverter.GetBytes(17))
             .Concat(new[] { pitch, roll, heading, 0f, 0f, 0f, 0f, 0f }.SelectMany(BitConverter.GetBytes)).ToArray();
-        Until(() => { Game.Send(49001, packet); Thread.Sleep(20); return Form.v2.input_roll == roll; });
+        Poll.Until(() => { Game.Send(49001, packet); Thread.Sleep(20); return Form.v2.input_roll == roll; });
         Thread.Sleep(500);
     }
 
@@ -86,6 +80,18 @@ public sealed class MainWindow : IDisposable
     static Button Find(Control parent, string text) =>
         parent.Controls.Cast<Control>().Select(c => c is Button b && b.Text == text ? b : Find(c, text)).FirstOrDefault(b => b != null);
 
+    /// <summary>Answers the file dialog that a button opened: types the path and opens it, or cancels (null).</summary>
+    public void AnswerFileDialog(string path)
+    {
+        Form dialog = null;
+        Poll.Until(() => (dialog = (Form)Form.Invoke(new Func<Form>(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal)))) != null);
+        Ui(() =>
+        {
+            if (path != null) dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            ((Button)(path != null ? dialog.AcceptButton : dialog.CancelButton)).PerformClick();
+        });
+    }
+
     public T Field<T>(string name) => (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 
     public void Dispose()
@@ -93,6 +99,7 @@ public sealed class MainWindow : IDisposable
         View.Dispose();
         Scope.Dispose();
         Game.Dispose();
+        if (Drone.IsValueCreated) Drone.Value.Dispose();
     }
 }
 
@@ -107,6 +114,47 @@ public class MotionPathTests
     public MotionPathTests(MainWindow window)
     {
         w = window;
+    }
+
+    [Fact]
+    public void The_gain_boxes_show_the_default_gains_in_use_at_start()
+    {
+        Assert.Equal(new[] { "5", "5", "0", "0", "0", "10", "2", "0", "20" }, w.GainBoxesAtStart);
+    }
+
+    [Fact]
+    public void Choosing_a_platform_copies_its_model_files_and_writes_the_device_file_the_start_reads()
+    {
+        // the program's folder as the build lays it out, with the folders the choice writes to
+        string program = AppDomain.CurrentDomain.BaseDirectory, folder = Environment.CurrentDirectory;
+        string model = Path.Combine(program, "KAC_ALL", "DOF4_750");
+        Directory.CreateDirectory(model);
+        foreach (string file in Directory.GetFiles(Path.Combine(program, "..", "..", "..", "..", "..", "bin", "suite", "KAC_ALL", "DOF4_750")))
+            File.Copy(file, Path.Combine(model, Path.GetFileName(file)), true);
+        File.Copy(Path.Combine(folder, "display_cfg.txt"), Path.Combine(program, "display_cfg.txt"), true);
+        Directory.CreateDirectory(Path.Combine(program, "c:", "temp"));
+        Directory.CreateDirectory(Path.Combine(program, "C:", "temp", "YFDOF"));
+        Environment.CurrentDirectory = program;
+        try
+        {
+            device_selcet select = null;
+            w.Ui(() => { select = new device_selcet(); select.Show(); });
+            w.Form.BeginInvoke(new Action(() => select.Controls.OfType<Button>().First(b => b.Text == "传统立式4轴750瓦电机平台").PerformClick()));
+            Poll.Until(() => (bool)w.Form.Invoke(new Func<bool>(() =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.Close();   // its message boxes
+                return select.IsDisposed;
+            })));
+            Assert.Equal(File.ReadAllText(Path.Combine(model, "display_cfg_kac.txt")), File.ReadAllText(Path.Combine(program, "display_cfg_kac.txt")));
+            Assert.Equal("DOF4_750", File.ReadAllText(Form1.device_ini).Trim());   // start_all takes DOF4 from it
+            Assert.True(File.Exists(Path.Combine(program, "C:", "temp", "YFDOF", "display_cfg_kac.txt")));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = folder;
+            Directory.Delete(Path.Combine(program, "c:"), true);
+            if (Directory.Exists(Path.Combine(program, "C:"))) Directory.Delete(Path.Combine(program, "C:"), true);
+        }
     }
 
     [Fact]
@@ -128,19 +176,37 @@ public class MotionPathTests
     }
 
     [Fact]
-    public void A_caldaria_peer_on_783_gets_midsize_and_its_lengths_feed_back()
+    public void A_caldaria_peer_on_783_gets_midsize_and_the_plane_or_car_choice_and_its_lengths_feed_back()
     {
         using (var caldaria = new UdpPeer())
         {
-            string reply = null;
-            for (int i = 0; i < 40 && reply == null; i++)
+            var heard = new List<string>();
+            bool Hears(string word)
             {
                 caldaria.Send(783, "length_data 1100 1200 1300 1400 1500 1600");
-                if (caldaria.Received.TryTake(out byte[] data, 250)) reply = Encoding.Default.GetString(data);
+                caldaria.Send(783, "ACK 0");
+                while (caldaria.Received.TryTake(out byte[] data, 100)) heard.Add(Encoding.Default.GetString(data));
+                return heard.Contains(word);
             }
-            Assert.Equal("MIDSIZE", reply);
-            MainWindow.Until(() => w.Form.v2.real_stick_length_src_tmp.SequenceEqual(new float[] { 1100, 1200, 1300, 1400, 1500, 1600 }));
+            Poll.Until(() => Hears("MIDSIZE"));
+            Poll.Until(() => w.Form.v2.real_stick_length_src_tmp.SequenceEqual(new float[] { 1100, 1200, 1300, 1400, 1500, 1600 }));
             Assert.Equal(1, w.Form.agent.motor_flag);
+
+            Poll.Until(() => Hears("UAV_FLAG"));   // the X-Plane game block flies
+            Assert.Equal(1, w.Form.plane_flag);
+            w.Form.source = "运动脚本";
+            try
+            {
+                heard.Clear();
+                Poll.Until(() => Hears("CAR_FLAG"));
+                Assert.Equal(0, w.Form.plane_flag);
+            }
+            finally
+            {
+                w.Form.source = "游戏协议";
+            }
+            heard.Clear();
+            Poll.Until(() => Hears("UAV_FLAG"));
         }
     }
 
@@ -194,7 +260,7 @@ public class MotionPathTests
         ui.SetApartmentState(ApartmentState.STA);
         ui.IsBackground = true;
         ui.Start();
-        MainWindow.Until(() => Application.OpenForms.OfType<License_load>().Any());
+        Poll.Until(() => Application.OpenForms.OfType<License_load>().Any());
         License_load dialog = Application.OpenForms.OfType<License_load>().First();
         dialog.Invoke((Action)dialog.Close);
         Assert.True(ui.Join(10000));
@@ -232,7 +298,7 @@ public class MotionRulesTests
             // bytes before the head are skipped; the head's first byte starts the frame
             game.Send(49311, new byte[] { 0x01, 0x02, 0xAA, 0x55, 0x12, 0x34, 0x00, 0x01, 0x02, 0x03 }.Concat(roll).ToArray());
             game.Send(49312, BitConverter.GetBytes(7).Concat(BitConverter.GetBytes(3.14f)).ToArray());
-            MainWindow.Until(() => b[0].f_data == 12.5f && l[0].f_data != 0);
+            Poll.Until(() => b[0].f_data == 12.5f && l[0].f_data != 0);
             Assert.Equal(0x1234, b[3].f_data);
             Assert.Equal(0x00010203, b[33].f_data);
             Assert.Equal(7, l[33].f_data);

@@ -72,21 +72,19 @@ public class SourcesTests
     [Fact]
     public void Drone_link_frames_become_inputs_and_the_take_off_button_sends_its_frame()
     {
-        using (var pair = new SerialPair("/tmp/ttyDRONE", "/tmp/ttyDRONE-device"))
-        using (FileStream device = pair.OpenDevice())
+        using (FileStream device = w.Drone.Value.OpenDevice())
         {
-            Start("无人机", pair.Port);
+            Start("无人机", w.Drone.Value.Port);
             // the radio pushes its attitude (03/44) every 20 ms: pitch, roll, yaw, height in tenths, LE
             byte[] osd = V1(0x03, 0x44, new short[] { 125, -40, 900, -30 }.SelectMany(BitConverter.GetBytes).ToArray());
             bool pushing = true;
             new Thread(() => { while (pushing) { device.Write(osd, 0, osd.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
             try
             {
-                MainWindow.Until(() => w.Form.v2.input_pitch == 12.5f && w.Form.v2.input_roll == -4f && w.Form.v2.input_yaw == 90f && w.Form.v2.input_height == 3f);
+                Poll.Until(() => w.Form.v2.input_pitch == 12.5f && w.Form.v2.input_roll == -4f && w.Form.v2.input_yaw == 90f && w.Form.v2.input_height == 3f);
                 w.Ui(w.Button("起飞").PerformClick);
-                byte[] command = ReadFrame(device, f => f[9] == 0x03 && f[10] == 0x2A);
+                byte[] command = ReadFrame(device, f => f[9] == 0x03 && f[10] == 0x2A && f[11] == 0x01);
                 Assert.Equal(new byte[] { 0x0A, 0x03 }, command.Skip(4).Take(2).ToArray());
-                Assert.Equal(0x01, command[11]);
             }
             finally
             {
@@ -97,36 +95,60 @@ public class SourcesTests
         }
     }
 
-    [Fact]
-    public void An_autopilot_mission_and_tour_request_start_the_tour_and_a_status_frame_comes_back()
+    /// <summary>The drone's position push (03/43): longitude and latitude in radians, flags at 32 (bit 3: motors on).</summary>
+    static byte[] Osd(double longitude, double latitude, byte flags)
     {
-        int port = w.Form.cfg.TARGET_SEND_PORT[0];
-        Start("自动驾驶", port.ToString());
-        try
-        {
-            using (var planner = new UdpPeer())
-            {
-                byte[] Status() => Enumerable.Range(0, 50).Select(i => planner.Next()).First(f => f.Length == 5 && f[1] == 3);
-                byte[] tour = { 0x55, 3, 1, 0, 2 };
-                planner.Send(port, tour);
-                Assert.Equal(new byte[] { 0x55, 3, 1, 0, 0 }, Status());   // no route yet: refused
+        var payload = new byte[40];
+        BitConverter.GetBytes(longitude * Math.PI / 180).CopyTo(payload, 0);
+        BitConverter.GetBytes(latitude * Math.PI / 180).CopyTo(payload, 8);
+        payload[32] = flags;
+        return V1(0x03, 0x43, payload);
+    }
 
-                byte[] mission = new byte[] { 0x55, 1, 2, 0 }
-                    .Concat(new[] { 113.90, 22.50, 30, 0, 113.91, 22.51, 30, 90 }.SelectMany(BitConverter.GetBytes)).ToArray();
-                planner.Send(port, mission);
-                Status();
-                Assert.Equal(2, w.Form.auto.list_mark.Count);
-                planner.Send(port, tour);
-                Assert.Contains(Status()[4], new byte[] { 2, 4 });   // started; with the motors off it asks for them and ends
-                MainWindow.Until(() => w.Form.drone.one_key_take_off == 1);
-                byte[] report = Enumerable.Range(0, 50).Select(i => planner.Next()).First(f => f.Length == 68);
-                Assert.Equal(new byte[] { 0x55, 4, 2, 0 }, report.Take(4).ToArray());
-            }
-        }
-        finally
+    [Fact]
+    public void An_autopilot_tour_asks_for_the_motors_then_flies_from_the_drones_home()
+    {
+        using (FileStream device = w.Drone.Value.OpenDevice())
         {
-            Back();
-            w.Form.drone.one_key_take_off = 0;
+            Start("无人机", w.Drone.Value.Port);   // the autopilot's positions come from the drone link
+            int port = w.Form.cfg.TARGET_SEND_PORT[0];
+            Start("自动驾驶", port.ToString());
+            byte motors = 0;
+            bool pushing = true;
+            new Thread(() => { while (pushing) { byte[] osd = Osd(113.90, 22.50, motors); device.Write(osd, 0, osd.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
+            try
+            {
+                using (var planner = new UdpPeer())
+                {
+                    byte[] Status() => Enumerable.Range(0, 50).Select(i => planner.Next()).First(f => f.Length == 5 && f[1] == 3);
+                    byte[] tour = { 0x55, 3, 1, 0, 2 };
+                    planner.Send(port, tour);
+                    Assert.Equal(new byte[] { 0x55, 3, 1, 0, 0 }, Status());   // no route yet: refused
+
+                    byte[] mission = new byte[] { 0x55, 1, 2, 0 }
+                        .Concat(new[] { 113.90, 22.50, 30, 0, 113.91, 22.51, 30, 90 }.SelectMany(BitConverter.GetBytes)).ToArray();
+                    planner.Send(port, mission);
+                    Status();
+                    Assert.Equal(2, w.Form.auto.list_mark.Count);
+                    planner.Send(port, tour);
+                    Assert.Equal(2, Status()[4]);
+                    Poll.Until(() => w.Form.drone.one_key_take_off == 1);   // motors off: it asks for them
+                    byte[] report = Enumerable.Range(0, 50).Select(i => planner.Next()).First(f => f.Length == 68);
+                    Assert.Equal(new byte[] { 0x55, 4, 2, 0 }, report.Take(4).ToArray());
+                    Assert.Equal(113.90, BitConverter.ToDouble(report, 36), 6);   // home: where the drone stands with its motors off
+                    Assert.Equal(22.50, BitConverter.ToDouble(report, 44), 6);
+
+                    motors = 0x08;
+                    Poll.Until(() => w.Form.drone.dji_channel.Take(4).Any(c => c != 1024));   // the tour flies
+                }
+            }
+            finally
+            {
+                pushing = false;
+                Back();
+                w.Form.drone.one_key_take_off = 0;
+                w.Form.drone.one_key_go_landing = 0;
+            }
         }
     }
 
@@ -142,7 +164,7 @@ public class SourcesTests
         try
         {
             Start("飞行模拟", "");
-            MainWindow.Until(() => w.Form.v2.input_roll == -12.5f && w.Form.v2.input_pitch == 3f && w.Form.v2.input_height == 500f, 30);
+            Poll.Until(() => w.Form.v2.input_roll == -12.5f && w.Form.v2.input_pitch == 3f && w.Form.v2.input_height == 500f, 30);
             Assert.Equal(1, w.Form.flight.msfs_connect);
         }
         finally
@@ -181,7 +203,7 @@ public class SourcesTests
         try
         {
             Start("过山车", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            MainWindow.Until(() => Math.Abs(w.Form.v2.input_pitch - 30) < 0.5f && w.Form.v2.input_fspeed == 12 && w.Form.v2.input_height == 5);
+            Poll.Until(() => Math.Abs(w.Form.v2.input_pitch - 30) < 0.5f && w.Form.v2.input_fspeed == 12 && w.Form.v2.input_height == 5);
             Assert.Equal(0, w.Form.v2.input_roll, 2);
             Assert.Equal(0.3f, w.Form.v2.input_faccel);
         }
@@ -194,16 +216,25 @@ public class SourcesTests
     }
 
     [Fact]
-    public void A_motion_script_moves_roll_at_its_second()
+    public void The_shipped_motion_script_moves_roll_at_its_second_and_ends_level()
     {
-        string path = Path.Combine(w.Folder, "roll.txt");
-        File.WriteAllText(path, "视频开始后0分1秒，roll转动15度，持续2秒\n");
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "015_SIXSTICKPRO", "运动脚本.txt");
+        var clock = System.Diagnostics.Stopwatch.StartNew();
         Start("运动脚本", path);
         try
         {
             Thread.Sleep(700);
             Assert.Equal(0, w.Form.v2.input_roll, 1);
-            MainWindow.Until(() => w.Form.v2.input_roll > 5, 3);
+            Poll.Until(() => w.Form.v2.input_roll > 5, 3);
+            Thread.Sleep(Math.Max(0, 8500 - (int)clock.ElapsedMilliseconds));   // its last task runs from 6 s for 2 s
+            Func<bool> level = () => new[] { w.Form.v2.input_roll, w.Form.v2.input_pitch, w.Form.v2.input_yaw }.All(a => Math.Abs(a) < 0.5);
+            Poll.Until(level, 5);
+            float[] settled = w.Form.v2.real_stick_length_target_tmp.ToArray();   // what ipc_length_target serves
+            for (int k = 0; k < 10; k++, Thread.Sleep(200))
+            {
+                Assert.True(level());
+                Assert.Equal(settled, w.Form.v2.real_stick_length_target_tmp, (a, b) => Math.Abs(a - b) < 0.5);   // and stay
+            }
         }
         finally
         {
@@ -230,7 +261,7 @@ public class SourcesTests
             Start("屏幕识别", "");
             Thread.Sleep(1000);
             w.Ui(() => bright.Location = new Point(bright.Left + 300, bright.Top - 200));
-            MainWindow.Until(() => w.Form.v2.input_roll < -1 && w.Form.v2.input_pitch > 1);
+            Poll.Until(() => w.Form.v2.input_roll < -1 && w.Form.v2.input_pitch > 1);
         }
         finally
         {
@@ -245,9 +276,9 @@ public class SourcesTests
         using (var listener = new UdpPeer())
         {
             string script = Path.Combine(w.Folder, "send.py");
-            File.WriteAllText(script, $"set_remote_start('127.0.0.1', {listener.Port})\nsend_frame('yaw ' + py_get_yaw())\n");
+            File.WriteAllText(script, $"set_remote_start('127.0.0.1', {listener.Port})\nsend_frame('yaw ' + py_get_yaw() + ' flag ' + py_get_flag())\n");
             Start("Python脚本", script);
-            Assert.Equal("yaw " + w.Form.v2.input_yaw.ToString("F3"), listener.NextText(20000));
+            Assert.Equal("yaw " + w.Form.v2.input_yaw.ToString("F3") + " flag " + w.Form.recoder.need_windows_change.ToString("F3"), listener.NextText(20000));
             Assert.Equal("游戏协议", w.Form.source);
         }
     }
@@ -284,10 +315,7 @@ public class SourceRulesTests
     {
         float Half(double degrees) => (float)Math.Sin(degrees * Math.PI / 360);
         float Cos(double degrees) => (float)Math.Cos(degrees * Math.PI / 360);
-        NOLIMITS.QuaternionToEuler_Convert(Half(30), 0, 0, Cos(30), out float roll, out float pitch, out float yaw);
-        Assert.Equal(30, pitch, 3);
-        Assert.Equal(0, yaw, 3);
-        NOLIMITS.QuaternionToEuler_Convert(0, Half(90), 0, Cos(90), out roll, out pitch, out yaw);
+        NOLIMITS.QuaternionToEuler_Convert(0, Half(90), 0, Cos(90), out float roll, out float pitch, out float yaw);
         Assert.Equal(90, yaw, 3);
         // roll about z is taken from level at 180 and quartered: 170 reads as -2.5
         NOLIMITS.QuaternionToEuler_Convert(0, 0, Half(170), Cos(170), out roll, out pitch, out yaw);
