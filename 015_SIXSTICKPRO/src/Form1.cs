@@ -126,7 +126,8 @@ namespace SIXSTICKPRO
             {
                 start_sound();
             }
-            tick();   // the first tick sets sixsticks_v2's default gains when no profile was loaded; the boxes show them
+            // 先算一次：没有增益文件时 sixsticks_v2 在这一次里设好默认增益，下面的文本框显示的就是它们
+            tick();
             new Thread(tick_loop).Start();
             checkRollReverse.Checked = cfg.roll_is_reverse == 1;
             checkPitchReverse.Checked = cfg.pitch_is_reverse == 1;
