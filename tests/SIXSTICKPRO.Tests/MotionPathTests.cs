@@ -18,6 +18,8 @@ using Xunit;
 /// </summary>
 public sealed class MainWindow : IDisposable
 {
+    /// <summary>The program's source folder, beside the test's output.</summary>
+    public static readonly string Sources = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "015_SIXSTICKPRO");
     public readonly string Folder = Path.Combine(Path.GetTempPath(), "sixstick-" + Guid.NewGuid().ToString("N"));
     public readonly UdpPeer View = new UdpPeer(64);
     public readonly UdpPeer Scope = new UdpPeer(277);
@@ -31,9 +33,8 @@ public sealed class MainWindow : IDisposable
     public MainWindow()
     {
         Directory.CreateDirectory(Folder);
-        string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "015_SIXSTICKPRO");
         foreach (string name in new[] { "display_cfg.txt", "Protocl_cfg.txt" })
-            File.Copy(Path.Combine(source, name), Path.Combine(Folder, name));
+            File.Copy(Path.Combine(Sources, name), Path.Combine(Folder, name));
         Environment.CurrentDirectory = Folder;
         var shown = new ManualResetEventSlim();
         var ui = new Thread(() =>
@@ -129,7 +130,7 @@ public class MotionPathTests
         string program = AppDomain.CurrentDomain.BaseDirectory, folder = Environment.CurrentDirectory;
         string model = Path.Combine(program, "KAC_ALL", "DOF4_750");
         Directory.CreateDirectory(model);
-        foreach (string file in Directory.GetFiles(Path.Combine(program, "..", "..", "..", "..", "..", "bin", "suite", "KAC_ALL", "DOF4_750")))
+        foreach (string file in Directory.GetFiles(Path.Combine(MainWindow.Sources, "..", "bin", "suite", "KAC_ALL", "DOF4_750")))
             File.Copy(file, Path.Combine(model, Path.GetFileName(file)), true);
         File.Copy(Path.Combine(folder, "display_cfg.txt"), Path.Combine(program, "display_cfg.txt"), true);
         Directory.CreateDirectory(Path.Combine(program, "c:", "temp"));
@@ -310,7 +311,7 @@ public class MotionRulesTests
     public void The_config_is_read_by_position_and_a_reverse_flag_is_saved_in_its_own_line()
     {
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
-        string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "015_SIXSTICKPRO", "display_cfg.txt");
+        string source = Path.Combine(MainWindow.Sources, "display_cfg.txt");
         List<string> lines = File.ReadAllLines(source).ToList();
         lines[3] = "KAC:0";
         lines[6] = "yaw_is_reverse:1";

@@ -133,6 +133,9 @@ public class SourcesTests
                     planner.Send(port, tour);
                     Assert.Equal(2, Status()[4]);
                     Poll.Until(() => w.Form.drone.one_key_take_off == 1);   // motors off: it asks for them
+                    Poll.Until(() => Math.Abs(w.Form.drone.dji_longtitude - 113.90) < 1e-6);   // the drone link has its position
+                    Thread.Sleep(100);
+                    planner.Drain();
                     byte[] report = Enumerable.Range(0, 50).Select(i => planner.Next()).First(f => f.Length == 68);
                     Assert.Equal(new byte[] { 0x55, 4, 2, 0 }, report.Take(4).ToArray());
                     Assert.Equal(113.90, BitConverter.ToDouble(report, 36), 6);   // home: where the drone stands with its motors off
@@ -218,7 +221,7 @@ public class SourcesTests
     [Fact]
     public void The_shipped_motion_script_moves_roll_at_its_second_and_ends_level()
     {
-        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "015_SIXSTICKPRO", "运动脚本.txt");
+        string path = Path.Combine(MainWindow.Sources, "运动脚本.txt");
         var clock = System.Diagnostics.Stopwatch.StartNew();
         Start("运动脚本", path);
         try
