@@ -270,21 +270,18 @@ namespace SIXSTICKPRO
             }
         }
 
-        int told_plane_flag = -1;
-
         /// <summary>
         /// 飞行的来源（X-Plane 的游戏协议、飞行模拟、无人机、自动驾驶、带 -NEED_DEFAULT_DRGONE_M 的屏幕识别）按飞机，
-        /// 其余按车；CALDARIA 在线时把选择告诉它（UAV_FLAG / CAR_FLAG）
+        /// 其余按车；CALDARIA 在线时每个周期都把选择告诉它（UAV_FLAG / CAR_FLAG），发送窗口丢掉的下个周期再发
         /// </summary>
         private void choose_plane()
         {
             bool flying = source == "飞行模拟" || source == "无人机" || source == "自动驾驶" || (source == "屏幕识别" && drone_m != null)
                 || (source == "游戏协议" && protocol.need_index != -1 && protocol.protocl_Commons[protocol.need_index].name.Contains("XPLANE"));
             plane_flag = flying ? 1 : 0;
-            if (plane_flag != told_plane_flag && agent.motor_flag > 0)
+            if (agent.motor_flag > 0)
             {
                 agent.send_motor_data(plane_flag == 1 ? "UAV_FLAG" : "CAR_FLAG");
-                told_plane_flag = plane_flag;
             }
         }
 

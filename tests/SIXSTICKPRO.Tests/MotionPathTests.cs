@@ -61,13 +61,23 @@ public sealed class MainWindow : IDisposable
         Thread.Sleep(500);
     }
 
-    /// <summary>CALDARIA's side of the pipe: one line per connection.</summary>
+    /// <summary>CALDARIA's side of the pipe: one line per connection; like CALDARIA, it connects again when the closing one resets it.</summary>
     public string[] TargetLine()
     {
-        using (var pipe = new NamedPipeClientStream(".", "ipc_length_target", PipeDirection.In))
+        for (int tries = 1; ; tries++)
         {
-            pipe.Connect(5000);
-            return new StreamReader(pipe).ReadLine().Split(' ');
+            try
+            {
+                using (var pipe = new NamedPipeClientStream(".", "ipc_length_target", PipeDirection.In))
+                {
+                    pipe.Connect(5000);
+                    return new StreamReader(pipe).ReadLine().Split(' ');
+                }
+            }
+            catch (IOException) when (tries < 5)
+            {
+                Thread.Sleep(20);
+            }
         }
     }
 
@@ -185,8 +195,7 @@ public class MotionPathTests
             bool Hears(string word)
             {
                 caldaria.Send(783, "length_data 1100 1200 1300 1400 1500 1600");
-                caldaria.Send(783, "ACK 0");
-                while (caldaria.Received.TryTake(out byte[] data, 100)) heard.Add(Encoding.Default.GetString(data));
+                while (caldaria.Received.TryTake(out byte[] data)) heard.Add(Encoding.Default.GetString(data));
                 return heard.Contains(word);
             }
             Poll.Until(() => Hears("MIDSIZE"));
