@@ -57,8 +57,8 @@ namespace SIXSTICKPRO
 
         public void startAudioProcessor()
         {
-            var thread = new Thread(AudioProcessorinit);
-            // Foreground thread; the endless loop below keeps it, and the process, alive.
+            // Background thread: the endless loop below must not keep the program alive.
+            var thread = new Thread(AudioProcessorinit) { IsBackground = true };
             thread.Start();
         }
         public void AudioProcessorinit()
@@ -79,6 +79,9 @@ namespace SIXSTICKPRO
                 outputDevice.Play();
                 // 3. 低通滤波器（截止频率150Hz）
                 BiQuadFilter CreateLowPassFilter() => BiQuadFilter.LowPassFilter(sampleRate, 150, 0.5f);
+                // One filter per channel, kept across buffers so its state carries on
+                BiQuadFilter[] lowPassFilters = new BiQuadFilter[channels];
+                for (int c = 0; c < channels; c++) lowPassFilters[c] = CreateLowPassFilter();
 
                 // 4. 开始捕获扬声器音频（关键：捕获系统输出）
                 capture.DataAvailable += (sender, e) =>
@@ -92,12 +95,11 @@ namespace SIXSTICKPRO
                     // frames.
                     for (int i = 0; i < floatBuffer.Length; i += channels)
                     {
-                        var lowPassFilter = CreateLowPassFilter();
                         for (int c = 0; c < channels; c++)
                         {
                             float input = floatBuffer[i + c];
                             // Gain of 2000, so outputs can exceed the ±1 float range.
-                            float filtered = lowPassFilter.Transform(input) * 2000;
+                            float filtered = lowPassFilters[c].Transform(input) * 2000;
                             floatBuffer[i + c] = filtered;
                         }
                     }

@@ -177,7 +177,8 @@ namespace SIXSTICKPRO
         }
         void start_start_thread_temp_fresh()
         {
-            System.Threading.Thread th1 = new(start_thread_temp_fresh);
+            // A background thread: it must not keep the program alive once the chart is closed.
+            System.Threading.Thread th1 = new(start_thread_temp_fresh) { IsBackground = true };
             th1.Start();
         }
 
@@ -221,15 +222,16 @@ namespace SIXSTICKPRO
         }
 
         /// <summary>
-        /// Runs on a worker thread. Each pass creates a new pipe client, connects, reads one line,
-        /// then disposes the reader, which closes the pipe, so the sending process must accept a
-        /// new connection per line.
+        /// Runs on a worker thread until the chart is closed. Each pass creates a new pipe client,
+        /// connects, reads one line, then disposes the reader, which closes the pipe, so the
+        /// sending process must accept a new connection per line. The chart itself is changed on
+        /// the window's thread.
         /// </summary>
         void start_thread_temp_fresh()
         {
             double maximun_axis = 10;
             double minmun_axis = 0;
-            while (true)
+            while (!IsDisposed)
             {
                 try
                 {
@@ -241,18 +243,21 @@ namespace SIXSTICKPRO
                         // If the pipe closes before a line arrives, ReadLine returns null and the
                         // Contains call throws; the catch below then keeps the previous axis
                         // range.
-                        double[] maxmin = get_motor_single_string(sr.ReadLine());
+                        string line = sr.ReadLine();
+                        double[] maxmin = (double[])Invoke(new Func<double[]>(() => get_motor_single_string(line)));
                         maximun_axis = maxmin[0];
                         minmun_axis = maxmin[1];
                     }
+                    // Starts at 0..10 and afterwards keeps the last successfully parsed range.
+                    Invoke(new Action(() =>
+                    {
+                        chart1.ChartAreas[0].AxisY.Maximum = maximun_axis;
+                        chart1.ChartAreas[0].AxisY.Minimum = minmun_axis;
+                        chart1.Refresh();
+                    }));
                 }
                 catch { }
 
-                // Starts at 0..10 and afterwards keeps the last successfully parsed range.
-                chart1.ChartAreas[0].AxisY.Maximum = maximun_axis;
-                chart1.ChartAreas[0].AxisY.Minimum = minmun_axis;
-
-                chart1.Refresh();
                 Thread.Sleep(1);
 
             }

@@ -312,7 +312,7 @@ namespace SIXSTICKPRO
         }
 
         public void start_udp_read_auto_fly() {
-            thread_ip_rec_xplane = new Thread(new ThreadStart(Receive_msg_form_autofly));
+            thread_ip_rec_xplane = new Thread(new ThreadStart(Receive_msg_form_autofly)) { IsBackground = true };
             thread_ip_rec_xplane.Start();
         }
 
@@ -324,7 +324,16 @@ namespace SIXSTICKPRO
                     continue;
                 }
 
-                byte[] receivebytes__ = Localclient_xplane.Receive(ref RemoteIpEndPoint);
+                byte[] receivebytes__;
+                try
+                {
+                    receivebytes__ = Localclient_xplane.Receive(ref RemoteIpEndPoint);
+                }
+                catch (SocketException)
+                {
+                    // 远端关闭端口（连接被重置）：继续等下一包
+                    continue;
+                }
                 remote_ip = RemoteIpEndPoint;
                 if (receivebytes__.Length != 0) {
                     uav_info_run_main_get_data_form_udp(receivebytes__, receivebytes__.Length);
@@ -399,7 +408,7 @@ namespace SIXSTICKPRO
 
         public void start_for_get_rc_vcom()
         {
-            Thread wifi_thread_ = new Thread(Thread_for_get_rc_status);
+            Thread wifi_thread_ = new Thread(Thread_for_get_rc_status) { IsBackground = true };
             wifi_thread_.Start();
         }
 
@@ -713,6 +722,8 @@ namespace SIXSTICKPRO
                 }
                 catch (Exception e3)
                 {
+                    // 关闭串口，重连线程才能再次打开它
+                    serial.Close();
                     rc_status = 0;
                     dji_connect_flag = 0;
                     Console.WriteLine(e3.Message, "出错提示");
@@ -1331,7 +1342,8 @@ namespace SIXSTICKPRO
                 if (curent_length >= target_length)
                 {
                     target_length = (ushort)(frame[1] + (frame[2] & 0x03) * 256);
-                    if (target_length < MAX_FRAME_LENGTH)
+                    // 帧头 CRC8（含校验字节）为 0 才是完整的帧头
+                    if (target_length < MAX_FRAME_LENGTH && CRC8_MAXIM(frame, 4) == 0)
                     {
                         status = E_PLAYLOAD;
                     }
@@ -1350,7 +1362,8 @@ namespace SIXSTICKPRO
                 curent_length++;
                 if (curent_length >= target_length)
                 {
-                    status = E_RECEIVE_DONE;
+                    // 整帧 CRC16（含校验字节）为 0 才交出这一帧
+                    status = BitConverter.ToUInt16(CRC16_CCiTT(frame, target_length), 0) == 0 ? E_RECEIVE_DONE : E_IDEL;
                     curent_length = 0;
                     target_length = 0;
                 }

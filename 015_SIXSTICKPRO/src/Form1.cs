@@ -128,7 +128,7 @@ namespace SIXSTICKPRO
             }
             // 先算一次：没有增益文件时 sixsticks_v2 在这一次里设好默认增益，下面的文本框显示的就是它们
             tick();
-            new Thread(tick_loop).Start();
+            new Thread(tick_loop) { IsBackground = true }.Start();
             checkRollReverse.Checked = cfg.roll_is_reverse == 1;
             checkPitchReverse.Checked = cfg.pitch_is_reverse == 1;
             checkYawReverse.Checked = cfg.yaw_is_reverse == 1;

@@ -216,8 +216,10 @@ namespace SIXSTICKPRO
                     {
                         // Ids 0xed0d0de to 0xed0d0f8 carry one value each, as an offset from 0 to
                         // 26.
+                        // Values past the 8-byte frame are only counted, so the end id drops it.
                         int temp_num = m.WParam.ToInt32() - 0xed0d0de;
-                        data[get_key_num] = (byte)temp_num;
+                        if (get_key_num < data.Length)
+                            data[get_key_num] = (byte)temp_num;
                         get_key_num++;
                         return;
                     }
@@ -227,7 +229,8 @@ namespace SIXSTICKPRO
 
                         // Id 0xed0d0fa ends a frame. A frame is accepted only if it is exactly
                         // 0x55, six values, then 0xaa, which is 8 bytes.
-                        data[get_key_num] = 0xaa;
+                        if (get_key_num < data.Length)
+                            data[get_key_num] = 0xaa;
                         get_key_num++;
                         if (get_key_num == 8)
                         {
@@ -351,7 +354,7 @@ namespace SIXSTICKPRO
         {
 
             // 创建线程并设置STA模式
-            Thread thread = new Thread(thread_get_copyboard);
+            Thread thread = new Thread(thread_get_copyboard) { IsBackground = true };
             // WinForms clipboard access needs an STA thread.
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -366,7 +369,15 @@ namespace SIXSTICKPRO
             while (true)
             {
                 Console.WriteLine("STEP1");
-                IDataObject data = Clipboard.GetDataObject();
+                IDataObject data = null;
+                try
+                {
+                    data = Clipboard.GetDataObject();
+                }
+                catch (System.Runtime.InteropServices.ExternalException)
+                {
+                    // 剪贴板被别的程序占用：下一轮再读
+                }
                 Console.WriteLine("STEP2");
                 if (data != null && data.GetDataPresent(DataFormats.Text))
                 {
@@ -383,16 +394,17 @@ namespace SIXSTICKPRO
                     string[] split_value = last_text.Split(" ");
                     // At least 8 tokens are needed so that indices 2 to 7, the six channel values,
                     // exist.
-                    if (split_value.Length > 7)
+                    // Text that is not such a frame (a number that does not parse) is ignored.
+                    if (split_value.Length > 7 && int.TryParse(split_value[1], out int num))
                     {
-                        int num = int.Parse(split_value[1]);
                         if (num != this.last_data_num)
                         {
 
                             this.key_board_flag = 1000;
                             for (int i = 0; i < 6; i++)
                             {
-                                float data_temp = float.Parse(split_value[2 + i]);
+                                if (!float.TryParse(split_value[2 + i], out float data_temp))
+                                    continue;
                                 // For example, 0.250 gives 3250 and -1.000 gives 2000.
                                 rc_chnanel[i] = (int)((float)data_temp * 1000.0f + 3000.0f);
 

@@ -72,7 +72,7 @@ namespace SIXSTICKPRO
         }
         public void start_run()
         {
-            System.Threading.Thread ThreadListen = new System.Threading.Thread(this.run_main);
+            System.Threading.Thread ThreadListen = new System.Threading.Thread(this.run_main) { IsBackground = true };
             ThreadListen.Start();
         }
         /// <summary>

@@ -56,7 +56,7 @@ namespace SIXSTICKPRO
         public float yaw_speed;
         public float height;
         /// <summary>
-        /// Set to 1000 on every received chunk, so another reader can count it down to detect a
+        /// Set to 1000 on every received reply, so another reader can count it down to detect a
         /// stale link.
         /// </summary>
         public int connect = 0;
@@ -238,16 +238,40 @@ namespace SIXSTICKPRO
             }
         }
 
+        /// <summary>
+        /// Reads one whole reply into buffer: 'N', the type and request id, the big-endian data
+        /// size at 7, the data and 'L'. Returns its length, or 0 when the stream has ended.
+        /// </summary>
+        int ReadReply(byte[] buffer)
+        {
+            int have = 0;
+            int size = 9;
+            while (have < size)
+            {
+                int n = _stream.Read(buffer, have, size - have);
+                if (n <= 0)
+                {
+                    return 0;
+                }
+                have += n;
+                if (have == 9)
+                {
+                    size = 10 + (buffer[7] << 8 | buffer[8]);
+                }
+            }
+            return have;
+        }
+
         private void ReceiveLoop()
         {
-            byte[] receiveBuffer = new byte[1024];
+            byte[] receiveBuffer = new byte[10 + ushort.MaxValue];
             try
             {
                 while (_isRunning)
                 {
-                    // Assumes each Read returns one whole reply. The fixed offsets below are read
-                    // from the start of the buffer, whatever the chunk length.
-                    int bytesReceived = _stream.Read(receiveBuffer, 0, receiveBuffer.Length);
+                    // One whole reply per pass. Only a telemetry reply (86 bytes and more) holds
+                    // the fields at the fixed offsets below.
+                    int bytesReceived = ReadReply(receiveBuffer);
                     if (bytesReceived <= 0)
                     {
                         Stop();
@@ -255,6 +279,10 @@ namespace SIXSTICKPRO
                     }
                     data_cnt += bytesReceived;
                     connect = 1000;
+                    if (bytesReceived < 86)
+                    {
+                        continue;
+                    }
                     speed = byte_data_to_float(receiveBuffer, 41);
                     speed_delat = speed - speed_last;
                     Rotation_quaternion_x = byte_data_to_float(receiveBuffer, 57);

@@ -54,7 +54,7 @@ namespace SIXSTICKPRO
             }
 
             //创建一个线程定时注入当前节点参数
-            Thread my_thread = new Thread(update_cfg_agcs);
+            Thread my_thread = new Thread(update_cfg_agcs) { IsBackground = true };
             my_thread.Start();
 
             //开始处理节点参数
@@ -198,21 +198,16 @@ namespace SIXSTICKPRO
                 else if (s.Contains("MAGIC_END_WORD:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
+                    // Reads MAGIC_END_WORD_NUM hex bytes from fields 1 upward, as the head word does.
                     for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
                     {
-                        // Each of the MAGIC_END_WORD_NUM slots is filled from field 2.
-                        protocl_Commons[index].MAGIC_END_WORD[i] = (byte)Convert.ToInt32(substrs[2], 16);
+                        protocl_Commons[index].MAGIC_END_WORD[i] = (byte)Convert.ToInt32(substrs[i + 1], 16);
                     }
                 }
                 else if (s.Contains("BYTE_STREAM:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    // This loop and those below assign the same value on every pass. With
-                    // MAGIC_END_WORD_NUM at 0 or not yet read, the key is skipped entirely.
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].BYTE_STREAM = substrs[1];
-                    }
+                    protocl_Commons[index].BYTE_STREAM = substrs[1];
                 }
                 else if (s.Contains("GET_STICK_") == true)
                 {
@@ -492,100 +487,62 @@ namespace SIXSTICKPRO
                 else if (s.Contains("FRONT_LEFT:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].FRONT_LEFT = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].FRONT_LEFT = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("FRONT_RIGHT:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].FRONT_RIGHT = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].FRONT_RIGHT = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("REAR_LEFT:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].REAR_LEFT = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].REAR_LEFT = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("REAR_RIGHT:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].REAR_RIGHT = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].REAR_RIGHT = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("TL_LEFT:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].TL_LEFT = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].TL_LEFT = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("TL_RIGHT:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].TL_RIGHT = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].TL_RIGHT = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("VT_LEFT_RIGHT:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].VT_LEFT_RIGHT = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].VT_LEFT_RIGHT = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("PITH_DIRECTION:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].PITH_DIRECTION = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].PITH_DIRECTION = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("ROLL_DIRECTION:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].ROLL_DIRECTION = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].ROLL_DIRECTION = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("YAW_DIRECTION:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].YAW_DIRECTION = int.Parse(substrs[1]);
-                    }
+                    protocl_Commons[index].YAW_DIRECTION = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("HIGH_DIRECTION:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        protocl_Commons[index].HIGH_DIRECTION = (int)(int.Parse(substrs[1]));
-                    }
+                    protocl_Commons[index].HIGH_DIRECTION = (int)(int.Parse(substrs[1]));
                 }
                 else if (s.Contains("VT_DIRECTION:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    for (int i = 0; i < protocl_Commons[index].MAGIC_END_WORD_NUM; i++)
-                    {
-                        // VT_DIRECTION writes HIGH_DIRECTION, so whichever of the two keys comes
-                        // later in the block wins.
-                        protocl_Commons[index].HIGH_DIRECTION = (int)(int.Parse(substrs[1]));
-                    }
+                    protocl_Commons[index].VT_DIRECTION = (int)(int.Parse(substrs[1]));
                 }
                 else if (s.Contains("-----------------end-----------------") == true)
                 {

@@ -83,7 +83,6 @@ namespace SIXSTICKPRO
             // The request ID equals the definition key, so v says which property arrived.
             int v = (int)data.dwRequestID;
             double property = (double)data.dwData[0];
-            watch_dog = 1000;
             msfs_get_data_cnt += 1;
             // This counts 56 bytes per single-double reply, the figure in the existing comment.
             msfs_get_data_num += 56;    //sizeof(double) * 7
@@ -99,10 +98,11 @@ namespace SIXSTICKPRO
             else if (v == 10) flap_rate = property;
             else if (v == 11) reverse_trust = property;
 
-            // Output is enabled only once per connection. watch_dog is first set to 1000 and must
-            // then climb past 1000 while ON ANY RUNWAY is true and speed is under 0.1 knots. Any
-            // speed resets it to 0, which then needs many more replies.
-            if (enabele_cnt == 0)
+            // Output is enabled only once per connection. watch_dog starts at 0 and must climb
+            // past 1000 ground-speed replies while ON ANY RUNWAY is true and speed is under 0.1
+            // knots. Any speed resets it to 0. Only the speed reply is tested, since speed is
+            // held at zero after every reply until then.
+            if (enabele_cnt == 0 && v == 6)
             {
                 if (IS_USER_SIM == 0.0)
                 {
@@ -239,7 +239,7 @@ namespace SIXSTICKPRO
         public void start_start_thread_init(IntPtr handle)
         {
             handle_g = handle;
-            System.Threading.Thread ThreadScan_Modbus = new System.Threading.Thread(this.start_thread_init);
+            System.Threading.Thread ThreadScan_Modbus = new System.Threading.Thread(this.start_thread_init) { IsBackground = true };
             ThreadScan_Modbus.Start();
         }
 
@@ -255,15 +255,15 @@ namespace SIXSTICKPRO
         public int watch_dog_send = 0;
         void sim_req_data()
         {
-            // The request and reply counts keep about one round outstanding. Each reply adds 1 to
-            // msfs_get_data_cnt but each round adds only 1 to msfs_req_data_cnt, so a round of 11
-            // replies frees the next round right away.
+            // The request and reply counts keep one round outstanding: each round adds its 11
+            // requests to msfs_req_data_cnt and each reply adds 1 to msfs_get_data_cnt, so the
+            // next round goes out once the last one has been answered.
             if (msfs_req_data_cnt <= msfs_get_data_cnt)
             {
                 try
                 {
                     watch_dog_send = 0;
-                    msfs_req_data_cnt += 1;
+                    msfs_req_data_cnt += (uint)simConnectProperties.Count;
                     foreach (var sp in simConnectProperties)
                     {
                         sim.RequestDataOnSimObjectType((DUMMYENUM)sp.Key, (DUMMYENUM)sp.Key, 0, SIMCONNECT_SIMOBJECT_TYPE.USER);

@@ -23,6 +23,8 @@ namespace SIXSTICKPRO
         public float max_rpm = 12000;
         private BiQuadFilter lowPassFilter;
         private BiQuadFilter highPassFilter;
+        private Thread synthesisThread;
+        private volatile bool disposed;
         // 初始化音频系统
         public void Initialize(string sampleFilePath)
         {
@@ -53,14 +55,14 @@ namespace SIXSTICKPRO
                    q: 1.0f);
 
             // 启动处理线程
-            var thread = new Thread(SynthesisLoop)
+            synthesisThread = new Thread(SynthesisLoop)
             {
                 Priority = ThreadPriority.AboveNormal,
                 IsBackground = true
             };
             // Must stay after both filters are created, because SynthesisLoop uses them on its
             // first pass.
-            thread.Start();
+            synthesisThread.Start();
             
         }
 
@@ -110,7 +112,7 @@ namespace SIXSTICKPRO
         // 合成主循环
         private void SynthesisLoop()
         {
-            while (true)
+            while (!disposed)
             {
                 // 从源样本读取数据
                 float[] sourceBuffer = new float[128];
@@ -172,8 +174,10 @@ namespace SIXSTICKPRO
                     this.outputBuffer.AddSamples(byteBuffer, 0, byteBuffer.Length);
                 }
 
-                // 控制处理节奏
-                Thread.Sleep(10); // 10ms延迟
+                // 控制处理节奏: wait only while 200 ms are queued, so the output keeps up with
+                // the playback rate
+                if (this.outputBuffer.BufferedDuration.TotalMilliseconds > 200)
+                    Thread.Sleep(10); // 10ms延迟
             }
         }
 
@@ -185,9 +189,10 @@ namespace SIXSTICKPRO
 
             for (int windowStart = 0; windowStart < count; windowStart += windowSize - overlap)
             {
-                // 1. 提取窗口
+                // 1. 提取窗口, read at pitchRatio steps so the pitch follows the ratio
                 float[] window = new float[windowSize];
-                Array.Copy(input, windowStart, window, 0, Math.Min(windowSize, count - windowStart));
+                for (int i = 0; i < windowSize && windowStart + (int)(i * pitchRatio) < count; i++)
+                    window[i] = input[windowStart + (int)(i * pitchRatio)];
 
                 // 2. 应用汉宁窗
                 Complex[] fftBuffer = new Complex[windowSize];
@@ -207,7 +212,7 @@ namespace SIXSTICKPRO
                 // 5. 重叠相加
                 for (int i = 0; i < windowSize; i++)
                 {
-                    int outIndex = (int)(windowStart / pitchRatio) + i;
+                    int outIndex = windowStart + i;
                     if (outIndex < output.Length)
                     {
                         // Adds into output, relying on the caller passing a zeroed array.
@@ -296,6 +301,9 @@ namespace SIXSTICKPRO
         // 资源释放
         public void Dispose()
         {
+            // Stops the synthesis thread before the reader it uses is disposed
+            disposed = true;
+            synthesisThread?.Join();
             outputDevice?.Stop();
             outputDevice?.Dispose();
             sourceSample?.Dispose();

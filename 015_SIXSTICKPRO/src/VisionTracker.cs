@@ -452,6 +452,9 @@ namespace SIXSTICKPRO
                 CvInvoke.Imshow("Img_show_point", resizedImg);
                 CvInvoke.WaitKey(1);
             }
+            // The copies only served the crops above; release them every frame.
+            foreach (Image copy in new[] { resizedImg1, resizedImg2, resizedImg3, resizedImg4, resizedImg5, resizedImg6, resizeing })
+                copy.Dispose();
         }
         /// <summary>
         /// Previous frame at 640x480, used for a pixel-change count. It starts black, so the first

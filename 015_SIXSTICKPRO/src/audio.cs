@@ -18,8 +18,8 @@ namespace SIXSTICKPRO
         }
         public void start_inner_src_voice()
         {
-            // Foreground thread whose loop never returns, so it keeps the process alive.
-            Thread thread = new Thread(audio_play);
+            // Background thread: its loop never returns, and it must not keep the program alive.
+            Thread thread = new Thread(audio_play) { IsBackground = true };
             thread.Start();
         }
         public void audio_play()

@@ -151,7 +151,8 @@ namespace SIXSTICKPRO
         /// Applies a status request from byte 4 of a frame. auto_mode_finish is terminal and
         /// nothing leaves it. A request that its mode cannot serve is dropped and the old status is
         /// kept: the fence needs at least 3 vertices, the main tour needs at least 2 marks, and
-        /// return-home is refused while the motors are stopped.
+        /// return-home is refused while the motors are stopped. The control thread only ever
+        /// sees the status that was decided.
         /// </summary>
         public void change_status(byte[] data)
         {
@@ -161,26 +162,27 @@ namespace SIXSTICKPRO
             // Frames shorter than 5 bytes carry no status byte and are ignored.
             if (data == null || data.Length < 5)
                 return;
-            auto_fly_status = data[4];
-            if (auto_fly_status == (int)Fly_status_type.auto_mode_fence)  // 请求进入电子围栏  转发到HOST端
+            int new_status = data[4];
+            if (new_status == (int)Fly_status_type.auto_mode_fence)  // 请求进入电子围栏  转发到HOST端
             {
                 if (list_fence_real.Count < 3)  // 没初始化围栏  
                 {
-                    auto_fly_status = old_stats;
+                    new_status = old_stats;
                 }
             }
-            else if (auto_fly_status == (int)Fly_status_type.auto_mode_main)
+            else if (new_status == (int)Fly_status_type.auto_mode_main)
             {
                 if (list_mark.Count < 2)  // 没初始化自动模式  
                 {
-                    auto_fly_status = old_stats;
+                    new_status = old_stats;
                 }
             }
-            else if (auto_fly_status == (int)Fly_status_type.auto_mode_low_key_safe)
+            else if (new_status == (int)Fly_status_type.auto_mode_low_key_safe)
             {
                 if (motor_status == 0) // 飞机已经处于锁桨状态，回航任务取消
-                    auto_fly_status = old_stats;
+                    new_status = old_stats;
             }
+            auto_fly_status = new_status;
         }
         /// <summary>
         /// Reads 8 bytes in machine byte order. BitConverter throws if fewer than 8 bytes remain
@@ -467,49 +469,53 @@ namespace SIXSTICKPRO
         /// </summary>
         void fency_fly()
         {
-            if (list_fence_real.Count > 0 && list_fence_delt_yaw.Count > 0 && list_fence_real.Count == list_fence_delt_yaw.Count)
+            // The fence lists are rebuilt on the UDP thread, so they are read under their lock.
+            lock (list_fence_real)
             {
-                delt_uav_central_yaw = get_yaw_delat(fence_centry.longtidue, fence_centry.latidue,
-                                                          Longitude_simulate_output, Latitude_simulate_output);
-                int num = list_fence_delt_yaw.Count;
-
-                for (int j = 0; j < num; j++)
+                if (list_fence_real.Count > 0 && list_fence_delt_yaw.Count > 0 && list_fence_real.Count == list_fence_delt_yaw.Count)
                 {
-                    if (Math.Abs(delt_uav_central_yaw - list_fence_delt_yaw[j]) < 2)
+                    delt_uav_central_yaw = get_yaw_delat(fence_centry.longtidue, fence_centry.latidue,
+                                                              Longitude_simulate_output, Latitude_simulate_output);
+                    int num = list_fence_delt_yaw.Count;
+
+                    for (int j = 0; j < num; j++)
                     {
-                        fency_index = j;
-                        break;
+                        if (Math.Abs(delt_uav_central_yaw - list_fence_delt_yaw[j]) < 2)
+                        {
+                            fency_index = j;
+                            break;
+                        }
                     }
-                }
-                // This local target_distanse hides the field of the same name, so the field is not
-                // updated here.
-                distance_fency = list_fence_distance[fency_index];
-                distance_uav = CalculateDistance(fence_centry.longtidue, fence_centry.latidue,
-                                                     Longitude_simulate_output, Latitude_simulate_output);
-                double longtidue = Longitude_simulate_output;
-                double latituade = Latitude_simulate_output;
-                MoveCoordinate(ref longtidue, ref latituade, yaw_simulate_output,10);
-                double distance_move_uav = CalculateDistance(fence_centry.longtidue, fence_centry.latidue,
-                                                     longtidue, latituade);
+                    // This local target_distanse hides the field of the same name, so the field is not
+                    // updated here.
+                    distance_fency = list_fence_distance[fency_index];
+                    distance_uav = CalculateDistance(fence_centry.longtidue, fence_centry.latidue,
+                                                         Longitude_simulate_output, Latitude_simulate_output);
+                    double longtidue = Longitude_simulate_output;
+                    double latituade = Latitude_simulate_output;
+                    MoveCoordinate(ref longtidue, ref latituade, yaw_simulate_output,10);
+                    double distance_move_uav = CalculateDistance(fence_centry.longtidue, fence_centry.latidue,
+                                                         longtidue, latituade);
 
-                double target_distanse = distance_fency - distance_uav;
-                double  distance_move_distance = distance_fency - distance_move_uav;
+                    double target_distanse = distance_fency - distance_uav;
+                    double  distance_move_distance = distance_fency - distance_move_uav;
 
-                // Flags correction when the aircraft is within 50 m inside the boundary or already
-                // outside it.
-                if(target_distanse<50 &&  target_distanse>0) // 需要下一个点
-                {
-                    fly_ctrl_status = 1;
-                }
-                else if(target_distanse<0) // 已经飞到下一个点，要开始微调
-                {
-                    fly_ctrl_status = 1;
-                }
-                // Clears the flag again when the 10 m step ahead would bring the aircraft nearer
-                // the centre, that is, when the heading already points back inward.
-                if(distance_move_distance > target_distanse)
-                {
-                    fly_ctrl_status=0;
+                    // Flags correction when the aircraft is within 50 m inside the boundary or already
+                    // outside it.
+                    if(target_distanse<50 &&  target_distanse>0) // 需要下一个点
+                    {
+                        fly_ctrl_status = 1;
+                    }
+                    else if(target_distanse<0) // 已经飞到下一个点，要开始微调
+                    {
+                        fly_ctrl_status = 1;
+                    }
+                    // Clears the flag again when the 10 m step ahead would bring the aircraft nearer
+                    // the centre, that is, when the heading already points back inward.
+                    if(distance_move_distance > target_distanse)
+                    {
+                        fly_ctrl_status=0;
+                    }
                 }
             }
         }
@@ -960,11 +966,16 @@ namespace SIXSTICKPRO
                     {
                         // The centroid is only recomputed for a non-empty fence. The bearing and
                         // distance lists are rebuilt in every case, and come out empty for an
-                        // empty fence.
-                        get_list_form_byte_arry(list_fence_real, inputData, data, 4);
-                        if (list_fence_real.Count > 0)
-                            get_central(list_fence_real);
-                        get_start_delt_yaw(list_fence_delt_yaw, list_fence_distance);
+                        // empty fence. fency_fly reads them under the same lock, and an index
+                        // into the old fence starts again from the first vertex.
+                        lock (list_fence_real)
+                        {
+                            get_list_form_byte_arry(list_fence_real, inputData, data, 4);
+                            if (list_fence_real.Count > 0)
+                                get_central(list_fence_real);
+                            get_start_delt_yaw(list_fence_delt_yaw, list_fence_distance);
+                            fency_index = 0;
+                        }
                         ack_type = 0;
                     break;
                     }

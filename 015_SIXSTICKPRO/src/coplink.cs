@@ -239,12 +239,17 @@ namespace SIXSTICKPRO
         }
         /// <summary>
         /// Recomputes the byte sum over the received frame and compares it with the stored
-        /// checksum. For a rejected length the stored value reads as 0.
+        /// checksum. A rejected length is never right.
         /// </summary>
         public bool get_crc_is_reight()
         {
             UInt16 crc16 = 0;
             int frame_length = cop_get_frame_length();
+            // A rejected length has no stored checksum, so it never checks out.
+            if (frame_length < 13 || frame_length > MAX_FRAME_LENGTH)
+            {
+                return false;
+            }
             for (int i = 0; i < frame_length - 2; i++)
             {
                 crc16 += frame[i];

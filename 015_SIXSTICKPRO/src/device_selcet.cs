@@ -42,16 +42,16 @@ namespace SIXSTICKPRO
 
             // 复制display_cfg.txt
             string displayCfgDestPath = targetFolder + "//display_cfg.txt";
-            // Sources come from the current working directory, but the file lists come from the
-            // executable's folder; the two must be the same, or the copies can fail.
+            // Sources come from the executable's folder, where the file lists come from and where
+            // the model's files were just copied, whatever the working directory is.
             System.IO.File.Copy(
-                Environment.CurrentDirectory + "\\display_cfg.txt",
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "display_cfg.txt"),
                 displayCfgDestPath, true);
 
             // 复制display_cfg_kac.txt
             string kacCfgDestPath = targetFolder + "//display_cfg_kac.txt";
             System.IO.File.Copy(
-                Environment.CurrentDirectory + "\\display_cfg_kac.txt",
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "display_cfg_kac.txt"),
                 kacCfgDestPath, true);
 
             // 复制BIN文件到目标文件夹（保持原名称）
@@ -60,7 +60,7 @@ namespace SIXSTICKPRO
                 // Keeps the source file name and overwrites existing files.
                 string destPath = targetFolder + "//" + binFiles[i].Name;
                 System.IO.File.Copy(
-                    Environment.CurrentDirectory + "\\" + binFiles[i].Name,
+                    binFiles[i].FullName,
                     destPath, true);
             }
 
@@ -69,7 +69,7 @@ namespace SIXSTICKPRO
             {
                 string destPath = targetFolder + "//" + batFiles[i].Name;
                 System.IO.File.Copy(
-                    Environment.CurrentDirectory + "\\" + batFiles[i].Name,
+                    batFiles[i].FullName,
                     destPath, true);
             }
         }

@@ -57,10 +57,10 @@ namespace SIXSTICKPRO
 
             UNITY_SIM_client = new IPEndPoint(IPAddress.Parse(plc_ip1), 64);
 
-            Thread ThreadListen = new Thread(this.recieve_thread);
+            Thread ThreadListen = new Thread(this.recieve_thread) { IsBackground = true };
             ThreadListen.Start();
 
-            Thread ThreadCome_stick = new Thread(this.thread_for_status_flag);
+            Thread ThreadCome_stick = new Thread(this.thread_for_status_flag) { IsBackground = true };
             ThreadCome_stick.Start();
         }
 
@@ -258,7 +258,7 @@ namespace SIXSTICKPRO
 
         public void start_thread_init_for_goto_the_central() 
         {
-            Thread ThreadExcite = new Thread(this.thread_init_for_goto_the_central);
+            Thread ThreadExcite = new Thread(this.thread_init_for_goto_the_central) { IsBackground = true };
             ThreadExcite.Start();
         }
 
@@ -288,8 +288,9 @@ namespace SIXSTICKPRO
 
         void uhat_Tick_motor_receive()
         {
-            // The first call only creates the wildcard endpoint. Receive overwrites it with the
-            // sender's address, which then becomes the send target for motor data.
+            // The first call only creates the wildcard endpoint. The sender of a controller frame
+            // (ACK or length_data) then becomes the send target for motor data; other hosts on
+            // this port are neither answered nor counted as the controller's traffic.
             if (remotePoint_map_client == null)
             {
                 remotePoint_map_client = new IPEndPoint(IPAddress.Any, 0);
@@ -300,8 +301,14 @@ namespace SIXSTICKPRO
                 {
                     // This blocks until a datagram arrives. Any exception, including a malformed
                     // ACK at dds[1], is swallowed and the loop retries.
-                    byte[] b = local_Simulate_Client.Receive(ref remotePoint_map_client);//调用local_Client类收发数据方法Receive，并将接收点引用传给远程；
+                    IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] b = local_Simulate_Client.Receive(ref sender);//调用local_Client类收发数据方法Receive，并将接收点引用传给远程；
                     str_frame = System.Text.Encoding.UTF8.GetString(b);
+                    if (!str_frame.Contains("ACK") && !str_frame.Contains("length_data"))
+                    {
+                        return;
+                    }
+                    remotePoint_map_client = sender;
 
                     map_client_data_num += b.Length;
                     if (b.Length != 0)

@@ -254,16 +254,15 @@ namespace SIXSTICKPRO
             // Counts the bytes between the read and write indices and hands them all back in one
             // array, leaving nothing unread. On an empty buffer it returns an empty array rather
             // than null.
-            UInt32 diff_num = fifo_write - fifo_read;
+            UInt32 diff_num = u16_get_can_read_length();
             if (diff_num > 0)
             {
                 byte[] ret_data = new byte[diff_num];
                 for (int i = 0; i < (UInt32)diff_num; i++)
                 {
-                    // The read index is reduced modulo the buffer size here, so the index itself
-                    // keeps counting upward inside this loop.
-                    ret_data[i] = udp_receive_fifo[fifo_read % fifo_length];
-                    fifo_read++;
+                    // read_a_data wraps the read index at the buffer's end, as the write index
+                    // wraps.
+                    ret_data[i] = read_a_data();
                 }
                 return ret_data;
             }
@@ -337,14 +336,23 @@ namespace SIXSTICKPRO
                 System.Threading.Thread.Sleep(1);
             }
         }
+        System.Threading.Thread read_thread;
+        /// <summary>
+        /// Starts the RC port's reader once; it polls whichever port is open, so reopening the
+        /// port needs no second reader. Background threads, so the program can end.
+        /// </summary>
         private void start_read_thread()   //开启读取线程
         {
-            System.Threading.Thread cap_thread = new System.Threading.Thread(new System.Threading.ThreadStart(serial_read_thread));
-            cap_thread.Start();
+            if (read_thread != null)
+            {
+                return;
+            }
+            read_thread = new System.Threading.Thread(new System.Threading.ThreadStart(serial_read_thread)) { IsBackground = true };
+            read_thread.Start();
         }
         private void start_read_thread_from_car_udp()   //开启读取线程
         {
-            System.Threading.Thread cap_thread = new System.Threading.Thread(new System.Threading.ThreadStart(rc_car_read_thread));
+            System.Threading.Thread cap_thread = new System.Threading.Thread(new System.Threading.ThreadStart(rc_car_read_thread)) { IsBackground = true };
             cap_thread.Start();
         }
 
@@ -534,7 +542,7 @@ namespace SIXSTICKPRO
             int toltal_m = ts.Milliseconds;
             if (toltal_m > 20)
             {
-                f_dji_up_down_speed = path_get_delat_degree(f_dji_yaw_last, f_dji_heght) / (float)(toltal_m);
+                f_dji_up_down_speed = (f_dji_heght - f_dji_heght_last) / (float)(toltal_m);
                 // Dividing by milliseconds / 100 gives degrees per 100 ms. For example, 10 degrees
                 // over 50 ms gives 10 / 0.5 = 20.
                 f_dji_yaw_speed = path_get_delat_degree(f_dji_yaw_last, f_dji_yaw) / (float)(toltal_m / 100.0);
@@ -681,7 +689,7 @@ namespace SIXSTICKPRO
 
         public void start_receive_thread()
         {
-            System.Threading.Thread cap_thread = new System.Threading.Thread(new System.Threading.ThreadStart(thread_udp_receive));
+            System.Threading.Thread cap_thread = new System.Threading.Thread(new System.Threading.ThreadStart(thread_udp_receive)) { IsBackground = true };
             cap_thread.Start();
         }
         /// <summary>
@@ -809,9 +817,8 @@ namespace SIXSTICKPRO
             }
         }
         /// <summary>
-        /// Toggles the RC port: it opens it if closed and closes it if open. Only a successful open
-        /// starts serial_read_thread, so each close and reopen through this method starts another
-        /// reader thread.
+        /// Toggles the RC port: it opens it if closed and closes it if open. The first successful
+        /// open starts serial_read_thread, which then serves every later open.
         /// </summary>
         public void open_servor_stick(string name, int bandRate)   //打开串口
         {
@@ -850,13 +857,15 @@ namespace SIXSTICKPRO
 
         }
         /// <summary>
-        /// Keeps the port name and baud rate before swapping in a new SerialPort object. A new
-        /// SerialPort is not open, so the open branch runs. Errors are ignored.
+        /// Keeps the port name and baud rate, releases the old port, then swaps in a new
+        /// SerialPort object. A new SerialPort is not open, so the open branch runs. Errors are
+        /// ignored.
         /// </summary>
         public void reopen_servor_stick()
         {
             String port_name = Serial_Servor_control.PortName;
             int baud_rate = Serial_Servor_control.BaudRate;
+            Serial_Servor_control.Dispose();
             Serial_Servor_control = new SerialPort();
             if (!Serial_Servor_control.IsOpen)
             {

@@ -379,7 +379,8 @@ namespace SIXSTICKPRO
         public SerialPort Serial_Servor_control = new SerialPort();
         /// <summary>
         /// Acts as a toggle. If the port is closed it is configured and opened, and the reader and
-        /// framer threads are started. If it is already open it is closed.
+        /// framer threads are started on the first open; they serve every later open. If it is
+        /// already open it is closed.
         /// </summary>
         public void open_servor_stick(string name)
         {
@@ -395,8 +396,11 @@ namespace SIXSTICKPRO
                     this.Serial_Servor_control.Open();     //打开串口
                     // The reader thread is started before the framer so that bytes reach the FIFO
                     // as soon as the port is open.
-                    start_read_thread();
-                    start_protocl_run_main();
+                    if (read_thread == null)
+                    {
+                        start_read_thread();
+                        start_protocl_run_main();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -428,21 +432,28 @@ namespace SIXSTICKPRO
                 if (Serial_Servor_control.IsOpen)
                 {
                     // BytesToRead is read once so the buffer size and the Read count match even if
-                    // more bytes arrive meanwhile.
-                    int n = Serial_Servor_control.BytesToRead; //先记录下来，防止某种原因被改掉
-                    byte[] buf = new byte[n];                  //声明一个临时数组存储当前来的串口数据
-                    if (buf.Length != 0)
-                        flag = 30;
-                    Serial_Servor_control.Read(buf, 0, n);     //读取缓冲数据
-                    this.fifo_write_data(buf);
+                    // more bytes arrive meanwhile. The port may be closed by the toggle meanwhile.
+                    try
+                    {
+                        int n = Serial_Servor_control.BytesToRead; //先记录下来，防止某种原因被改掉
+                        byte[] buf = new byte[n];                  //声明一个临时数组存储当前来的串口数据
+                        if (buf.Length != 0)
+                            flag = 30;
+                        Serial_Servor_control.Read(buf, 0, n);     //读取缓冲数据
+                        this.fifo_write_data(buf);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 Thread.Sleep(10);
             }
         }
+        Thread read_thread;
         private void start_read_thread()
         {
-            Thread thread = new Thread(serial_read_thread);
-            thread.Start();
+            read_thread = new Thread(serial_read_thread) { IsBackground = true };
+            read_thread.Start();
         }
         /// <summary>
         /// Retries once a second until the local port can be bound, and shows each failure. The
@@ -486,7 +497,7 @@ namespace SIXSTICKPRO
         }
         public void start_receive_thread()
         {
-            Thread thread = new Thread(this.thread_udp_receive);
+            Thread thread = new Thread(this.thread_udp_receive) { IsBackground = true };
             thread.Start();
         }
 
@@ -548,8 +559,8 @@ namespace SIXSTICKPRO
             }
         }
         /// <summary>
-        /// Keeps at most fifo_length bytes queued. When the FIFO is full the whole buffer is
-        /// dropped, not just part of it.
+        /// Keeps at most fifo_length bytes queued. When a buffer does not fit in the free space the
+        /// whole buffer is dropped, not just part of it, and no unread byte is written over.
         /// </summary>
         private void fifo_write_data(byte[] data)
         {
@@ -558,9 +569,7 @@ namespace SIXSTICKPRO
             UInt32 n = this.fifo_write - this.fifo_read;
             int len = data.Length;
 
-            // This checks only whether the FIFO is already full, so one large buffer can still
-            // overwrite unread bytes.
-            if (n >= fifo_length)
+            if (n + len > fifo_length)
                 return;
             //继续写
             for (int i = 0; i < len; i++)
@@ -697,9 +706,10 @@ namespace SIXSTICKPRO
         }
 
         /// <summary>
-        /// Maps each raw field to about -1..1 around half of (max - min). The halving uses integer
-        /// division for integer types. Example: UINT8 with min 0 and max 255 gives 127, so 200
-        /// becomes (200-127)/127 ≈ 0.575. If max equals min, this divides by zero.
+        /// Maps each raw field to about -1..1 around the middle of min..max, min + (max - min) / 2.
+        /// The halving uses integer division for integer types. Example: UINT8 with min 0 and max
+        /// 255 gives 127, so 200 becomes (200-127)/127 ≈ 0.575; with min 1000 and max 2000, 1500
+        /// becomes 0. If max equals min, this divides by zero.
         /// </summary>
         private void get_stick_data(byte[] frame, int offest)
         {
@@ -708,7 +718,7 @@ namespace SIXSTICKPRO
                 if (this.t_stick_data[i].Type == "UINT8")
                 {
                     this.t_stick_data[i].u8_data = frame[this.t_stick_data[i].start_index + offest];
-                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u8_data - (float)((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2));
+                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u8_data - (float)(this.t_stick_data[i].u8_min_data + (this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2));
                 }
                 else if (this.t_stick_data[i].Type == "UINT16")
                 {
@@ -723,7 +733,7 @@ namespace SIXSTICKPRO
                         this.t_stick_data[i].u16_data = (UInt16)((frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                     }
 
-                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u16_data - (float)((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2));
+                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u16_data - (float)(this.t_stick_data[i].u16_min_data + (this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2));
                 }
                 else if (this.t_stick_data[i].Type == "UINT32")
                 {
@@ -735,12 +745,12 @@ namespace SIXSTICKPRO
                     {
                         this.t_stick_data[i].u32_data = (UInt32)((frame[this.t_stick_data[i].start_index + 3 + offest] << 24) | (frame[this.t_stick_data[i].start_index + 2 + offest] << 16) | (frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                     }
-                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u32_data - (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2));
+                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u32_data - (float)(this.t_stick_data[i].u32_min_data + (this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2));
                 }
                 else if (this.t_stick_data[i].Type == "FLOAT")
                 {
                     t_stick_data[i].f_data = byte_data_to_float(frame, offest + this.t_stick_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST);
-                    this.t_stick_data[i].f_data = (float)(((float)t_stick_data[i].f_data - (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2));
+                    this.t_stick_data[i].f_data = (float)(((float)t_stick_data[i].f_data - (this.t_stick_data[i].f_min_data + (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2)) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2));
                 }
             }
         }
@@ -951,7 +961,7 @@ namespace SIXSTICKPRO
                     if (this.t_stick_data[i].Type == "UINT8")
                     {
                         this.t_stick_data[i].u8_data = frame[this.t_stick_data[i].start_index + offest];
-                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u8_data - (float)((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u8_data - (float)(this.t_stick_data[i].u8_min_data + (this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2));
                     }
                     else if (this.t_stick_data[i].Type == "UINT16")
                     {
@@ -964,7 +974,7 @@ namespace SIXSTICKPRO
                             this.t_stick_data[i].u16_data = (UInt16)((frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                         }
 
-                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u16_data - (float)((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u16_data - (float)(this.t_stick_data[i].u16_min_data + (this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2));
                     }
                     else if (this.t_stick_data[i].Type == "UINT32")
                     {
@@ -976,12 +986,12 @@ namespace SIXSTICKPRO
                         {
                             this.t_stick_data[i].u32_data = (UInt32)((frame[this.t_stick_data[i].start_index + 3 + offest] << 24) | (frame[this.t_stick_data[i].start_index + 2 + offest] << 16) | (frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                         }
-                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u32_data - (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u32_data - (float)(this.t_stick_data[i].u32_min_data + (this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2));
                     }
                     else if (this.t_stick_data[i].Type == "FLOAT")
                     {
                         t_stick_data[i].f_data_temp = byte_data_to_float(frame, offest + this.t_stick_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST);
-                        this.t_stick_data[i].f_data_temp = (float)(((float)t_stick_data[i].f_data_temp - (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (float)(((float)t_stick_data[i].f_data_temp - (this.t_stick_data[i].f_min_data + (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2)) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2));
                     }
                 }
             }
@@ -1171,17 +1181,17 @@ namespace SIXSTICKPRO
                 // Counts down from 30, which is set on each arrival. At 0 the textbox turns red.
                 if (flag > 0)
                     flag--;
-                if (Label != null)
-                    Label.Text = name;
-                if (textbox != null)
+                // The controls are changed on their window's thread, once it has one.
+                if (Label != null && Label.IsHandleCreated)
+                    Label.BeginInvoke(new Action(() => Label.Text = name));
+                if (textbox != null && textbox.IsHandleCreated)
                 {
-                    textbox.Text = RECEIVE_PORT.ToString();
-                    if (flag == 0)
-                        textbox.BackColor = Color.Red;
-                    else
-                        textbox.BackColor = Color.Green;
-
-
+                    Color color = flag == 0 ? Color.Red : Color.Green;
+                    textbox.BeginInvoke(new Action(() =>
+                    {
+                        textbox.Text = RECEIVE_PORT.ToString();
+                        textbox.BackColor = color;
+                    }));
                 }
 
 
@@ -1252,7 +1262,7 @@ namespace SIXSTICKPRO
 
         private void start_protocl_run_main()
         {
-            Thread thread = new Thread(this.protocl_main);
+            Thread thread = new Thread(this.protocl_main) { IsBackground = true };
             thread.Start();
         }
     }

@@ -168,9 +168,9 @@ namespace SIXSTICKPRO
             // run_single reads this field only when the new thread starts. A second call to run
             // made before then could change which file the first thread executes.
             script_path = path;
-            // A new Thread is a foreground thread by default, so an unfinished script keeps the
-            // process alive after the UI closes.
-            Thread demo_run = new Thread(run_single);
+            // A background thread, so an unfinished script does not keep the process alive after
+            // the UI closes.
+            Thread demo_run = new Thread(run_single) { IsBackground = true };
             demo_run.Start();
 
         }

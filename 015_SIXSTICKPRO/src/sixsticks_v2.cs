@@ -873,10 +873,11 @@ namespace SIXSTICKPRO
                 x_1 = 0;
             }
 
-            // Air and ground use different tables. A plane flag change mid-pulse keeps the index,
-            // so it must stay within the ground table's length, which is the longer one.
+            // Air and ground use different tables. A plane flag change mid-pulse keeps the index;
+            // past the shorter air table's end the air pulse plays its last entry and ends.
             if (six_plane_flag > 0)
             {
+                x_1 = Math.Min(x_1, function_data.Length - 1);
                 input_forward_back_real = (int)(function_data[x_1] * input_forward_back) + (int)(function_data[x_1]
                     * input_forward_back_action);
                 if (x_start_flag_1 == 2)
@@ -955,6 +956,7 @@ namespace SIXSTICKPRO
             }
             if (six_plane_flag > 0)
             {
+                x_3 = Math.Min(x_3, function_data.Length - 1);
                 input_up_down_real = (int)(function_data[x_3] * input_up_down) + (int)(function_data[x_3]
                     * input_up_down_action);
                 if (x_start_flag_3 == 2)
@@ -1257,8 +1259,10 @@ namespace SIXSTICKPRO
             int motor_speed = 0;
             // Error is target minus measured length, truncated to an integer.
             delt[index] = (int)(real_stick_length_target_tmp[index] - real_stick_length_calc_tmp[index]);
-            delt_i[index] = delt_i[index] + (delt[index] - delt_last[index]);
+            // The integral sums the errors; the derivative is the change since the last tick.
+            delt_i[index] = delt_i[index] + delt[index];
             delt_d[index] = delt[index] - delt_last[index];
+            delt_last[index] = delt[index];
 
             motor_speed = (int)(delt[index] * pid[0]);
 
@@ -1949,7 +1953,8 @@ namespace SIXSTICKPRO
                 {
                     blackspace_num++;
                 }
-                if (blackspace_num > 8)
+                // A frame that does not end before the buffer is full is dropped too.
+                if (blackspace_num > 8 || data_num >= str_data.Length)
                 {
                     get_flag = 0;
                 }
@@ -3197,11 +3202,9 @@ namespace SIXSTICKPRO
                     // 6 = 96, then four more).
                     get_length_watch_dog_flag--;
                     target_motor_speed[index] = get_motor_pid(index);
-                    // This only matches at the moment the counter equals zero. Only the actuator
-                    // being processed at that moment gets speed 0. After that the counter keeps
-                    // going negative and this test no longer holds until a length frame resets it
-                    // to 100.
-                    if (get_length_watch_dog_flag == 0)
+                    // From then on, and from the start until a first frame, every actuator gets
+                    // speed 0 until a length frame resets the counter to 100.
+                    if (get_length_watch_dog_flag <= 0)
                     {
                         target_motor_speed[index] = 0;
                         get_length_watch_dog_flag = 0;

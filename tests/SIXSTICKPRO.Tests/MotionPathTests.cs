@@ -136,16 +136,16 @@ public class MotionPathTests
     [Fact]
     public void Choosing_a_platform_copies_its_model_files_and_writes_the_device_file_the_start_reads()
     {
-        // the program's folder as the build lays it out, with the folders the choice writes to
+        // the program's folder as the build lays it out; the folders the choice writes to are in the
+        // working folder, which is not the program's
         string program = AppDomain.CurrentDomain.BaseDirectory, folder = Environment.CurrentDirectory;
         string model = Path.Combine(program, "KAC_ALL", "DOF4_750");
         Directory.CreateDirectory(model);
         foreach (string file in Directory.GetFiles(Path.Combine(MainWindow.Sources, "..", "bin", "suite", "KAC_ALL", "DOF4_750")))
             File.Copy(file, Path.Combine(model, Path.GetFileName(file)), true);
         File.Copy(Path.Combine(folder, "display_cfg.txt"), Path.Combine(program, "display_cfg.txt"), true);
-        Directory.CreateDirectory(Path.Combine(program, "c:", "temp"));
-        Directory.CreateDirectory(Path.Combine(program, "C:", "temp", "YFDOF"));
-        Environment.CurrentDirectory = program;
+        Directory.CreateDirectory(Path.Combine(folder, "c:", "temp"));
+        Directory.CreateDirectory(Path.Combine(folder, "C:", "temp", "YFDOF"));
         try
         {
             device_selcet select = null;
@@ -156,15 +156,15 @@ public class MotionPathTests
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.Close();   // its message boxes
                 return select.IsDisposed;
             })));
-            Assert.Equal(File.ReadAllText(Path.Combine(model, "display_cfg_kac.txt")), File.ReadAllText(Path.Combine(program, "display_cfg_kac.txt")));
+            string kac = File.ReadAllText(Path.Combine(model, "display_cfg_kac.txt"));
+            Assert.Equal(kac, File.ReadAllText(Path.Combine(program, "display_cfg_kac.txt")));
             Assert.Equal("DOF4_750", File.ReadAllText(Form1.device_ini).Trim());   // start_all takes DOF4 from it
-            Assert.True(File.Exists(Path.Combine(program, "C:", "temp", "YFDOF", "display_cfg_kac.txt")));
+            Assert.Equal(kac, File.ReadAllText(Path.Combine(folder, "C:", "temp", "YFDOF", "display_cfg_kac.txt")));
         }
         finally
         {
-            Environment.CurrentDirectory = folder;
-            Directory.Delete(Path.Combine(program, "c:"), true);
-            if (Directory.Exists(Path.Combine(program, "C:"))) Directory.Delete(Path.Combine(program, "C:"), true);
+            Directory.Delete(Path.Combine(folder, "c:"), true);
+            if (Directory.Exists(Path.Combine(folder, "C:"))) Directory.Delete(Path.Combine(folder, "C:"), true);
         }
     }
 
@@ -189,6 +189,14 @@ public class MotionPathTests
     [Fact]
     public void A_caldaria_peer_on_783_gets_midsize_and_the_plane_or_car_choice_and_its_lengths_feed_back()
     {
+        using (var stranger = new UdpPeer())
+        {
+            // another host on the shared port is neither counted as CALDARIA nor answered
+            int before = w.Form.agent.map_client_data_num;
+            stranger.Send(783, "R=1;Y=2;P=3;H=0;F=0;T=0");
+            Thread.Sleep(300);
+            Assert.Equal(before, w.Form.agent.map_client_data_num);
+        }
         using (var caldaria = new UdpPeer())
         {
             var heard = new List<string>();
@@ -313,6 +321,43 @@ public class MotionRulesTests
             Assert.Equal(0x00010203, b[33].f_data);
             Assert.Equal(7, l[33].f_data);
             Assert.Equal(180 * 3.14 / Math.PI, l[0].f_data, 3);   // radians, read to two decimals
+
+            // a datagram larger than the free space is dropped whole: its byte 2048 would land where reading starts
+            byte[] oversize = new byte[3000];
+            new byte[] { 0xAA, 0x55, 0, 0, 0, 0, 0, 0, 0, 0 }.Concat(BitConverter.GetBytes(99f).Reverse()).ToArray().CopyTo(oversize, 2048);
+            game.Send(49311, oversize);
+            Thread.Sleep(300);
+            Assert.Equal(12.5f, b[0].f_data);
+        }
+    }
+
+    [Fact]
+    public void The_end_word_and_the_direction_keys_are_read_whatever_the_end_word_count()
+    {
+        var loader = new ProtocolConfigLoader();
+        loader.display_init(Config("name:KEYS\nENABLE:false\nFRONT_LEFT:3\nBYTE_STREAM:BIG\nHIGH_DIRECTION:1\nVT_DIRECTION:-1\n" +
+            "MAGIC_END_WORD_NUM:2\nMAGIC_END_WORD:0D:0A\n"), "NONE");
+        protocl_common keys = loader.protocl_Commons[0];
+        Assert.Equal(3, keys.FRONT_LEFT);
+        Assert.Equal("BIG", keys.BYTE_STREAM);
+        Assert.Equal(1, keys.HIGH_DIRECTION);
+        Assert.Equal(-1, keys.VT_DIRECTION);
+        Assert.Equal(new byte[] { 0x0D, 0x0A }, keys.MAGIC_END_WORD.Take(2).ToArray());
+    }
+
+    [Fact]
+    public void A_stick_field_is_centred_between_its_min_and_max()
+    {
+        var loader = new ProtocolConfigLoader();
+        loader.display_init(Config("name:STICK\nENABLE:false\nDATA_TYPE:STICK_LENGTH_DATA\nRECEIVE_COM:UDP\nRECEIVE_PORT:49313\n" +
+            "MAGIC_HEAD_WORD_NUM:2\nMAGIC_HEAD_WORD:AA:55\nPAYLOAD_SINGLE_SIZE:2\nPAYLOAD_NUM:1\nPAYLOAD_BIGORSMALL_FIRST:0\nMAGIC_END_WORD_NUM:0\n" +
+            "GET_STICK_1:1:TYPE:UINT16:START:0:MIN:3E8:MAX:7D0\n"), "STICK");
+        protocl_common.stick_data stick = loader.protocl_Commons[loader.need_index].t_stick_data[0];
+        using (var radio = new UdpPeer())
+        {
+            radio.Send(49313, new byte[] { 0xAA, 0x55, 0x06, 0xD6 });   // 1750 of 1000..2000
+            Poll.Until(() => stick.f_data != 0);
+            Assert.Equal(0.5f, stick.f_data, 3);
         }
     }
 

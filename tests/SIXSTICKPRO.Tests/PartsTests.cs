@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using SIXSTICKPRO;
 using Xunit;
@@ -70,6 +72,75 @@ public class PartsTests
         Assert.Equal(2 * -1.5f * 2, v2.input_gen[0], 4);
         Assert.Equal(3 * 1f * 2, v2.input_gen[1], 4);
         Assert.Equal(4 * 0.5f * 2, v2.input_gen[8], 4);
+    }
+
+    [Fact]
+    public void Motor_speeds_stop_without_length_frames_and_damp_on_the_change_of_error()
+    {
+        var v2 = new sixsticks_v2 { input_for_time_out_for_start = 0 };
+        v2.input_roll = 2;
+        v2.start_timer_main_dof6();
+        Assert.All(v2.target_motor_speed, s => Assert.Equal(0, s));   // no length frame yet
+
+        byte[] overlong = Encoding.ASCII.GetBytes("l" + new string('x', 300));   // no frame: dropped
+        v2.get_string_frame(overlong, overlong.Length);
+        byte[] frame = Encoding.ASCII.GetBytes("length_data 7 1 0 20 5 0 0 0\n");   // actuator 1 at 1300
+        v2.get_string_frame(frame, frame.Length);
+        Assert.Equal(1300, v2.real_stick_length_src_tmp[0]);
+        v2.start_timer_main_dof6();
+        int error = (int)(v2.real_stick_length_target_tmp[0] - v2.real_stick_length_calc_tmp[0]);
+        Assert.InRange(Math.Abs(error), 1, 300);
+        Assert.Equal((int)(error * 2f), v2.target_motor_speed[0]);   // P 2; the error has not changed, so D 0.5 adds nothing
+    }
+
+    [Fact]
+    public void A_pulse_that_reaches_the_air_table_past_its_end_finishes()
+    {
+        var v2 = new sixsticks_v2 { input_forward_back = 10 };
+        for (int i = 0; i < 20; i++) v2.calculc_input_forward_back();   // on the ground, 20 steps into the longer table
+        v2.start_timer_main_for_zhendon(1, 0);                         // the plane flag comes on
+        v2.calculc_input_forward_back();
+        Assert.Equal(0, v2.input_forward_back);
+    }
+
+    [Fact]
+    public void The_rc_buffer_hands_out_what_arrived_after_its_write_index_wrapped()
+    {
+        var serial = new myserial();
+        serial.fifo_write_data(new byte[1500]);
+        Assert.Equal(1500, serial.fifo_read_data().Length);
+        serial.fifo_write_data(Enumerable.Range(0, 1500).Select(i => (byte)i).ToArray());
+        Assert.Equal(Enumerable.Range(0, 1500).Select(i => (byte)i), serial.fifo_read_data());
+    }
+
+    [Fact]
+    public void A_frame_of_length_zero_has_no_right_checksum()
+    {
+        Assert.False(new coplink().get_crc_is_reight());
+    }
+
+    [Fact]
+    public void A_smaller_fence_replacing_one_whose_vertex_was_followed_is_checked_from_its_first_vertex()
+    {
+        var auto = new auto_fly();
+        MethodInfo fency_fly = typeof(auto_fly).GetMethod("fency_fly", BindingFlags.NonPublic | BindingFlags.Instance);
+        double[] At(double bearing)
+        {
+            double lon = 113.9, lat = 22.5;
+            auto.MoveCoordinate(ref lon, ref lat, bearing, 100);
+            return new[] { lon, lat, 0, 0 };
+        }
+        byte[] Fence(params double[] bearings) => new byte[] { 0x55, 0, (byte)bearings.Length, 0 }
+            .Concat(bearings.SelectMany(b => At(b).SelectMany(BitConverter.GetBytes))).ToArray();
+        auto.pro_byte_arry_cmd(Fence(0, 72, 144, 216, 288));
+        double[] uav = At(288);
+        auto.Longitude_simulate_output = uav[0];
+        auto.Latitude_simulate_output = uav[1];
+        fency_fly.Invoke(auto, null);
+        Assert.Equal(4, auto.fency_index);
+        auto.pro_byte_arry_cmd(Fence(0, 120, 240));   // no vertex near the drone's bearing
+        fency_fly.Invoke(auto, null);
+        Assert.Equal(0, auto.fency_index);
     }
 
     [Fact]

@@ -162,27 +162,30 @@ public class RecordRulesTests
         target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
     [Fact]
-    public void The_engine_synth_raises_the_pitch_with_the_rpm()
+    public void The_engine_synth_keeps_up_with_playback_and_raises_the_pitch_with_the_rpm()
     {
-        // a 1 kHz tone as the engine sample; the synthesis runs up to the sound device's buffer
+        // a tone of 8 samples a period at 44.1 kHz as the engine sample; the synthesis runs up to
+        // the sound device's buffer
         string wav = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N") + ".wav");
-        using (var writer = new WaveFileWriter(wav, new WaveFormat(8000, 16, 1)))
-            for (int i = 0; i < 8000; i++) writer.WriteSample((float)(0.5 * Math.Sin(2 * Math.PI * 1000 * i / 8000)));
+        using (var writer = new WaveFileWriter(wav, new WaveFormat(44100, 16, 1)))
+            for (int i = 0; i < 44100; i++) writer.WriteSample((float)(0.5 * Math.Sin(2 * Math.PI * i / 8)));
         var synth = new SingleSampleEngineSynth { VehicleType = 1 };
         var sample = new AudioFileReader(wav);
         var buffer = new BufferedWaveProvider(sample.WaveFormat) { BufferDuration = TimeSpan.FromSeconds(1) };
         Set(synth, "sourceSample", sample);
         Set(synth, "outputBuffer", buffer);
-        Set(synth, "lowPassFilter", BiQuadFilter.LowPassFilter(8000, 2000, 1));
-        Set(synth, "highPassFilter", BiQuadFilter.HighPassFilter(8000, 100, 1));
+        Set(synth, "lowPassFilter", BiQuadFilter.LowPassFilter(44100, 2000, 1));
+        Set(synth, "highPassFilter", BiQuadFilter.HighPassFilter(44100, 100, 1));
         new Thread(() => typeof(SingleSampleEngineSynth).GetMethod("SynthesisLoop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(synth, null)) { IsBackground = true }.Start();
         Thread.Sleep(100);
         double Crossings(float rpm)
         {
             synth.SetTargetRpm(rpm);
-            Thread.Sleep(800);
+            buffer.ClearBuffer();
+            Thread.Sleep(300);
             buffer.ClearBuffer();
             Thread.Sleep(200);
+            Assert.True(buffer.BufferedDuration.TotalMilliseconds >= 150);   // 200 ms later, nearly as much is queued
             float[] samples = new float[buffer.BufferedBytes / 4];
             byte[] bytes = new byte[samples.Length * 4];
             buffer.Read(bytes, 0, bytes.Length);
@@ -192,5 +195,9 @@ public class RecordRulesTests
         }
         double low = Crossings(1500), high = Crossings(4500);
         Assert.InRange(high / low, 2, 4);   // three times the rpm, three times the pitch
+        synth.VehicleType = 0;   // a car's engine
+        low = Crossings(1500);
+        high = Crossings(4500);
+        Assert.InRange(high / low, 2, 4);
     }
 }

@@ -77,11 +77,15 @@ public class SourcesTests
             Start("无人机", w.Drone.Value.Port);
             // the radio pushes its attitude (03/44) every 20 ms: pitch, roll, yaw, height in tenths, LE
             byte[] osd = V1(0x03, 0x44, new short[] { 125, -40, 900, -30 }.SelectMany(BitConverter.GetBytes).ToArray());
+            // noise: a frame whose checksum does not match, its values not to be taken
+            byte[] bad = V1(0x03, 0x44, new short[] { 300, 300, 300, 300 }.SelectMany(BitConverter.GetBytes).ToArray());
+            bad[bad.Length - 1] ^= 0xFF;
             bool pushing = true;
-            new Thread(() => { while (pushing) { device.Write(osd, 0, osd.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
+            new Thread(() => { while (pushing) { device.Write(osd, 0, osd.Length); device.Write(bad, 0, bad.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
             try
             {
                 Poll.Until(() => w.Form.v2.input_pitch == 12.5f && w.Form.v2.input_roll == -4f && w.Form.v2.input_yaw == 90f && w.Form.v2.input_height == 3f);
+                for (int i = 0; i < 20; i++, Thread.Sleep(10)) Assert.Equal(900, w.Form.drone.dji_yaw);
                 w.Ui(w.Button("起飞").PerformClick);
                 byte[] command = ReadFrame(device, f => f[9] == 0x03 && f[10] == 0x2A && f[11] == 0x01);
                 Assert.Equal(new byte[] { 0x0A, 0x03 }, command.Skip(4).Take(2).ToArray());
@@ -163,11 +167,18 @@ public class SourcesTests
         SimConnect.Variables["PLANE ALTITUDE"] = 1503;
         SimConnect.Variables["GROUND ALTITUDE"] = 1000;
         SimConnect.Variables["ON ANY RUNWAY"] = 1;   // motion starts after the aircraft has stood still on a runway
+        SimConnect.Variables["GPS GROUND SPEED"] = 40;   // rolling: not yet
         SimConnect.Running = true;
         try
         {
             Start("飞行模拟", "");
+            Poll.Until(() => w.Form.flight.msfs_get_data_cnt > 11 * 1500, 30);
+            Assert.Equal(0, w.Form.flight.enabele);
+            Assert.Equal(0, w.Form.v2.input_roll);
+            SimConnect.Variables["GPS GROUND SPEED"] = 0;
+            uint stopped = w.Form.flight.msfs_get_data_cnt;
             Poll.Until(() => w.Form.v2.input_roll == -12.5f && w.Form.v2.input_pitch == 3f && w.Form.v2.input_height == 500f, 30);
+            Assert.True(w.Form.flight.msfs_get_data_cnt - stopped > 11 * 1000);   // a thousand rounds standing still
             Assert.Equal(1, w.Form.flight.msfs_connect);
         }
         finally
@@ -189,15 +200,25 @@ public class SourcesTests
                 using (TcpClient client = listener.AcceptTcpClient())
                 using (NetworkStream stream = client.GetStream())
                 {
+                    client.NoDelay = true;
                     byte[] request = new byte[10];
-                    byte[] reply = new byte[85];
+                    byte[] ok = { 0x4E, 0, 1, 0, 0, 0, 0, 0, 0, 0x4C };   // a reply without data
+                    byte[] reply = new byte[86];   // 'N', type, request id, data size 76, data, 'L'
+                    reply[0] = 0x4E;
+                    reply[8] = 76;
+                    reply[85] = 0x4C;
                     double half = 15 * Math.PI / 180;   // 30 degrees about x: pitch
                     float[] values = { 12, (float)Math.Sin(half), 0, 0, (float)Math.Cos(half), 0.1f, 1, 0.3f };
                     int[] at = { 41, 57, 61, 65, 69, 73, 77, 81 };
                     for (int i = 0; i < values.Length; i++)
                         BitConverter.GetBytes(values[i]).Reverse().ToArray().CopyTo(reply, at[i]);
                     while (stream.Read(request, 0, 10) == 10 && request[0] == 0x4E)
-                        stream.Write(reply, 0, reply.Length);
+                    {
+                        stream.Write(ok, 0, ok.Length);
+                        stream.Write(reply, 0, 45);   // TCP may hand a reply over in pieces
+                        Thread.Sleep(5);
+                        stream.Write(reply, 45, 41);
+                    }
                 }
             }
             catch (IOException) { }
