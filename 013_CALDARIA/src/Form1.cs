@@ -68,7 +68,7 @@ namespace CALDARIA
                 m.set_pid_init(cfg.MotoCTR_P, cfg.MotoCTR_I, cfg.MotoCTR_D);
                 m.modbusMaster.type = cfg.COMMUNICATE_TYPE;
                 int index = i;
-                new Thread(() => start_motor(index)).Start();
+                new Thread(() => start_motor(index)) { IsBackground = true }.Start();
             }
 
             if (cfg.SWITCH_AND_FANS == 1)
@@ -88,7 +88,7 @@ namespace CALDARIA
             }
 
             agent.udp_init();
-            new Thread(agent_loop).Start();
+            new Thread(agent_loop) { IsBackground = true }.Start();
             timerStatus.Start();
         }
 

@@ -72,7 +72,7 @@ namespace CALDARIA
             }
             if (simulate_debug == null)
             {
-                simulate_debug = new Thread(get_target_current);
+                simulate_debug = new Thread(get_target_current) { IsBackground = true };
                 simulate_debug.Start();
             }
         }

@@ -270,7 +270,7 @@ namespace CALDARIA
                         if (is_online == 1)
                         {
                             //更新内部机械端口的显示窗
-                            modbusMaster.comboBox.SelectedIndex = modbusMaster.slected_index;
+                            modbusMaster.show_selected_port();
                             Console.WriteLine("id " + id.ToString() + "串口找到，业务等待启动");
                         }
                     }
@@ -295,35 +295,37 @@ namespace CALDARIA
         public int ADDRESS_FASN_2 = 1;
         public void start_thread_of_switch_find_its_port()
         {
-            Thread t = new Thread(thread_of_switch_find_its_port);
+            Thread t = new Thread(thread_of_switch_find_its_port) { IsBackground = true };
             t.Start();
         }
         public System.Windows.Forms.TextBox textBox_1;
         public System.Windows.Forms.TextBox textBox_2;
         public void timer_init()
         {
-            Thread t = new Thread(thread_run_in_main);
+            Thread t = new Thread(thread_run_in_main) { IsBackground = true };
             t.Start();
         }
         /// <summary>
         /// Endless poll with about 1 ms pause. Each cycle writes both fans, then reads both rpm
-        /// registers and both switches. The text boxes are read from this worker thread.
+        /// registers and both switches. The text boxes are read on their own thread.
         /// </summary>
         public void thread_run_in_main()
         {
+            Func<System.Windows.Forms.TextBox, string> text_of = box =>
+                box.InvokeRequired ? (string)box.Invoke(new Func<string>(() => box.Text)) : box.Text;
             while (true)
             {
                 if (textBox_1 != null)
                 {
 
-                    if (ushort.TryParse(textBox_1.Text.ToString(), out ushort fans_1_value))
+                    if (ushort.TryParse(text_of(textBox_1), out ushort fans_1_value))
                     {
                         FANS_1 = fans_1_value;
                     }
                 }
                 if (textBox_2 != null)
                 {
-                    if (ushort.TryParse(textBox_2.Text.ToString(), out ushort fans_2_value))
+                    if (ushort.TryParse(text_of(textBox_2), out ushort fans_2_value))
                     {
                         FANS_2 = fans_2_value;
                     }

@@ -228,7 +228,7 @@ namespace CALDARIA
                 if (strLine.Contains("cycle_step"))
                 {
                     string[] strArray = strLine.Split(':');
-                    this.cycle_step[i] = int.Parse(strArray[1]);
+                    this.cycle_step[i] = double.Parse(strArray[1]);
                 }
                 strLine = re.ReadLine();
                 file_conten.Add(strLine);
@@ -508,7 +508,7 @@ namespace CALDARIA
                 if (strLine.Contains("PROTECT_RATE"))
                 {
                     string[] strArray = strLine.Split(':');
-                    this.PROTECT_RATE = int.Parse(strArray[1]);
+                    this.PROTECT_RATE = float.Parse(strArray[1]);
                 }
             }
 

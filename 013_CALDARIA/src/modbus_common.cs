@@ -112,6 +112,18 @@ namespace CALDARIA
         }
         public ComboBox comboBox;
         /// <summary>
+        /// Shows the port found at slected_index in the combo box, on the box's own thread: the
+        /// port search runs on a worker thread.
+        /// </summary>
+        public void show_selected_port()
+        {
+            Action select = () => comboBox.SelectedIndex = slected_index;
+            if (comboBox.InvokeRequired)
+                comboBox.Invoke(select);
+            else
+                select();
+        }
+        /// <summary>
         /// temp_list and the combo box items are indexed together. change_next_serial opens the
         /// port named by comboBox.Items[i] on temp_list[i], so the box needs at least
         /// temp_list.Length items in the same order.
@@ -175,17 +187,17 @@ namespace CALDARIA
         }
 
         /// <summary>
-        /// The thread is not marked as a background thread, and its loop never returns.
+        /// A background thread: its loop never returns, and it must not keep the program alive.
         /// </summary>
         public void start_receive_thread()
         {
-            Thread thr = new Thread(thread_udp_receive);
+            Thread thr = new Thread(thread_udp_receive) { IsBackground = true };
             thr.Start();
         }
 
         public void start_com_judge()
         {
-            Thread thr = new Thread(thread_watch_for_get_com_status);
+            Thread thr = new Thread(thread_watch_for_get_com_status) { IsBackground = true };
             thr.Start();
         }
 
@@ -301,8 +313,8 @@ namespace CALDARIA
         /// <summary>
         /// Succeeds only when the accumulated byte count equals target_length exactly. A shorter
         /// reply, such as a 5-byte Modbus exception frame, or one whose bytes push the count past
-        /// the target, ends in a timeout. A null or closed serial port returns false without
-        /// counting an error.
+        /// the target, ends in a timeout. A null or closed serial port, or a read that fails,
+        /// returns false without counting an error.
         /// </summary>
         private bool thread_serial_receive(int target_length)
         {
@@ -319,16 +331,19 @@ namespace CALDARIA
 
             if (temp_target_len > 0)
             {
-                if (serialPort_servor != null || type == 1)
+                // The watchdog may drop the shared port meanwhile, so this receive keeps its own
+                // reference.
+                SerialPort port = serialPort_servor;
+                if (port != null || type == 1)
                 {
                     if (type == 0) //serial
                     {
-                        if (serialPort_servor.IsOpen)
+                        if (port.IsOpen)
                         {
                             do
                             {
                                 // 获取串口字符个数
-                                temp_read = serialPort_servor.BytesToRead;
+                                temp_read = port.BytesToRead;
                                 serial_read_num += temp_read;
                                 data_length += temp_read;
 
@@ -336,7 +351,7 @@ namespace CALDARIA
                                 #region 读取串口数据
                                 try
                                 {
-                                    serialPort_servor.Read(temp_receive_buf, 0, temp_read);
+                                    port.Read(temp_receive_buf, 0, temp_read);
                                 }
                                 catch
                                 {
@@ -344,13 +359,15 @@ namespace CALDARIA
                                     Console.WriteLine("串口异常接收");
                                     try
                                     {
-                                        serialPort_servor.Close();
+                                        port.Close();
                                     }
                                     catch (Exception)
                                     {
                                         serialPort_servor = null;
                                         Console.WriteLine("串口异常关闭");
                                     }
+                                    // 端口已关闭：这次接收失败，不再读它
+                                    return false;
                                 }
 
                                 // 把接收到的数据转移到接收缓存中
@@ -498,14 +515,15 @@ namespace CALDARIA
             {
                 // With a null port nothing is sent, but the expected reply length is still
                 // returned, so the following receive fails.
-                if (serialPort_servor != null)
+                SerialPort port = serialPort_servor;   // the watchdog may drop the shared port meanwhile
+                if (port != null)
                 {
-                    if (serialPort_servor.IsOpen)
+                    if (port.IsOpen)
                     {
                         serial_write_num += write_packet.Length;
                         try
                         {
-                            serialPort_servor.Write(write_packet, 0, write_packet.Length);
+                            port.Write(write_packet, 0, write_packet.Length);
                         }
                         catch (Exception)
                         {
@@ -513,7 +531,7 @@ namespace CALDARIA
                             Console.WriteLine("串口发送失败，串口异常，串口需要重新初始化");
                             try
                             {
-                                serialPort_servor.Close();
+                                port.Close();
                             }
                             catch
                             {
@@ -533,7 +551,7 @@ namespace CALDARIA
                             Console.WriteLine("串口异常，需要重新初始化");
                             try
                             {
-                                serialPort_servor.Close();
+                                port.Close();
                             }
                             catch
                             {
@@ -582,14 +600,15 @@ namespace CALDARIA
 
             if (type == 0)
             {
-                if (serialPort_servor != null)
+                SerialPort port = serialPort_servor;   // the watchdog may drop the shared port meanwhile
+                if (port != null)
                 {
-                    if (serialPort_servor.IsOpen)
+                    if (port.IsOpen)
                     {
                         serial_write_num += write_packet.Length;
                         try
                         {
-                            serialPort_servor.Write(write_packet, 0, write_packet.Length);
+                            port.Write(write_packet, 0, write_packet.Length);
                         }
                         catch
                         {
@@ -597,7 +616,7 @@ namespace CALDARIA
                             Console.WriteLine("串口异常，需要重新初始化");
                             try
                             {
-                                serialPort_servor.Close();
+                                port.Close();
                             }
                             catch
                             {
@@ -613,7 +632,7 @@ namespace CALDARIA
                             Console.WriteLine("串口异常，需要重新初始化");
                             try
                             {
-                                serialPort_servor.Close();
+                                port.Close();
                             }
                             catch
                             {

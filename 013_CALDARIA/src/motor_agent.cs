@@ -70,12 +70,12 @@ namespace CALDARIA
 
             remotePoint_map_client = new IPEndPoint(IPAddress.Parse(map_client_ip), 783);
 
-            Thread recieve = new Thread(recieve_thread);
+            Thread recieve = new Thread(recieve_thread) { IsBackground = true };
             recieve.Start();
 
-            Thread thread_for_status_flag = new Thread(this.thread_for_status_flag);
+            Thread thread_for_status_flag = new Thread(this.thread_for_status_flag) { IsBackground = true };
             thread_for_status_flag.Start();
-            Thread thread_read_data_in_share_memory = new Thread(read_data_in_share_memory);
+            Thread thread_read_data_in_share_memory = new Thread(read_data_in_share_memory) { IsBackground = true };
             thread_read_data_in_share_memory.Start();
 
 

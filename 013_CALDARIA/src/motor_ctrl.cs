@@ -481,11 +481,10 @@ namespace CALDARIA
                         ushort[] Values = this.modbusMaster.ReadHoldingRegisters(id, address, GetValuesNum, out isSuccess);
                         if (isSuccess == true)
                         {
-                            // The read-back mode value overwrites work_mod, so after this method
-                            // work_mod holds the drive register value rather than one of the class
-                            // mode constants.
-                            work_mod = Values[0];
-                            if(work_mod == 1)
+                            // The read-back mode value is the drive's register, kept apart from
+                            // work_mod, the class's own mode.
+                            motor_servor_mod = Values[0];
+                            if(motor_servor_mod == 1)
                             {
                                 break;
                             }
@@ -874,8 +873,8 @@ namespace CALDARIA
                             ushort[] Values = this.modbusMaster.ReadHoldingRegisters(id, address, GetValuesNum, out isSuccess);
                             if (isSuccess == true)
                             {
-                                work_mod = Values[0];
-                                if (work_mod == 0)
+                                motor_servor_mod = Values[0];
+                                if (motor_servor_mod == 0)
                                 {
                                     break; //退出while
                                 }
@@ -930,7 +929,7 @@ namespace CALDARIA
         {
             // The control loop runs on its own thread with no delay between ticks; its pace is set
             // only by the Modbus round trips.
-            Thread t1 = new Thread(thread_run_in_main);
+            Thread t1 = new Thread(thread_run_in_main) { IsBackground = true };
             t1.Start(); //Thread t1, 这种形式也可以的
         }
         public void thread_run_in_main()
@@ -965,7 +964,7 @@ namespace CALDARIA
                         this.read_rpm_online();
                         if (this.is_online == 1)//所有的串口都读取了一遍了
                         {
-                            this.modbusMaster.comboBox.SelectedIndex = this.modbusMaster.slected_index;
+                            this.modbusMaster.show_selected_port();
                             Console.WriteLine("id " + id + "串口找到，业务等待启动");
                             enable_rpm_mod();
                             Console.WriteLine("id " + id + "设置为速率模式");
@@ -980,7 +979,9 @@ namespace CALDARIA
                     this.ctrl_rpm(0);
                     this.read_rpm_online_udp();
                     Console.WriteLine("id " + id + "网络串口，直接通过");
+                    // Online as a successful read would leave it, waiting for a command.
                     this.is_online = 1;
+                    this.work_mod = WAIT_FOR_CMD;
                     enable_rpm_mod();
                     Console.WriteLine("id " + id + "设置为速率模式");
                 }
@@ -1487,8 +1488,8 @@ namespace CALDARIA
                         ushort[] Values = modbusMaster.ReadHoldingRegisters(id, address, GetValuesNum, out isSuccess);
                         if (isSuccess == true)
                         {
-                            work_mod = Values[0];
-                            if (work_mod == 0x02)
+                            motor_servor_mod = Values[0];
+                            if (motor_servor_mod == 0x02)
                             {
                                 break; //退出while
                             }
@@ -1538,10 +1539,10 @@ namespace CALDARIA
                 {
                     bool isSuccess = false;
                     var address = (ushort)0x0603;
-                    // The speed is scaled by direction and gear ratio, then cast to ushort, so
-                    // negative speeds are sent as two's complement values. The product must fit in
-                    // 16 bits.
-                    this.modbusMaster.WriteSingleRegisters(id, address, (ushort)(rpm * this.direction * this.gear_ratio), out isSuccess);
+                    // The speed is scaled by direction and gear ratio, then cast to short and on to
+                    // ushort, so negative speeds are sent as two's complement values. The product
+                    // must fit in 16 bits.
+                    this.modbusMaster.WriteSingleRegisters(id, address, (ushort)(short)(rpm * this.direction * this.gear_ratio), out isSuccess);
                 }
                 catch 
                 {

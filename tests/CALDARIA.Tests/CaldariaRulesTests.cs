@@ -94,6 +94,13 @@ public class CaldariaRulesTests
         var without_bypass = new display_system_cfg();
         without_bypass.display_init(without);     // the BYPASS and PROTECT_RATE lines may be left out
         Assert.Equal(10f, without_bypass.PROTECT_RATE);
+
+        string fractional = Path.Combine(Path.GetTempPath(), "cfg_fractional.txt");
+        File.WriteAllLines(fractional, lines.Select(l => l.StartsWith("cycle_step") ? "cycle_step:10000.5" : l.StartsWith("PROTECT_RATE") ? "PROTECT_RATE:7.5" : l));
+        var fine = new display_system_cfg();
+        fine.display_init(fractional);
+        Assert.Equal(10000.5, fine.cycle_step[5]);
+        Assert.Equal(7.5f, fine.PROTECT_RATE);
     }
 
     [Fact]
@@ -103,6 +110,7 @@ public class CaldariaRulesTests
         {
             var bank = new DriveBank(Config);
             bank.StartSerial(new[] { pair.Device });
+            bank.Drives[0].Write(0x0200, 1);   // in position mode: finding it switches it to speed mode
             var ports = new ComboBox();
             ports.Items.AddRange(new object[] { "/tmp/ttyCALDARIA-none", pair.Port });
             var m = new motor_ctrl { id = 1, direction = 1, gear_ratio = 1, speed_agc = 150, time_for_speed_up = 100 };
@@ -110,11 +118,37 @@ public class CaldariaRulesTests
             m.modbusMaster.motor_init(new[] { new SerialPort(), new SerialPort() }, ports, 115200, 0);
             for (int i = 0; i < 20 && m.is_online == 0; i++) m.fine_serial_port();
             Assert.Equal(1, m.is_online);
+            Assert.Equal(m.WAIT_FOR_CMD, m.work_mod);   // and it waits for a command, its errors not yet read
+            Assert.Equal(0, bank.Drives[0].Read(0x0200));
             Assert.Equal(1, ports.SelectedIndex);
             Assert.Equal(4000, bank.Drives[0].Read(0x0709));
             Assert.Equal(150, bank.Drives[0].Read(0x0800));
             m.ctrl_rpm(-120);
             Assert.Equal(-120, (short)bank.Drives[0].Read(0x0603));
+        }
+    }
+
+    [Fact]
+    public void A_drive_behind_a_network_gateway_that_misses_its_first_reads_still_waits_for_a_command()
+    {
+        using (var gateway = new UdpPeer())
+        {
+            var m = new motor_ctrl { id = 1, direction = 1, gear_ratio = 1 };
+            m.modbusMaster.type = 1;
+            m.modbusMaster.motor_udp_init("127.0.0.1", 16011, "127.0.0.1", gateway.Port);
+            var drive = new Drive(1, 10000, 10, 700, 1450);
+            int requests = 0;
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    byte[] request = gateway.Next(60000);
+                    if (++requests > 4) gateway.Send(16011, DriveBank.Answer(drive, request));   // the first four are lost
+                }
+            }) { IsBackground = true }.Start();
+            m.fine_serial_port();
+            Assert.Equal(1, m.is_online);
+            Assert.Equal(m.WAIT_FOR_CMD, m.work_mod);
         }
     }
 }
