@@ -276,6 +276,7 @@ namespace Seltara
             {
                 pos[0] = this.ValidRx(pos[0]);
                 pos[1] = this.ValidRy(pos[1]);
+                pos[2] = this.ValidZ(pos[2]);
                 // Disabled axes are zeroed after clamping, so they always command the neutral
                 // value.
                 if (!Common.ClassPlatset.my.使能RX旋转) pos[0] = 0;
@@ -314,6 +315,7 @@ namespace Seltara
             {
                 pos[0] = this.ValidRx(pos[0]);
                 pos[1] = this.ValidRy(pos[1]);
+                pos[2] = this.ValidZ(pos[2]);
                 if (!Common.ClassPlatset.my.使能RX旋转) pos[0] = 0;
                 if (!Common.ClassPlatset.my.使能RY旋转) pos[1] = 0;
                 if (!Common.ClassPlatset.my.使能Z上下运动) pos[2] = 0;
@@ -387,13 +389,31 @@ namespace Seltara
             if (angle > TurnAngleMax) angle = TurnAngleMax;
             if (angle < TurnAngleMin) angle = TurnAngleMin;
             angle = TurnAngleBase + angle;
+            // The pose is clamped and axis-masked as in RunEura.
             if (Parameter.DOF == 3)
             {
-                // The pose is neither clamped nor axis-masked on this path, unlike RunEura.
+                pos[0] = this.ValidRx(pos[0]);
+                pos[1] = this.ValidRy(pos[1]);
+                pos[2] = this.ValidZ(pos[2]);
+                if (!Common.ClassPlatset.my.使能RX旋转) pos[0] = 0;
+                if (!Common.ClassPlatset.my.使能RY旋转) pos[1] = 0;
+                if (!Common.ClassPlatset.my.使能Z上下运动) pos[2] = 0;
                 curpos_mm = Algo.Get3dof(Parameter, pos);
             }
             else
             {
+                pos[0] = this.ValidRx(pos[0]);
+                pos[1] = this.ValidRy(pos[1]);
+                pos[2] = this.ValidRz(pos[2]);
+                pos[3] = this.ValidX(pos[3]);
+                pos[4] = this.ValidY(pos[4]);
+                pos[5] = this.ValidZ(pos[5]);
+                if (!Common.ClassPlatset.my.使能RX旋转) pos[0] = 0;
+                if (!Common.ClassPlatset.my.使能RY旋转) pos[1] = 0;
+                if (!Common.ClassPlatset.my.使能RZ旋转) pos[2] = 0;
+                if (!Common.ClassPlatset.my.使能X左右运动) pos[3] = 0;
+                if (!Common.ClassPlatset.my.使能Y前后运动) pos[4] = 0;
+                if (!Common.ClassPlatset.my.使能Z上下运动) pos[5] = 0;
                 curpos_mm = Algo.Get6dof(Parameter, pos);
             }
             MoveAndTurn(GetPulseBymm(), GetPulseByAngle(angle), 0);

@@ -153,10 +153,11 @@ namespace StewartPlat
         /// <returns></returns>
         public static double[] ForwardAlgo(double[] B, double[] P, double[] len, double[] eura0, double H)
         {
-            // The loop ends only when the length error norm drops below 1. It has no iteration
-            // cap, so a pose that never converges keeps it running.
+            // The loop ends when the length error norm drops below 1, or after 100 steps, when the
+            // last estimate is returned.
             double e = 50;//默认阈值为50
             bool tips = true;
+            int steps = 0;
             Matrix<double> Om0m=null;//雅可比矩阵 Om0的m次方
 
             Vector<double> v_len = DenseVector.OfArray(len);
@@ -165,17 +166,16 @@ namespace StewartPlat
             Vector<double> x0d = DenseVector.OfArray(new double[6]);
 
             Vector<double> x0m = DenseVector.OfArray(eura0);//额定的位姿；作者由于假设电缸长度在零位时应该和液压缸类似，这里假定零位和额定一致。
-            while (tips)
+            while (tips && steps++ < 100)
             {
                 // InverseAlgo is called with H = 0, so len must be full leg lengths measured in
                 // the same frame as B and P, and eura0 must already include any base height.
                 v_liLen = DenseVector.OfArray(InverseAlgo(B, P, x0m.AsArray(), 0));//反解算长度 
                 v_x0e = v_len - v_liLen;//支链长度和期望支链长度的差值
 
-                // The angles are read from the pose without converting degrees to radians. Also,
-                // index 2 is the third pose angle, while InverseAlgo treats index 0 as heading.
-                double heading = x0m.AsArray()[2];
-                double pitch = x0m.AsArray()[1];
+                // The pose angles are in degrees, heading at index 0 as InverseAlgo reads them.
+                double heading = x0m.AsArray()[0] * Math.PI / 180;
+                double pitch = x0m.AsArray()[1] * Math.PI / 180;
 
                 Om0m = DenseMatrix.OfArray(new double[,] {
                     { 0, 0, 0, Math.Cos(heading) * Math.Cos(pitch), -Math.Sin(heading), 0 },
@@ -192,8 +192,7 @@ namespace StewartPlat
                     break;
                 }
                 // This step fails or jumps if Om0m is singular. That happens when the cos(pitch)
-                // column drops out, for example at a pitch value of 90 after the raw cosine is
-                // applied.
+                // column drops out, at a pitch of 90 degrees.
                 Vector<double> deltar = Om0m.Inverse() * v_x0e;//求解量：方向向量*当前位姿与额定位姿的增量；  
                 
                 x0m += deltar;//增加方向偏移
@@ -229,7 +228,12 @@ namespace StewartPlat
                              { -singn, cosgn * singin, cosgn * cosgin } };
 
 
-            Matrix<double> dm = DenseMatrix.OfArray(re);
+            // A 4x4 transform for the row vector [x y z 1] that Rotate6 multiplies: the rotation
+            // (transposed, since the vector stands on the left) and the translation in the last
+            // row, so a point moves as in Get6dof.
+            Matrix<double> dm = DenseMatrix.Create(4, 4, 0);
+            dm.SetSubMatrix(0, 0, DenseMatrix.OfArray(re).Transpose());
+            dm.SetRow(3, new double[] { x, y, height, 1 });
             return dm;
         }
         /// <summary>
@@ -240,8 +244,7 @@ namespace StewartPlat
         /// <returns></returns>
         public static double[] Rotate6(double[] pt, double[] pos)
         {
-            // The pose translation is ignored. GetPosMatrixLeftHand returns only the 3x3 rotation,
-            // while the row vector here has 4 entries.
+            // The point is rotated and moved by the pose; the result is {x, y, z, 1}.
             var mre = GetPosMatrixLeftHand(pos);
             var posvtOriginal = new double[] { pt[0], pt[1], pt[2],1 };
             var p1 = Vector<double>.Build.DenseOfArray(posvtOriginal);

@@ -33,11 +33,13 @@ namespace StewartPlat
         {
             // The three points lie on the circumscribed circle of an isosceles triangle with base
             // dibian and height gao. Radius = edge²/(2·gao). For example, dibian 600 and gao 400
-            // give edge 500, radius 312.5 and deltaZ 87.5.
+            // give edge 500, radius 312.5 and deltaZ 87.5. deltaZ is the centre's height above
+            // the base, negative when the base is more than twice the height: dibian 1000 and
+            // gao 200 give radius 725 and deltaZ -525.
             double areg = dibian / 2;
             double edge3 = Math.Sqrt(gao * gao + areg * areg);
             double radium = edge3 * edge3 / gao / 2;
-            double deltaZ = Math.Sqrt(radium * radium - areg * areg);
+            double deltaZ = gao - radium;
             // The y values run from +radius down to -deltaZ, so their spread equals gao. The z
             // value is always 0, and platheight is not used.
             double[] datas = { 0, radium, 0, -areg, -deltaZ, 0, areg, -deltaZ, 0 };

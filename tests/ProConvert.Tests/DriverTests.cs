@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using Common;
 using PlatDriver;
 using Pulse;
@@ -50,6 +51,43 @@ public class DriverTests
                 File.WriteAllText(dir + "appset.xml", appset);
                 form?.Invoke(new System.Action(form.Close));
             }
+    }
+
+    [Fact]
+    public void The_legs_follow_a_rolled_pose_alike_from_the_parameters_and_from_the_moved_top_points()
+    {
+        var pa = Plat("Seltara", "127.0.0.1:7408");
+        pa.init();
+        double[] legs = Algo.Get6dof(pa, new double[] { 0, 0, 5, 0, 0, 0 });
+        Assert.Equal(legs, Algo.Get6Len(pa.GetTopPt3D(), new double[] { 0, 0, 5, 0, 0, pa.PlatBaseHeight }, pa.GetBottomPT3D(), new double[6], pa.CylinFixLen));
+
+        double[] top = new double[9], bottom = new double[9];
+        Geometry.Get3DofPlatPoints(1000, 200, 0, top, bottom);   // a base over twice the height
+        Assert.Equal(200, top[1] - top[4], 6);
+
+        Task<double[]> unreachable = Task.Run(() => Algo.ForwardAlgo(pa.GetBottomPT3D(), pa.GetTopPt3D(), new double[] { 1, 1, 1, 1, 1, 1 }, new double[6], 0));
+        Assert.True(unreachable.Wait(10000));
+    }
+
+    [Fact]
+    public void A_pose_with_the_twist_angle_or_on_three_axes_is_held_to_the_limits()
+    {
+        var pa = Plat("Seltara", "127.0.0.1:7408");
+        pa.init();
+        var six = new SeltaraPlatform(pa);
+        six.ProcessCmd("@A6:" + six.MaxRx + ",0,0,0,0,0#");
+        double[] limit = six.curpos_mm;
+        six.ProcessCmd("@A7:" + (six.MaxRx + 30) + ",0,0,0,0,0,0#");
+        Assert.Equal(limit, six.curpos_mm);
+
+        pa = Plat("Seltara", "127.0.0.1:7408");
+        pa.DOF = 3;
+        pa.init();
+        var three = new SeltaraPlatform(pa);
+        three.ProcessCmd("@A3:0,0," + three.MaxZ + "#");
+        limit = three.curpos_mm;
+        three.ProcessCmd("@A3:0,0," + (three.MaxZ + 50) + "#");
+        Assert.Equal(limit, three.curpos_mm);
     }
 
     [Fact]
