@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Xml;
+using System.Xml.Serialization;
 
 /// <summary>
 /// 动作文件类型
@@ -56,7 +58,19 @@ public class ActFile2
     /// 8/21/21 外部读取总时长
     /// 
     /// </summary>
+    [XmlIgnore]
     public TimeSpan Timelen { get; set; }
+
+    /// <summary>
+    /// Timelen in the XML file, as an xs:duration: XmlSerializer writes a TimeSpan as an empty
+    /// element. An empty element, as older files hold, reads as zero.
+    /// </summary>
+    [XmlElement("Timelen")]
+    public string TimelenXml
+    {
+        get { return XmlConvert.ToString(Timelen); }
+        set { Timelen = string.IsNullOrEmpty(value) ? TimeSpan.Zero : XmlConvert.ToTimeSpan(value); }
+    }
 
     /// <summary>
     /// 现在的动作数据的总时长
@@ -76,11 +90,13 @@ public class ActFile2
     public byte[] getdata3(int index)
     {
         byte[] build = new byte[4];
+        // A row holds its lengths as comma-separated text in 伸长量, then its effect.
+        string[] lens = actdata.Rows[index]["伸长量"].ToString().Split(',');
 
-        build[0] = (byte)actdata.Rows[index].ItemArray[2];
-        build[1] = (byte)actdata.Rows[index].ItemArray[3];
-        build[2] = (byte)actdata.Rows[index].ItemArray[4];
-        build[3] = (byte)actdata.Rows[index].ItemArray[8];
+        build[0] = Convert.ToByte(lens[0]);
+        build[1] = Convert.ToByte(lens[1]);
+        build[2] = Convert.ToByte(lens[2]);
+        build[3] = Convert.ToByte(actdata.Rows[index]["effect"]);
         return build;
     }
 
@@ -92,10 +108,12 @@ public class ActFile2
     public byte[] getdata6(int index)
     {
         byte[] build = new byte[7];
-        for (int i = 0; i < 7; i++)
+        string[] lens = actdata.Rows[index]["伸长量"].ToString().Split(',');
+        for (int i = 0; i < 6; i++)
         {
-            build[i] = Convert.ToByte(actdata.Rows[index].ItemArray[i + 2]);
+            build[i] = Convert.ToByte(lens[i]);
         }
+        build[6] = Convert.ToByte(actdata.Rows[index]["effect"]);
         return build;
     }
 

@@ -18,14 +18,14 @@ public class XMLSerialHelper
     public static object Deserialize(string xmlpath,Type t)
     {
         object o;
-        // Throws if the file does not exist.
-        FileStream fs = new FileStream(xmlpath, FileMode.Open);
-        XmlSerializer xs = new XmlSerializer(t);
-        //实例化对象
-        o = xs.Deserialize(fs);
-        //关闭流
-        fs.Close();
-        // The stream is closed only when deserialization succeeds.
+        // Throws if the file does not exist. The stream is closed whether or not deserialization
+        // succeeds.
+        using (FileStream fs = new FileStream(xmlpath, FileMode.Open))
+        {
+            XmlSerializer xs = new XmlSerializer(t);
+            //实例化对象
+            o = xs.Deserialize(fs);
+        }
         return o;
     }
     /// <summary>
@@ -38,10 +38,11 @@ public class XMLSerialHelper
     {
         // FileMode.Create truncates an existing file, so the old content is lost even if
         // serialization then fails.
-        FileStream fs2 = new FileStream(xmlpath, FileMode.Create, FileAccess.Write);
-        XmlSerializer xs2 = new XmlSerializer(t);
-        xs2.Serialize(fs2, o);
-        fs2.Close();
+        using (FileStream fs2 = new FileStream(xmlpath, FileMode.Create, FileAccess.Write))
+        {
+            XmlSerializer xs2 = new XmlSerializer(t);
+            xs2.Serialize(fs2, o);
+        }
         return;
     }
 }

@@ -201,6 +201,7 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
     [Fact]
     public void Gyro_frame_on_the_serial_port_becomes_the_platform_command()
     {
+        w.Call("cmbport_SelectedIndexChanged", null, EventArgs.Empty);   // the user picks the open port again
         var frame = new byte[11];
         frame[0] = 0x55; frame[1] = 0x53;
         BitConverter.GetBytes((short)(-1820)).CopyTo(frame, 4); // rx = +10 degrees
@@ -224,7 +225,12 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
         {
             w.Call("loadfile", file);
             Assert.Equal(2, (int)w.Form.Invoke(new Func<int>(() => grid.Rows.Count)));
-            Assert.Equal(TimeSpan.FromMilliseconds(50), ((ActFile2)w.Field("curactfile")).actdata.Rows[1]["时间"]);
+            var loaded = (ActFile2)w.Field("curactfile");
+            Assert.Equal(TimeSpan.FromMilliseconds(50), loaded.actdata.Rows[1]["时间"]);
+            Assert.Equal(TimeSpan.FromMilliseconds(100), loaded.Timelen);
+            loaded.seteffect(0, 7);
+            Assert.Equal(new byte[] { 10, 20, 30, 40, 50, 60, 7 }, loaded.getdata6(0));
+            Assert.Equal(new byte[] { 10, 20, 30, 7 }, loaded.getdata3(0));
         }
         w.Call("lblcnt_Click", null, EventArgs.Empty);
         Assert.EndsWith(":ok\r\n", w.Command("@C6:10,20,30,40,50,60#"));

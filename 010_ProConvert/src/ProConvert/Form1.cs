@@ -418,7 +418,8 @@ namespace ProConvert
 
                 this.BeginInvoke(new Action(() =>
                 {
-                    if (appset.陀螺仪控制)
+                    // Without a platform (none could be created) the angles are only shown.
+                    if (appset.陀螺仪控制 && Platform.Current != null)
                     {
                         runplat();
                     }
@@ -456,10 +457,9 @@ namespace ProConvert
                 log(ex.Message);
                 if (appset.Log) File.WriteAllText("log.dat", DateTime.Now.ToString() + ex.Message + "\r\n");
             }
-            // Flips the open state after every selection, including one that only closed the port
-            // or where opening failed. bClosed therefore tracks the number of selections, not the
-            // port's real state. Sp_DataReceived ignores data while it is true.
-            bClosed = !bClosed;
+            // The port's real state after the selection: Sp_DataReceived ignores data while it is
+            // closed.
+            bClosed = sp == null || !sp.IsOpen;
         }
 
         void DecodeData(byte[] byteTemp)

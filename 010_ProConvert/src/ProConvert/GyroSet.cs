@@ -55,7 +55,8 @@ namespace ProConvert
             }
             catch (Exception e1)
             {
-
+                // 保存失败要告诉用户，否则陀螺仪设置悄悄丢失
+                MessageBox.Show(e1.Message, "陀螺仪设置保存失败");
             }
         }
 
