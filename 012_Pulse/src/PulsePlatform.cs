@@ -100,11 +100,18 @@ namespace Pulse
             if (udpctrlboard == null)
                 initUDP();
             // The send is bracketed by Running and Initialized, so a call made while another send
-            // is in progress returns false instead of sending; if Send throws, the state stays
-            // Running and later calls are refused.
-            udpctrlboard.Send(sendbytes, sendbytes.Length, GetEndpoint());
-
-            State = Enum_PlatFormState.Initialized;
+            // is in progress returns false instead of sending. Without a local socket (its bind
+            // failed, see lasterr) nothing is sent; if Send throws, the state is still restored.
+            try
+            {
+                if (!isBoardLink)
+                    return false;
+                udpctrlboard.Send(sendbytes, sendbytes.Length, GetEndpoint());
+            }
+            finally
+            {
+                State = Enum_PlatFormState.Initialized;
+            }
 
             return true;
         }

@@ -44,6 +44,13 @@ public class DriverTests
                     Assert.EndsWith(":ok\r\n", game.NextText());
                     Assert.Equal(cmd, card.NextText());
                 }
+
+                // a command that fails to go out leaves the card ready for the next
+                Platform.Current.SetInterface("IP", "no-address");
+                Assert.ThrowsAny<System.Exception>(() => Platform.Current.ProcessCmd("@T:30#"));
+                Platform.Current.SetInterface("IP", "127.0.0.1");
+                Assert.True(Platform.Current.ProcessCmd("@T:40#"));
+                Assert.Equal("@T:40#", card.NextText());
             }
             finally
             {
