@@ -18,13 +18,14 @@ public class EventLoopTimerEvent
 
     public void SetCancel()
     {
-        // Throws if the task already finished, so complete or cancel only once.
-        TaskCompletionSource.SetCanceled();
+        // Only the first of complete or cancel counts; a later one (a second clear, or a clear
+        // while the worker completes or drains the event) does nothing.
+        TaskCompletionSource.TrySetCanceled();
     }
 
     public void SetComplete()
     {
-        TaskCompletionSource.SetResult();
+        TaskCompletionSource.TrySetResult();
     }
 
     public Task Task => TaskCompletionSource.Task;

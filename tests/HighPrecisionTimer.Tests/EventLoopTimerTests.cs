@@ -40,6 +40,7 @@ public class EventLoopTimerTests
         bool fired = false;
         long id = timer.SetTimeout(() => fired = true, 50);
         timer.ClearTimeout(id);
+        timer.ClearTimeout(id);   // clearing twice is harmless
         await Task.Delay(200);
         Assert.False(fired);
     }
