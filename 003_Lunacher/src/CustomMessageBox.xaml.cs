@@ -94,9 +94,8 @@ namespace Lunacher
             catch (Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show($"写入文件时出错：{ex.Message}", "文件错误");
-                // After the message box, the error propagates out of the click handler, so Close
-                // is not reached.
-                throw;
+                // The values were not saved, so the dialog closes unconfirmed.
+                IsConfirmed = false;
             }
         }
     }

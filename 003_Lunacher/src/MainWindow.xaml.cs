@@ -1073,9 +1073,8 @@ namespace Lunacher
             {
                 for (int t = 0; t < tb.Length; t++)
                 {
-                    // Contains matches on substrings, and an empty name box matches every token,
-                    // so the last token's neighbour wins.
-                    if (batch_split[i].Contains(tb[t].Text))
+                    // Contains matches on substrings; an empty name box names nothing.
+                    if (tb[t].Text != "" && batch_split[i].Contains(tb[t].Text))
                     {
                         tb_rec[t].Text = batch_split[i + 1];
                     }
@@ -1461,8 +1460,12 @@ namespace Lunacher
         /// </summary>
         private void button_7_Copy_Click(object sender, RoutedEventArgs e)
         {
-            // file_name is set only when a profile is selected in fileListView. With no selection
-            // it is null, and the path becomes the current directory plus a trailing backslash.
+            // file_name is set only when a profile is selected in fileListView.
+            if (string.IsNullOrEmpty(file_name))
+            {
+                MessageBox.Show("请先选择一个配置文件");
+                return;
+            }
             BinaryWriter writer = new BinaryWriter(new FileStream(Environment.CurrentDirectory + "\\" + file_name, FileMode.Create));
             writer.Write(make_a_frame_reverse(input_reverse), 0, input_reverse.Length + 13);
             writer.Write(make_a_frame_gen(input_gen), 0, input_gen.Length * 4 + 13);
@@ -1500,9 +1503,9 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 0;
-            // float.Parse throws on empty or non-numeric text, such as while the user is clearing
-            // the box. The value is parsed with the current culture.
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            // Empty or non-numeric text, such as while the user is clearing the box, keeps the
+            // last value. The value is parsed with the current culture.
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1510,7 +1513,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 1;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1518,7 +1521,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 2;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1526,7 +1529,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 3;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1534,7 +1537,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 4;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1542,7 +1545,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 5;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1550,7 +1553,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 6;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1558,7 +1561,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 7;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1566,35 +1569,35 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 8;
-            input_gen[ii] = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
             ui_update();
         }
 
         private void ZHENGDONG_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            zhendong_rate_all = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) zhendong_rate_all = value;
             ui_update();
         }
 
         private void ZHENGDONG_TANXIN_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            bracket_elasticity_all = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) bracket_elasticity_all = value;
             ui_update();
         }
 
         private void ZHUANGXIANG_CEHUA_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            round_cehua_all = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) round_cehua_all = value;
             ui_update();
         }
 
         private void CENTRI_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            centrifugal_force_all = float.Parse(textBox.Text.ToString());
+            if (float.TryParse(textBox.Text.ToString(), out float value)) centrifugal_force_all = value;
             ui_update();
         }
 

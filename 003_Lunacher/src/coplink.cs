@@ -215,15 +215,11 @@ namespace Lunacher
 
         public void cop_run_main()
         {
-            // A finished frame is returned to idle on the next loop pass, so the frame buffer
-            // holds it only until the next 0x55 starts overwriting it.
-            for (ushort data_legth = u16_get_can_read_length(); data_legth > 0; data_legth = u16_get_can_read_length())
+            // Stops at a finished frame and leaves it in the frame buffer for the caller, who
+            // reads it and sets the status back to idle (set_status) before the next call.
+            for (ushort data_legth = u16_get_can_read_length(); data_legth > 0 && status != E_RECEIVE_DONE; data_legth = u16_get_can_read_length())
             {
                 cop_put_char_in(read_a_data());
-                if (status == E_RECEIVE_DONE)
-                {
-                    status = E_IDEL;
-                }
             }
 
         }
@@ -235,7 +231,7 @@ namespace Lunacher
         public ushort cop_get_frame_crc16()
         {
             int length = cop_get_frame_length();
-            // Lengths outside the valid range give 0, which the sum comparison can still equal.
+            // Lengths outside the valid range give 0.
             if (length < PACKET_HEADER_SIZE + 2)
             {
                 return 0;
@@ -254,6 +250,11 @@ namespace Lunacher
         {
             ushort data_sum = 0;
             int length = cop_get_frame_length();
+            // A length outside the valid range has no stored checksum, so it never checks out.
+            if (length < PACKET_HEADER_SIZE + 2 || length > MAX_FRAME_LENGTH)
+            {
+                return false;
+            }
             for (int i = 0; i < length - 2; i++)
             {
                 data_sum += frame[i];

@@ -198,20 +198,16 @@ namespace SIXSTICKPRO
         }
 
         /// <summary>
-        /// Drains every queued byte through the state machine. A completed frame is returned to
-        /// idle at once, so frame contents must be used from within cop_put_char_in's completion or
-        /// before the next magic byte overwrites them.
+        /// Drains queued bytes through the state machine until a frame completes, and leaves that
+        /// frame for the caller, who reads it and sets the status back to idle (set_status) before
+        /// the next call.
         /// </summary>
         public void cop_run_main()
         { 
             UInt16 for_u16_can_read_length = u16_get_can_read_length();
-            for (; for_u16_can_read_length > 0; for_u16_can_read_length = u16_get_can_read_length())
+            for (; for_u16_can_read_length > 0 && status != get_E_RECEIVE_DONE_status(); for_u16_can_read_length = u16_get_can_read_length())
             {
                 cop_put_char_in(read_a_data());
-                if (status == get_E_RECEIVE_DONE_status())
-                {                  
-                    status = get_E_IDEL_status();                 
-                 }
             }
         }
         public UInt16 cop_get_frame_length()

@@ -58,5 +58,17 @@ public class LauncherLogicTests
         foreach (byte b in bad) other.cop_put_char_in(b);
         Assert.NotEqual(coplink.E_RECEIVE_DONE, other.get_status());
         Assert.NotEqual(coplink.E_PLAYLOAD, other.get_status());
+        Assert.False(new coplink().get_crc_is_reight());   // a zero length has no right checksum
+
+        // queued frames: each run stops at a finished one and keeps it until it is taken
+        var queued = new coplink();
+        byte[] second = queued.make_a_common_frame(payload.Length, payload, 0x0A, 0, 3, 0, 0);
+        queued.write_a_arry(frame.Concat(second).ToArray(), frame.Length + second.Length);
+        queued.cop_run_main();
+        Assert.Equal(coplink.E_RECEIVE_DONE, queued.get_status());
+        Assert.Equal(2, queued.get_cmd_id());
+        queued.set_status(coplink.E_IDEL);
+        queued.cop_run_main();
+        Assert.Equal(3, queued.get_cmd_id());
     }
 }
