@@ -284,7 +284,7 @@ namespace SIXSTICKPRO
                 return;
             }
             string text = string.Concat(protocol.protocl_Commons[protocol.need_index].t_imu_data
-                .Where(imu => imu.enable != 0).Select(imu => imu.name + ":" + imu.f_data + ";"));
+                .Where(imu => imu.enable != 0).Select(imu => imu.name + ":" + imu.f_data.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";"));
             byte[] data = Encoding.UTF8.GetBytes(text);
             scope.Send(data, data.Length, "127.0.0.1", 277);
         }

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Net.Sockets;
 using System.Text;
 using OscilloscopeTool.Models;
@@ -7,6 +8,9 @@ using Xunit;
 public class ScopeDataTests
 {
     static readonly string[] Names = { "ROLL", "PITCH", "YAW" };
+
+    /// <summary>A machine whose culture writes decimals with a comma.</summary>
+    public ScopeDataTests() => CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
     [Fact]
     public async Task A_datagram_on_277_is_handed_on_and_the_port_is_freed_on_stop()

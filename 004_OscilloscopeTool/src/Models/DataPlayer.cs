@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -149,8 +150,8 @@ namespace OscilloscopeTool.Models
                 if (parts.Length < _columns.Length) // 时间戳 + 各通道
                     return null;
 
-                // 解析时间戳
-                if (!DateTime.TryParse(parts[0], out var timestamp))
+                // 解析时间戳: the recorder writes the time and the values the same in every culture
+                if (!DateTime.TryParse(parts[0], CultureInfo.InvariantCulture, DateTimeStyles.None, out var timestamp))
                     return null;
 
                 var record = new DataRecord { Timestamp = timestamp };
@@ -162,7 +163,7 @@ namespace OscilloscopeTool.Models
                     var channelName = _columns[i];
                     // A value that does not parse leaves that channel out of the record rather
                     // than rejecting the whole line.
-                    if (double.TryParse(parts[i], out double value))
+                    if (double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                     {
                         record.ChannelData[channelName] = value;
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
@@ -135,9 +136,9 @@ namespace OscilloscopeTool.Models
             // 创建CSV格式的一行数据
             // 时间戳,各通道值（ChannelNames 的顺序）
             var line = new StringBuilder();
-            // Millisecond precision, for example 2024-05-01 13:02:07.045 in the current culture's
-            // format.
-            line.Append(record.Timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+            // Millisecond precision, for example 2024-05-01 13:02:07.045, the same in every
+            // culture, as are the values, so the commas only separate columns.
+            line.Append(record.Timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture));
 
             // Always the ChannelNames columns in order to match the header, whatever keys the
             // sample holds.
@@ -146,9 +147,8 @@ namespace OscilloscopeTool.Models
                 double value = record.ChannelData.ContainsKey(channelName) ?
                     record.ChannelData[channelName] : double.NaN;
 
-                // A missing channel becomes NaN and is written as the culture's NaN text. In
-                // cultures with a decimal comma, F6 also adds commas that shift the columns.
-                line.Append($",{value:F6}"); // 保留6位小数
+                // A missing channel becomes NaN and is written as NaN.
+                line.Append("," + value.ToString("F6", CultureInfo.InvariantCulture)); // 保留6位小数
             }
 
             return line.ToString();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Pipes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -116,9 +117,9 @@ namespace OscilloscopeTool.Models
                     {
                         // Names are upper-cased so they match the channel names.
                         var channelName = parts[0].Trim().ToUpper();
-                        // The number is parsed in the current culture, so a sender using '.'
-                        // decimals depends on that culture.
-                        if (double.TryParse(parts[1].Trim(), out double value))
+                        // The number has '.' decimals whatever the culture, as the sender writes
+                        // it.
+                        if (double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                         {
                             // If a name appears twice, the later value wins.
                             channelData[channelName] = value;

@@ -25,6 +25,10 @@ namespace OscilloscopeTool.Models {
 
         public event EventHandler<ZoomState> ZoomChanged;
 
+        // The range the last zoom set. The axes report it as Actual only once the plot has
+        // updated, so until then it is the current state.
+        private ZoomState _pending;
+
         public ZoomController(OxyPlot.PlotModel plotModel)
         {
             _plotModel = plotModel;
@@ -32,6 +36,7 @@ namespace OscilloscopeTool.Models {
             // and if the axis is another type, as gives null.
             _xAxis = plotModel.Axes.First(a => a.Position == AxisPosition.Bottom) as LinearAxis;
             _yAxis = plotModel.Axes.First(a => a.Position == AxisPosition.Left) as LinearAxis;
+            _plotModel.Updated += (s, e) => _pending = null;
 
             // Read at construction, so the ranges are only correct if the plot has already been
             // laid out once.
@@ -147,9 +152,10 @@ namespace OscilloscopeTool.Models {
         private void ApplyZoom(double xMin, double xMax, double yMin, double yMax)
         {
              // Zoom only records the range; the plot shows it after InvalidatePlot, and the Actual
-             // values reported here may still be the old ones until then.
+             // values stay the old ones until then, so the range set here is reported and kept.
              _xAxis.Zoom(xMin, xMax);
             _yAxis.Zoom(yMin, yMax);
+            _pending = new ZoomState { XMin = xMin, XMax = xMax, YMin = yMin, YMax = yMax };
 
             _plotModel.InvalidatePlot(true);
             ZoomChanged?.Invoke(this, GetCurrentState());
@@ -233,7 +239,7 @@ namespace OscilloscopeTool.Models {
 
         private ZoomState GetCurrentState()
         {
-            return new ZoomState
+            return _pending ?? new ZoomState
             {
                 XMin = _xAxis.ActualMinimum,
                 XMax = _xAxis.ActualMaximum,

@@ -209,22 +209,25 @@ namespace OscilloscopeTool.ViewModels
                 var data = _dataPlayer.IsPlaying ? Interlocked.Exchange(ref _played, null) : _pipeService.g_channel_data;
                 if (data != null)
                 {
-                    // 执行后台工作
-                    foreach (var channelData in data)
+                    // The point collections are changed on the UI thread, which renders them.
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        // Lookup is by name, so keys that are not in key_type are ignored.
-                        var channel = Channels.FirstOrDefault(c => c.Name == channelData.Key);
-                        if (channel != null)
+                        foreach (var channelData in data)
                         {
-                            channel.AddDataPoint(_start_x, channelData.Value);
-
-                            // 检查并修剪数据
-                            while (channel.DataPoints.Count > SelectedBufferSize)
+                            // Lookup is by name, so keys that are not in key_type are ignored.
+                            var channel = Channels.FirstOrDefault(c => c.Name == channelData.Key);
+                            if (channel != null)
                             {
-                                channel.DataPoints.RemoveAt(0);
+                                channel.AddDataPoint(_start_x, channelData.Value);
+
+                                // 检查并修剪数据
+                                while (channel.DataPoints.Count > SelectedBufferSize)
+                                {
+                                    channel.DataPoints.RemoveAt(0);
+                                }
                             }
                         }
-                    }
+                    });
 
                     // 更新图表
                     UpdatePlot();
