@@ -310,10 +310,10 @@ namespace CHARTPRO
             double start_y = (_max_y - _min_y) * start_y_rate + _min_y;
             double end_y = start_y + (_max_y - _min_y) * end_y_rate;
 
-            // The ±10% margin is taken from each end's own value, so it shrinks toward 0 and flips
-            // direction for negative values; an end at 0 gets no margin.
-            this.chart.ChartAreas[0].AxisY.Minimum = start_y - start_y / 10;
-            this.chart.ChartAreas[0].AxisY.Maximum = end_y + end_y / 10;
+            // The ±10% margin is taken from each end's own size, so it always widens the range,
+            // for negative values too; an end at 0 gets no margin.
+            this.chart.ChartAreas[0].AxisY.Minimum = start_y - Math.Abs(start_y) / 10;
+            this.chart.ChartAreas[0].AxisY.Maximum = end_y + Math.Abs(end_y) / 10;
             // When every value is 0 the range is 0 and the interval becomes 0.
             this.chart.ChartAreas[0].AxisY.Interval = (_max_y - _min_y) / 50;
 

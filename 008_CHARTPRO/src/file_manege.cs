@@ -58,7 +58,9 @@ namespace CHARTPRO
                 }
                 else
                 {
-                    int ele_num = strArray2.Length;
+                    // Fields past the header's columns (a trailing comma) have no column and are
+                    // left out.
+                    int ele_num = Math.Min(strArray2.Length, filelist.Length);
                     for (int i = 0; i < ele_num; i++)
                     {
                         //按行读取数据

@@ -44,9 +44,8 @@ namespace CHARTPRO
             TimeSpan timeSpan = TimeSpan.FromMilliseconds(milliseconds);
             DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             dtStart = dtStart.AddMilliseconds(milliseconds);
-            // This treats milliseconds of the day as Unix time and converts to local time, so the
-            // result depends on the machine's time zone.
-            return dtStart.ToLocalTime();
+            // The time of day as it stands in the file, in no time zone.
+            return dtStart;
         }
         public string MillisecondsToTime(long totalMilliseconds)
         {
@@ -149,8 +148,9 @@ namespace CHARTPRO
             {
                 end_index = num_count;
             }
-            // Extremes are not reset, so max_data and min_data carry over from earlier windows and
-            // only ever widen.
+            // The extremes are those of this window.
+            this.max_data = double.MinValue;
+            this.min_data = double.MaxValue;
             this.sum = 0;
             this.num = 0;
             for (int i = start_index; i < end_index; i++)

@@ -56,10 +56,13 @@ public class ChartViewerTests
             Assert.Contains(">窗口点数:7", stats);
             Assert.Contains(">窗口累计:" + 11.5, stats);
             Assert.Contains(">当前平均:" + (11.5 / 7), stats);
+            Axis y = Get<Chart>(form, "chart1").ChartAreas[0].AxisY;
+            Assert.Equal(-0.55, y.Minimum, 6);   // 10% below the lowest point, -0.5
 
             Get<NumericUpDown>(form, "numXStart").Value = 0.5M;
             Get<NumericUpDown>(form, "numXWidth").Value = 0.25M;
             Assert.Equal(new[] { 1.5, 0.5 }, roll.Points.Select(p => p.YValues[0]));
+            Assert.Equal(0, y.Minimum, 6);       // this window's points, not the last one's, lie above the 0 the axis keeps
             Assert.Contains(">X轴起始位置:0.5", Get<ListBox>(form, "listBox2").Items.Cast<string>());
 
             Get<CheckBox>(form, "need_mark").Checked = true;
@@ -90,6 +93,15 @@ public class ChartViewerTests
             Get<Button>(form, "btnClear").PerformClick();
             Assert.Empty(Get<Chart>(form, "chart1").Series);
         }
+    }
+
+    [Fact]
+    public void Rows_with_a_trailing_comma_load_their_columns()
+    {
+        string trailing = Path.Combine(Path.GetTempPath(), "trailing.csv");
+        File.WriteAllLines(trailing, new[] { "t,v", "1,2,", "2,3," });
+        using (var form = Open(trailing))
+            Assert.Equal(new double[] { 2, 3 }, form.files.filelist[1].list_data);
     }
 
     [Fact]
