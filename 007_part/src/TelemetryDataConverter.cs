@@ -43,10 +43,10 @@ public class TelemetryDataConverter
         output.pitch = input.car_.pitch_;
         output.roll = input.car_.roll_;
         
-        // 位置向量
-        output.localVelocity[0] = input.car_.positionX_;
+        // 局部速度（车身坐标，与 velocity 同序）
+        output.localVelocity[0] = input.car_.velocities_.sway_;
         output.localVelocity[1] = input.car_.velocities_.heave_;
-        output.localVelocity[2] = input.car_.positionZ_;
+        output.localVelocity[2] = input.car_.velocities_.surge_;
         
         // 悬挂和轮胎数据映射
         MapWheelData(input, ref output);

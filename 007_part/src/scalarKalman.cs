@@ -25,9 +25,9 @@ class ScalarKalman {
         if (double.IsNaN(_x)) {
             // If it is the first load, no a priori/state is estimated
             _x = measurement / _H;
-            // The H terms cancel, so the initial covariance is simply Q; H must not be zero here
-            // or in the line above.
-            _cov = _H * _H * _Q / (_H * _H);
+            // The first estimate is as uncertain as the measurement it comes from, R over H²; H
+            // must not be zero here or in the line above.
+            _cov = _R / (_H * _H);
         } else {
             // Forecast the state estimate for the next step - update the state vector a priori estimate
             double predX = _A * _x + _B * u;

@@ -51,6 +51,8 @@ public class ForwarderTests : IDisposable
         t.car_.pitch_ = -2;
         t.car_.yaw_ = 90;
         t.car_.velocities_.yaw_ = yawRate;
+        t.car_.velocities_.sway_ = 3;
+        t.car_.positionX_ = 500;
         t.car_.accelerations_.surge_ = 0.5f;
         t.car_.suspensionLF_.springDeflection_ = 0.05f;
         t.car_.suspensionLB_.springDeflection_ = 0.07f;
@@ -81,6 +83,7 @@ public class ForwarderTests : IDisposable
         Assert.Equal(new[] { 90f, -2f, 4f }, new[] { p.heading, p.pitch, p.roll });
         Assert.Equal(0.3f, p.localAngularVel[1]);
         Assert.Equal(0.5f, p.accG[2]);
+        Assert.Equal(3f, p.localVelocity[0]);   // the car's own sideways speed, not its place
         Assert.Equal(new[] { 0.05f, 0.07f }, p.rideHeight);
         Assert.Equal(1500, p.wheelLoad[3]);
         Assert.Equal(new[] { 2.1f, 80f, 75f, 0.25f }, new[] { p.wheelsPressure[1], p.tyreTemp[1], p.tyreTempI[1], p.tyreWear[1] });
@@ -98,7 +101,8 @@ public class ForwarderTests : IDisposable
         var first = Forward(Frame(1, 100, 1));
         Assert.Equal(100, first.speedKmh);
         var second = Forward(Frame(2, 200, 1));
-        Assert.InRange(second.speedKmh, 100.5f, 199.5f);
+        // the first reading is as uncertain as a measurement (R 0.01), so with Q 0.1 the gain is 0.11 / 0.12
+        Assert.Equal(100 + 100 * 0.11 / 0.12, second.speedKmh, 1);
         var third = Forward(Frame(3, 200, 1));
         Assert.InRange(third.speedKmh, second.speedKmh + 0.1f, 200f);
         Assert.Equal(1f, third.localAngularVel[1], 4);
