@@ -148,7 +148,8 @@ namespace Common
             Task tk = new Task(() =>
             {
 
-                string[] cmds = _script.Split('\r', '\n');
+                // CRLF line ends give no empty commands between them
+                string[] cmds = _script.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 int n = cmds.Length;
                 for (int i = 0; i < n; i++)
                 {

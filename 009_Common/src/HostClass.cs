@@ -88,12 +88,14 @@ namespace Common
             {
                 if (udpAppServer == null)
                     udpAppServer = new UdpClient(udpAppServerPort);
+                // The receive thread is started once; after SetUdpServer it goes on with the new
+                // socket.
                 if (svrthread == null)
                 {
                     svrthread = new Thread(udpserverfunc);
                     svrthread.IsBackground = true;
+                    svrthread.Start();
                 }
-                svrthread.Start();
                 isUdpServerlink = true;
             }
             catch { isUdpServerlink = false; }
@@ -121,7 +123,14 @@ namespace Common
                 bool isok = false;
                 try
                 {
-                    byte[] rec_buffer = udpAppServer.Receive(ref remoteip);
+                    // SetUdpServer closes the socket; wait for startAppUDPsvr to open the next one
+                    UdpClient server = udpAppServer;
+                    if (server == null)
+                    {
+                        Thread.Sleep(100);
+                        continue;
+                    }
+                    byte[] rec_buffer = server.Receive(ref remoteip);
                     if (RemoteApp_IP == null || RemoteApp_IP == remoteip.Address.ToString())
                     {
                         AppMsgReceived?.Invoke(rec_buffer, EventArgs.Empty);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using PlatDriver;
@@ -95,6 +96,28 @@ public class DriverTests
         limit = three.curpos_mm;
         three.ProcessCmd("@A3:0,0," + (three.MaxZ + 50) + "#");
         Assert.Equal(limit, three.curpos_mm);
+    }
+
+    [Fact]
+    public void The_command_service_moved_to_another_port_answers_there_and_waits_quietly_meanwhile()
+    {
+        var errors = new log4net.Appender.MemoryAppender();
+        log4net.Config.BasicConfigurator.Configure(errors);
+        var host = new HostClass();
+        host.SetUdpServer(null, 19811);
+        host.startAppUDPsvr();
+        using (var app = new UdpPeer())
+        {
+            app.Send(19811, "RST");
+            Assert.EndsWith("\r\n", app.NextText());
+            host.SetUdpServer(null, 19812);
+            Thread.Sleep(300);
+            host.startAppUDPsvr();
+            Assert.True(host.isUdpServerlink);
+            app.Send(19812, "RST");
+            Assert.EndsWith("\r\n", app.NextText());
+        }
+        Assert.InRange(errors.GetEvents().Length, 0, 2);   // at most the receive that the close ended
     }
 
     [Fact]

@@ -183,6 +183,26 @@ public class ProConvertWindowTests : IClassFixture<ProConvertWindow>
     }
 
     [Fact]
+    public void A_script_with_crlf_line_ends_runs_its_lines_and_nothing_between_them()
+    {
+        int errors = 0;
+        EventHandler error = (s, e) => errors++;
+        Executor.My.ExecuteErr += error;
+        try
+        {
+            Executor.My.ExecuteScript("A6 0 3 0 0 0 0\r\nA6 0 0 0 0 0 0\r\n");
+            Assert.Equal(Expected(0, 3, 0, 0, 0, 0), Pulses(w.Board.Next()));
+            Assert.Equal(Expected(0, 0, 0, 0, 0, 0), Pulses(w.Board.Next()));
+            Thread.Sleep(3 * Platform.Current.MoveTime + 200);
+            Assert.Equal(0, errors);
+        }
+        finally
+        {
+            Executor.My.ExecuteErr -= error;
+        }
+    }
+
+    [Fact]
     public void A_board_reply_raises_the_response_event()
     {
         byte[] got = null;
