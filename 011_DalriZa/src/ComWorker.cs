@@ -100,13 +100,14 @@ namespace DalriZa
             // InterfacePlugin builds the frame from.
             comPort.Encoding = System.Text.Encoding.GetEncoding(1252);
             
-            if (!(comPort.IsOpen == true))
-            {
-                comPort.Open();
-            }
-                
             try
             {
+                // A closed port is opened again with the settings, as OpenPort does; without the
+                // device nothing is written.
+                if (!(comPort.IsOpen == true) && !OpenPort())
+                {
+                    return false;
+                }
                 //Write the data to the COM Section
                 comPort.Write(msg);
                 return true;

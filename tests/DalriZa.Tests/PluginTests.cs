@@ -80,5 +80,6 @@ public class PluginTests
         IPlugin_Interface other = new InterfacePlugin();
         Save(Window(other, 6), "/tmp/ttyMISSING", "Axis1a", "-", "-", "-", "-", "-", "-", "-");
         Assert.False(other.GameStart());
+        Assert.False(new ComWorker { PortName = "/tmp/ttyMISSING" }.WriteData("frame"));   // refused, not thrown
     }
 }
