@@ -11,6 +11,7 @@ public class Motion : MonoBehaviour
     //3d 运动工程 
     //udp 通讯 
     Thread g_ui_udate_thread;
+    UdpClient g_udp_listener;
     public GameObject chair;
 
     public float roll = 0.0f;
@@ -83,6 +84,7 @@ public class Motion : MonoBehaviour
     {
 
         g_ui_udate_thread = new Thread(new ThreadStart(thread_function));
+        g_ui_udate_thread.IsBackground = true;
         g_ui_udate_thread.Start();
     }
 
@@ -97,14 +99,22 @@ public class Motion : MonoBehaviour
         //主要作用是绑定发送端口，以及限定接收信息的IP地址和端口
         IPEndPoint localep = new IPEndPoint(bcast, port);
         IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-        UdpClient UdpListener = new UdpClient(localep);
+        UdpClient UdpListener = g_udp_listener = new UdpClient(localep);
 
-        // Receive blocks, and the loop never exits, so this thread outlives the scene unless it is
-        // stopped elsewhere.
+        // Receive blocks until a datagram arrives; OnDestroy closes the socket, which ends it and
+        // the thread with it.
         while (true)
         {
 
-            Byte[] buffer = UdpListener.Receive(ref sender);
+            Byte[] buffer;
+            try
+            {
+                buffer = UdpListener.Receive(ref sender);
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             string data = Encoding.ASCII.GetString(buffer);
             // These fields are written here and read by Update on the main thread without locking,
@@ -122,6 +132,12 @@ public class Motion : MonoBehaviour
         }
     }
 
+
+    // The scene is unloaded or the application quits: the port is released for the next scene.
+    void OnDestroy()
+    {
+        g_udp_listener?.Close();
+    }
 
     // Update is called once per frame
     void Update()

@@ -41,5 +41,16 @@ public class MotionTests
         Frame("R=oops;Y=4;P=-3;H=0.1;F=0.2;T=0.3", () => chair.transform.eulerAngles.y == 4);
         Assert.Equal(0f, chair.transform.eulerAngles.x);
         Assert.Equal(4f, chair.transform.eulerAngles.y);
+
+        // the scene ends and the next one's Motion listens on port 64 again
+        typeof(Motion).GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(motion, null);
+        var next = new Motion { chair = new GameObject() };
+        typeof(Motion).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(next, null);
+        using (var view = new UdpPeer())
+        {
+            for (int i = 0; i < 100 && next.yaw != 6; i++, Thread.Sleep(20))
+                view.Send(64, "R=0;Y=6;P=0;H=0;F=0;T=0");
+            Assert.Equal(6f, next.yaw);
+        }
     }
 }
