@@ -266,7 +266,7 @@ namespace CALDARIA
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
         {
-            // 各线程都是前台死循环，关窗即结束进程
+            // 关窗即结束进程，不等还在阻塞读写的线程
             Environment.Exit(0);
         }
     }

@@ -303,7 +303,7 @@ namespace SIXSTICKPRO
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
         {
-            // 启动后各线程都是前台死循环，关窗即结束进程
+            // 关窗即结束进程，不等还在阻塞读写的线程
             if (started)
             {
                 Environment.Exit(0);
