@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Threading;
 using static SIXSTICKPRO.audio;
+using NAudio.CoreAudioApi;
 using NAudio.Dsp;
 using NAudio.Wave;
 
@@ -68,13 +70,18 @@ namespace SIXSTICKPRO
             var sampleRate = capture.WaveFormat.SampleRate;
             var channels = capture.WaveFormat.Channels;
 
-            // 2. 设置输出设备（用于播放过滤后的音频）
+            // 2. 设置输出设备（用于播放过滤后的音频）: not the captured speaker, whose loopback would take
+            // the amplified sound in again, but the first other active output (the shaker's)
             var bufferedProvider = new BufferedWaveProvider(capture.WaveFormat);
-            var outputDevice = new WaveOutEvent();
+            string speakerId = WasapiLoopbackCapture.GetDefaultLoopbackCaptureDevice().ID;
+            MMDevice shaker = new MMDeviceEnumerator().EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active).FirstOrDefault(d => d.ID != speakerId);
             // Exceptions raised later inside DataAvailable occur on the capture thread and are not
             // caught here.
             try
             {
+                // Without another output there is nothing to play to: WasapiOut fails on the
+                // missing device and the catch below reports it, before anything is captured.
+                var outputDevice = new WasapiOut(shaker, AudioClientShareMode.Shared, true, 100);
                 outputDevice.Init(bufferedProvider);
                 outputDevice.Play();
                 // 3. 低通滤波器（截止频率150Hz）

@@ -339,8 +339,8 @@ namespace SIXSTICKPRO
             
             Image<Bgr, byte> resizedImg = null;
             Image< Gray, byte> resizedImg_gray = null;
-            resizedImg = CropImage(( Image)(Bitmap)bitmap_input, input_x, input_y, width, height).ToImage<Bgr, byte>();
-            resizedImg_gray = CropImage((Image)(Bitmap)bitmap_input, input_x, input_y, width, height).ToImage<Gray, byte>();
+            using (Bitmap crop = CropImage(( Image)(Bitmap)bitmap_input, input_x, input_y, width, height)) resizedImg = crop.ToImage<Bgr, byte>();
+            using (Bitmap crop = CropImage((Image)(Bitmap)bitmap_input, input_x, input_y, width, height)) resizedImg_gray = crop.ToImage<Gray, byte>();
             // Counts colours in the whole input, not the crop; 20 or more only prints a warning,
             // and processing goes on.
             int color_num= CountColorsInImage(bitmap_input);
@@ -386,6 +386,8 @@ namespace SIXSTICKPRO
                 if(rec_step < 6)
                 {
                     CvInvoke.WaitKey(1);
+                    foreach (Image copy in new[] { resizedImg1, resizedImg2, resizedImg3, resizedImg4, resizedImg5, resizedImg6, resizeing })
+                        copy.Dispose();
                     return;
                 }
                 int[] xArray_last = new int[rec_step];
@@ -426,6 +428,8 @@ namespace SIXSTICKPRO
                     Image<Gray, byte> resizedImg_gray5 = resizedImg_b5.ToImage<Gray, byte>();
                     Image<Gray, byte> resizedImg_gray6 = resizedImg_b6.ToImage<Gray, byte>();
                     Image<Gray, byte> resizedImg_gray7 = resizedImg_b7.ToImage<Gray, byte>();
+                    foreach (Bitmap strip in new[] { resizedImg_b1, resizedImg_b2, resizedImg_b3, resizedImg_b4, resizedImg_b5, resizedImg_b6, resizedImg_b7 })
+                        strip.Dispose();
                     double ch1 = Emgu.CV.CvInvoke.Mean(resizedImg_gray1, null).ToArray()[0];
                     double ch2 = Emgu.CV.CvInvoke.Mean(resizedImg_gray2, null).ToArray()[0];
                     double ch3 = Emgu.CV.CvInvoke.Mean(resizedImg_gray3, null).ToArray()[0];
@@ -452,7 +456,8 @@ namespace SIXSTICKPRO
                 CvInvoke.Imshow("Img_show_point", resizedImg);
                 CvInvoke.WaitKey(1);
             }
-            // The copies only served the crops above; release them every frame.
+            // The copies only served the crops above; release them every frame (the early return
+            // above, with fewer than six bars, releases them too).
             foreach (Image copy in new[] { resizedImg1, resizedImg2, resizedImg3, resizedImg4, resizedImg5, resizedImg6, resizeing })
                 copy.Dispose();
         }

@@ -40,6 +40,39 @@ public class PartsTests
     }
 
     [Fact]
+    public void Stick_vision_reads_six_bars_against_the_reference_bar_and_keeps_no_frame_copies()
+    {
+        var vision = new VisionTracker();
+        var screen = new Bitmap(1920, 1080);
+        using (Graphics g = Graphics.FromImage(screen))
+        {
+            g.Clear(Color.Black);
+            int[] x = { 5, 14, 23, 31, 40, 48, 57 }, level = { 50, 100, 150, 200, 250, 100, 50 };
+            for (int i = 0; i < 7; i++)
+                using (var brush = new SolidBrush(Color.FromArgb(level[i], level[i], level[i])))
+                    g.FillRectangle(brush, x[i], 10, 7, 1070);
+        }
+        vision.show_bitmap(screen, 1);
+        // (150 - bar) / (150 - reference 50) * 550, within ±550
+        Assert.Equal(new[] { 550, 275, 0, -275, -550, 275 }, vision.cv_stick);
+
+        // A screen without bars leaves the levels, and neither path keeps its copies of the frame
+        var blank = new Bitmap(1920, 1080);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        var process = System.Diagnostics.Process.GetCurrentProcess();
+        long before = process.WorkingSet64;
+        for (int i = 0; i < 10; i++)
+        {
+            vision.show_bitmap(blank, 1);
+            vision.show_bitmap(screen, 1);
+        }
+        process.Refresh();
+        Assert.True(process.WorkingSet64 - before < 200L << 20, $"{(process.WorkingSet64 - before) >> 20} MB more");
+        Assert.Equal(new[] { 550, 275, 0, -275, -550, 275 }, vision.cv_stick);
+    }
+
+    [Fact]
     public void A_landing_bounce_moves_only_the_two_front_actuators()
     {
         var v2 = new sixsticks_v2();
