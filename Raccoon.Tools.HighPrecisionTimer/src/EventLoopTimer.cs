@@ -154,10 +154,9 @@ public sealed class EventLoopTimer : IDisposable
                             // worker thread.
                             if (timerEvent.Task.Status != TaskStatus.Canceled)
                             {
-                                var now = DateTimeOffset.Now;
                                 // Only the earliest event is examined per pass; later events wait
                                 // until the head fires or is dropped, one per loop iteration.
-                                if (now.ToUnixTimeMilliseconds() >= wakeupTimestamp)
+                                if (DateTimeOffset.Now.ToUnixTimeMilliseconds() >= wakeupTimestamp)
                                 {
                                     _eventsQueue.Dequeue();
                                     _eventsEntries.TryRemove(timerEvent.Id, out _);
@@ -187,8 +186,7 @@ public sealed class EventLoopTimer : IDisposable
                 // An event already cancelled by ClearTimeout is only dropped.
                 if (_eventsQueue.TryDequeue(out var timerEvent, out _) && timerEvent != null && !timerEvent.Task.IsCompleted)
                 {
-                    var now = DateTimeOffset.Now;
-                    if (now.ToUnixTimeMilliseconds() < timerEvent.WakeupTimestamp)
+                    if (DateTimeOffset.Now.ToUnixTimeMilliseconds() < timerEvent.WakeupTimestamp)
                     {
                         timerEvent.SetCancel();
                     }
