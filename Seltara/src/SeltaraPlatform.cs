@@ -14,7 +14,7 @@ namespace Seltara
     public class SeltaraPlatform : Common.Platform
     {
         /// <summary>
-        /// 板卡networkip
+        /// 板卡网络IP
         /// </summary>
         public string IP = "192.168.15.201";
         /// <summary>
@@ -122,8 +122,7 @@ namespace Seltara
 
         public override bool ProcessCmd(byte[] cmd)
         {
-            string s = Encoding.Default.GetString(cmd);
-            return ProcessCmd(s);
+            return ProcessCmd(Encoding.Default.GetString(cmd));
         }
 
         public override bool ProcessCmd(string cmd)
@@ -464,16 +463,16 @@ namespace Seltara
             //没有扭转电机的时候用这个
             byte[] a = new byte[MySettings.HeaderLen + pos.Length * 4 + 12 + 2];
             byte[] hh = Header;
-            hh[4] = (byte)Enum_FuncCode.相对时间运动;
-            hh[5] = (byte)Enum_FuncCodeType.Host;
-            hh[6] = 0;
+            hh[MySettings.Addr_Funcode1] = (byte)Enum_FuncCode.相对时间运动;
+            hh[MySettings.Addr_Funcode2] = (byte)Enum_FuncCodeType.Host;
+            hh[MySettings.Addr_Object1] = 0;
             //1表示6自由度，0表示3自由度,2表示自由长
             byte type;
             // Board DOF code: 1 for six axes, 0 for three, 2 for any other count.
-            if (Parameter.DOF == 6) type = 1;
-            else if (Parameter.DOF == 3) type = 0;
-            else type = 2;
-            hh[7] = type;
+            if (Parameter.DOF == 6) type = (byte)Enum_BoardDof.Six;
+            else if (Parameter.DOF == 3) type = (byte)Enum_BoardDof.Three;
+            else type = (byte)Enum_BoardDof.Any;
+            hh[MySettings.Addr_Object2] = type;
             hh.CopyTo(a, 0);
             index = Header.Length;
             // All multi-byte fields go out big-endian, so each value is reversed on little-endian
@@ -510,7 +509,7 @@ namespace Seltara
             byte[] t1;
             // Offset 20 is just after the count and time words, so the header, count and time of a
             // frame from getmovedata are kept.
-            int index = 20;
+            int index = MySettings.Addr_MotorPos;
 
             for (int i = 0; i < pos.Length; i++)
             {
@@ -536,12 +535,12 @@ namespace Seltara
             //有扭转电机的时候用这个
             byte[] a = new byte[66];
             byte[] hh = Header;
-            hh[4] = (byte)Enum_FuncCode.相对时间运动;
-            hh[5] = (byte)Enum_FuncCodeType.Host;
-            hh[6] = 0;
+            hh[MySettings.Addr_Funcode1] = (byte)Enum_FuncCode.相对时间运动;
+            hh[MySettings.Addr_Funcode2] = (byte)Enum_FuncCodeType.Host;
+            hh[MySettings.Addr_Object1] = 0;
             // DOF code 2 is always sent here, since the extra twist word makes the axis count
             // free.
-            hh[7] = 2;
+            hh[MySettings.Addr_Object2] = (byte)Enum_BoardDof.Any;
             hh.CopyTo(a, 0);
             index = Header.Length;
             byte[] t1 = BitConverter.GetBytes(1);
@@ -575,16 +574,16 @@ namespace Seltara
             // data that only a write fills.
             byte[] a = new byte[18];
             byte[] hh = Header;
-            hh[4] = (byte)func;
-            hh[5] = (byte)Enum_FuncCodeType.Host;
-            hh[6] = 0x00;
+            hh[MySettings.Addr_Funcode1] = (byte)func;
+            hh[MySettings.Addr_Funcode2] = (byte)Enum_FuncCodeType.Host;
+            hh[MySettings.Addr_Object1] = 0x00;
             //0x00 DPxx  0x01 PAxx  0x02 DPFx
-            hh[7] = (byte)ptype;
+            hh[MySettings.Addr_Object2] = (byte)ptype;
             // Bytes 8-11 are written into the shared header and stay in it for later move frames.
-            hh[8] = accept1;
-            hh[9] = accept2;
-            hh[10] = reply1;
-            hh[11] = reply2;
+            hh[MySettings.Addr_Accept1] = accept1;
+            hh[MySettings.Addr_Accept2] = accept2;
+            hh[MySettings.Addr_Reply1] = reply1;
+            hh[MySettings.Addr_Reply2] = reply2;
             hh.CopyTo(a, 0);
 
             index = Header.Length;

@@ -18,11 +18,11 @@ namespace Seltara
         {
             // Register data starts at byte 16, after the 12-byte header and the 2-byte address and
             // count fields.
-            return BitConverter.ToString(data, 16);
+            return BitConverter.ToString(data, MySettings.Addr_Regdata);
         }
         public override string ToString()
         {
-            return string.Format("{0}:{1} {2}", func, functype, BitConverter.ToString(data, 12));
+            return string.Format("{0}:{1} {2}", func, functype, BitConverter.ToString(data, MySettings.Addr_Appdata));
         }
     }
 }
