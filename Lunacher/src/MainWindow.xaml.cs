@@ -179,7 +179,7 @@ namespace Lunacher
         }
 
         // 新增：自定义协议控制变量
-        private coplink colpink_data = new coplink();
+        private coplink coplink_data = new coplink();
         private List<string> bat_list = new List<string>();
         public float[] pid = { 2f, 0f, 0.5f };
         public byte[] input_reverse = new byte[9];
@@ -208,10 +208,10 @@ namespace Lunacher
                 dirInfo.Create();
             }
 
-            string licensve_path = @"C://temp//SYDETIA//License";
-            if (!Directory.Exists(licensve_path))
+            string license_path = @"C://temp//SYDETIA//License";
+            if (!Directory.Exists(license_path))
             {
-                DirectoryInfo dirInfo1 = new DirectoryInfo(licensve_path);
+                DirectoryInfo dirInfo1 = new DirectoryInfo(license_path);
                 dirInfo1.Create();
             }
 
@@ -226,7 +226,7 @@ namespace Lunacher
         private void update_all_file()
         {
             string saveFilePath = @"C://temp//SYDETIA";
-            string licensve_path = @"C://temp//SYDETIA//License";
+            string license_path = @"C://temp//SYDETIA//License";
             FileInfo[] fileInfos = LoadFiles();
             FileInfo[] fileInfos1 = LoadBat();
             string 完整路径1 = saveFilePath + "//" + "display_cfg.txt";
@@ -250,7 +250,7 @@ namespace Lunacher
                 File.Copy(Environment.CurrentDirectory + @"\" + fileInfos1[i].Name, 完整路径8, true);
             }
 
-            string 完整路径9 = licensve_path + "//" + "license.dat";
+            string 完整路径9 = license_path + "//" + "license.dat";
             File.Copy(Environment.CurrentDirectory + @"\License\license.dat", 完整路径9, true);
 
         }
@@ -263,7 +263,7 @@ namespace Lunacher
         private void judje_bin_file_exited()
         {
             string saveFilePath = @"C://temp//SYDETIA";
-            string licensve_path = @"C://temp//SYDETIA//License";
+            string license_path = @"C://temp//SYDETIA//License";
             LoadFiles();
             LoadBat();
             string 完整路径1 = saveFilePath + "//" + "display_cfg.txt";
@@ -308,7 +308,7 @@ namespace Lunacher
             }
             cfg_first.Close();
 
-            string 完整路径9 = licensve_path + "//" + "license.dat";
+            string 完整路径9 = license_path + "//" + "license.dat";
             string 完整路径10 = Environment.CurrentDirectory + @"\License\license.dat";
             if (!File.Exists(完整路径9))
             {
@@ -367,77 +367,77 @@ namespace Lunacher
         }
 
         /// <summary>
-        /// Drains every byte that colpink_data has buffered and feeds them through its frame state
+        /// Drains every byte that coplink_data has buffered and feeds them through its frame state
         /// machine one at a time. Each time a frame completes, its payload is decoded by command
         /// id, and the state is set back to idle so the next frame can start.
         /// </summary>
         private void cop_main()
         {
             UInt16 length;
-            length = colpink_data.u16_get_can_read_length();
+            length = coplink_data.u16_get_can_read_length();
             while (length != 0)
             {
-                colpink_data.cop_put_char_in(colpink_data.read_a_data());
+                coplink_data.cop_put_char_in(coplink_data.read_a_data());
 
-                if (colpink_data.status == colpink_data.get_E_RECEIVE_DONE_status())
+                if (coplink_data.status == coplink_data.get_E_RECEIVE_DONE_status())
                 {
-                    if ((colpink_data.get_cmd_set() == 0) && (colpink_data.get_cmd_id() == 7))
+                    if ((coplink_data.get_cmd_set() == 0) && (coplink_data.get_cmd_id() == 7))
                     {
                         // Single-float payloads sit at frame bytes 11-14, right after the 11-byte
                         // header that make_header writes.
-                        byte[] frame_u32 = new byte[] { colpink_data.frame[11], colpink_data.frame[12], colpink_data.frame[13], colpink_data.frame[14], };
+                        byte[] frame_u32 = new byte[] { coplink_data.frame[11], coplink_data.frame[12], coplink_data.frame[13], coplink_data.frame[14], };
                         round_cehua_all = (ToFloat(frame_u32));
                         // The raw copy is the base for the matching slider. Sliders scale from the
                         // raw value, so loading a file resets their reference point.
                         round_cehua_raw_all = (ToFloat(frame_u32));
                     }
-                    if ((colpink_data.get_cmd_set() == 0) && (colpink_data.get_cmd_id() == 6))
+                    if ((coplink_data.get_cmd_set() == 0) && (coplink_data.get_cmd_id() == 6))
                     {
-                        byte[] frame_u32 = new byte[] { colpink_data.frame[11], colpink_data.frame[12], colpink_data.frame[13], colpink_data.frame[14], };
+                        byte[] frame_u32 = new byte[] { coplink_data.frame[11], coplink_data.frame[12], coplink_data.frame[13], coplink_data.frame[14], };
                         centrifugal_force_all = (ToFloat(frame_u32));
                         centrifugal_force_raw_all = (ToFloat(frame_u32));
                     }
-                    if ((colpink_data.get_cmd_set() == 0) && (colpink_data.get_cmd_id() == 5))
+                    if ((coplink_data.get_cmd_set() == 0) && (coplink_data.get_cmd_id() == 5))
                     {
-                        byte[] frame_u32 = new byte[] { colpink_data.frame[11], colpink_data.frame[12], colpink_data.frame[13], colpink_data.frame[14], };
+                        byte[] frame_u32 = new byte[] { coplink_data.frame[11], coplink_data.frame[12], coplink_data.frame[13], coplink_data.frame[14], };
                         bracket_elasticity_all = (ToFloat(frame_u32));
                         bracket_elasticity_raw_all = (ToFloat(frame_u32));
                     }
-                    if ((colpink_data.get_cmd_set() == 0) && (colpink_data.get_cmd_id() == 4))
+                    if ((coplink_data.get_cmd_set() == 0) && (coplink_data.get_cmd_id() == 4))
                     {
-                        byte[] frame_u32 = new byte[] { colpink_data.frame[11], colpink_data.frame[12], colpink_data.frame[13], colpink_data.frame[14], };
+                        byte[] frame_u32 = new byte[] { coplink_data.frame[11], coplink_data.frame[12], coplink_data.frame[13], coplink_data.frame[14], };
                         zhendong_rate_all = (ToFloat(frame_u32));
                         zhendong_rate_raw_all = (ToFloat(frame_u32));
                     }
 
                     // The PID frame carries three floats, at bytes 11-14, 15-18 and 19-22, in the
                     // same order as the pid array.
-                    if ((colpink_data.get_cmd_set() == 0) && (colpink_data.get_cmd_id() == 3))
+                    if ((coplink_data.get_cmd_set() == 0) && (coplink_data.get_cmd_id() == 3))
                     {
-                        byte[] frame_pid1 = new byte[] { colpink_data.frame[11], colpink_data.frame[12], colpink_data.frame[13], colpink_data.frame[14], };
-                        byte[] frame_pid2 = new byte[] { colpink_data.frame[15], colpink_data.frame[16], colpink_data.frame[17], colpink_data.frame[18], };
-                        byte[] frame_pid3 = new byte[] { colpink_data.frame[19], colpink_data.frame[20], colpink_data.frame[21], colpink_data.frame[22], };
+                        byte[] frame_pid1 = new byte[] { coplink_data.frame[11], coplink_data.frame[12], coplink_data.frame[13], coplink_data.frame[14], };
+                        byte[] frame_pid2 = new byte[] { coplink_data.frame[15], coplink_data.frame[16], coplink_data.frame[17], coplink_data.frame[18], };
+                        byte[] frame_pid3 = new byte[] { coplink_data.frame[19], coplink_data.frame[20], coplink_data.frame[21], coplink_data.frame[22], };
                         pid[0] = (ToFloat(frame_pid1));
                         pid[1] = (ToFloat(frame_pid2));
                         pid[2] = (ToFloat(frame_pid3));
                     }
                     // Nine single-byte flags follow the header directly. The count of 9 must match
                     // input_reverse.Length.
-                    if ((colpink_data.get_cmd_set() == 0) && (colpink_data.get_cmd_id() == 1))
+                    if ((coplink_data.get_cmd_set() == 0) && (coplink_data.get_cmd_id() == 1))
                     {
                         for (int i = 0; i < 9; i++)
                         {
-                            input_reverse[i] = (byte)(colpink_data.frame[11 + i]);
+                            input_reverse[i] = (byte)(coplink_data.frame[11 + i]);
                         }
                     }
 
-                    if ((colpink_data.get_cmd_set() == 0) && (colpink_data.get_cmd_id() == 2))
+                    if ((coplink_data.get_cmd_set() == 0) && (coplink_data.get_cmd_id() == 2))
                     {
                         for (int i = 0; i < 9; i++)
                         {
                             // The i-th gain float is at bytes 11 + 4i through 14 + 4i. For
                             // example, i = 2 reads bytes 19-22.
-                            byte[] frame = new byte[] { colpink_data.frame[11 + 0 + 4 * i], colpink_data.frame[12 + 0 + 4 * i], colpink_data.frame[13 + 0 + 4 * i], colpink_data.frame[14 + 0 + 4 * i], };
+                            byte[] frame = new byte[] { coplink_data.frame[11 + 0 + 4 * i], coplink_data.frame[12 + 0 + 4 * i], coplink_data.frame[13 + 0 + 4 * i], coplink_data.frame[14 + 0 + 4 * i], };
                             input_gen[i] = (ToFloat(frame));
                             input_gen_raw[i] = input_gen[i];
                         }
@@ -447,10 +447,10 @@ namespace Lunacher
 
                     // Without this reset the DONE status would stay set, and the next byte would
                     // be decoded as though another frame had finished.
-                    colpink_data.status = colpink_data.get_E_IDEL_status();
+                    coplink_data.status = coplink_data.get_E_IDEL_status();
                 }
 
-                length = colpink_data.u16_get_can_read_length();
+                length = coplink_data.u16_get_can_read_length();
             }
         }
 
@@ -737,7 +737,7 @@ namespace Lunacher
 
                 // The length is cast to int, so this assumes the profile is smaller than 2 GB.
                 // Profiles written by save are 7 frames, 145 bytes in total.
-                colpink_data.write_a_arry(reader.ReadBytes((int)bytes), (int)(bytes));
+                coplink_data.write_a_arry(reader.ReadBytes((int)bytes), (int)(bytes));
                 cop_main();
 
                 reader.Close();
@@ -1054,7 +1054,7 @@ namespace Lunacher
         private void ListBoxItem_MouseEnter(object sender, MouseEventArgs e)
         {
             TextBlock clickedItem = sender as TextBlock;
-            get_gane_index(clickedItem!.DataContext.ToString()!);
+            get_game_index(clickedItem!.DataContext.ToString()!);
             textBox.Text = clickedItem.Text;
             BAT_VALUE.Text = load_Game_info_file(clickedItem!.DataContext.ToString()!);
 
@@ -1090,7 +1090,7 @@ namespace Lunacher
         /// later match wins, so a name containing both X-PLANE and 无人机 gets 14. Setting time_tick
         /// to 20 makes the next tick show the image at once.
         /// </summary>
-        private void get_gane_index(string name)
+        private void get_game_index(string name)
         {
             if (name.Contains("DCS_WORLD"))
             {
