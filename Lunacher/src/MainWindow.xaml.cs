@@ -427,7 +427,7 @@ namespace Lunacher
                     {
                         for (int i = 0; i < 9; i++)
                         {
-                            input_reverse[i] = (byte)(coplink_data.frame[11 + i]);
+                            input_reverse[i] = coplink_data.frame[11 + i];
                         }
                     }
 
@@ -472,7 +472,7 @@ namespace Lunacher
             send_data_init();
             load_cfg_file_and_license();
 
-            FileInfo[] fileInfos = LoadFiles();
+            LoadFiles();
 
             //左侧背景图片初始化
             time_init();
@@ -624,7 +624,7 @@ namespace Lunacher
         private void listbox_init()
         {
             // 读数据到listbox
-            FileInfo[] fileInfos_bat = LoadBat();
+            LoadBat();
 
             listBox.ItemsSource = bat_list;
 
@@ -776,11 +776,8 @@ namespace Lunacher
             // 获取当前目录
             DirectoryInfo directoryInfo = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
 
-            // 设置要搜索的文件扩展名
-            string[] extensions = { "*.bin" };
-
             // 调用GetFiles方法获取指定扩展名的所有文件
-            FileInfo[] fileInfos = directoryInfo.GetFiles(extensions[0], SearchOption.TopDirectoryOnly);
+            FileInfo[] fileInfos = directoryInfo.GetFiles("*.bin", SearchOption.TopDirectoryOnly);
 
             fileListView.ItemsSource = fileInfos;
 
@@ -797,11 +794,8 @@ namespace Lunacher
             bat_list.Clear();
             DirectoryInfo directoryInfo = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
 
-            // 设置要搜索的文件扩展名
-            string[] extensions = { "*.bat" };
-
             // 调用GetFiles方法获取指定扩展名的所有文件
-            FileInfo[] fileInfos = directoryInfo.GetFiles(extensions[0], SearchOption.TopDirectoryOnly);
+            FileInfo[] fileInfos = directoryInfo.GetFiles("*.bat", SearchOption.TopDirectoryOnly);
 
             for (int i = 0; i < fileInfos.Length; i++)
             {
@@ -841,7 +835,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_2_Click(object sender, RoutedEventArgs e)
@@ -858,7 +852,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_3_Click(object sender, RoutedEventArgs e)
@@ -875,7 +869,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_4_Click(object sender, RoutedEventArgs e)
@@ -892,7 +886,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_5_Click(object sender, RoutedEventArgs e)
@@ -909,7 +903,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_5_cpoy_Click(object sender, RoutedEventArgs e)
@@ -926,7 +920,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
         private void button_6_Click(object sender, RoutedEventArgs e)
         {
@@ -942,7 +936,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_7_Click(object sender, RoutedEventArgs e)
@@ -959,7 +953,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_1_MouseEnter(object sender, MouseEventArgs e)
@@ -1260,7 +1254,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
 
@@ -1279,7 +1273,7 @@ namespace Lunacher
             };
 
             // 启动进程
-            Process process = Process.Start(startInfo);
+            Process.Start(startInfo);
         }
 
         private void button_7_Copy1_Click(object sender, RoutedEventArgs e)
@@ -1294,7 +1288,7 @@ namespace Lunacher
                 // 创建文件
                 File.WriteAllText(saveFileDialog.FileName, "File content here.");
                 MessageBox.Show("File created successfully.");
-                FileInfo[] fileInfos = LoadFiles();
+                LoadFiles();
             }
         }
 
@@ -1306,8 +1300,8 @@ namespace Lunacher
         /// </summary>
         private byte[] make_header(int length, byte cmd_set, byte cmd_id)
         {
-            byte[] header = new byte[11];
-            header[0] = (byte)(0x55);
+            byte[] header = new byte[coplink.PACKET_HEADER_SIZE];
+            header[0] = coplink.HEADER_MAGIC_WORD;
             // The length is the total frame size, not the payload size. For the 9-float gain frame
             // it is 11 + 36 + 2 = 49, stored as 0x31 0x00 0x00 0x00.
             header[1] = (byte)(length & 0xff);
@@ -1328,16 +1322,11 @@ namespace Lunacher
         {
             // With the 9-byte input_reverse the frame is 11 + 9 + 2 = 22 bytes, which matches the
             // count written in button_7_Copy_Click (9 + 13).
-            int length = 11 + input_reverse.Length + 2;
+            int length = coplink.PACKET_HEADER_SIZE + input_reverse.Length + 2;
             byte[] frame = new byte[length];
-            byte[] value = new byte[input_reverse.Length];
-
-            // This assigns the caller's array by reference, so the buffer allocated just above is
-            // dropped. The payload is exactly input_reverse.
-            value = input_reverse;
 
             make_header(length, 0x00, 1).CopyTo(frame, 0);
-            value.CopyTo(frame, 11);
+            input_reverse.CopyTo(frame, coplink.PACKET_HEADER_SIZE);
             // The checksum is the sum of every byte before the last two, kept in a short and
             // written low byte first. Summing into a short can wrap for long frames, and the
             // stored value follows that wrap. Any reader that checks it must sum the same way.
@@ -1357,7 +1346,7 @@ namespace Lunacher
         {
             // Each float takes 4 bytes in machine byte order (BitConverter). Nine gains give a
             // payload of 36 and a frame of 49.
-            int length = 11 + 4 * (input_gen.Length) + 2;
+            int length = coplink.PACKET_HEADER_SIZE + 4 * (input_gen.Length) + 2;
             byte[] frame = new byte[length];
             byte[] value = new byte[4 * (input_gen.Length)];
             for (int i = 0; i < input_gen.Length; i++)
@@ -1366,7 +1355,7 @@ namespace Lunacher
             }
 
             make_header(length, 0x00, 2).CopyTo(frame, 0);
-            value.CopyTo(frame, 11);
+            value.CopyTo(frame, coplink.PACKET_HEADER_SIZE);
             short sum = 0x00;
             for (int i = 0; i < (length - 2); i++)
             {
@@ -1381,7 +1370,7 @@ namespace Lunacher
 
         private byte[] make_a_frame_pid(float[] input_pid)
         {
-            int length = 11 + 4 * (input_pid.Length) + 2;
+            int length = coplink.PACKET_HEADER_SIZE + 4 * (input_pid.Length) + 2;
             byte[] frame = new byte[length];
             byte[] value = new byte[4 * (input_pid.Length)];
             for (int i = 0; i < input_pid.Length; i++)
@@ -1390,7 +1379,7 @@ namespace Lunacher
             }
 
             make_header(length, 0x00, 3).CopyTo(frame, 0);
-            value.CopyTo(frame, 11);
+            value.CopyTo(frame, coplink.PACKET_HEADER_SIZE);
             short sum = 0x00;
             for (int i = 0; i < (length - 2); i++)
             {
@@ -1409,13 +1398,13 @@ namespace Lunacher
         /// </summary>
         private byte[] make_a_frame_zhendon_rate(float input_value)
         {
-            int length = 11 + 4 + 2;
+            int length = coplink.PACKET_HEADER_SIZE + 4 + 2;
             byte[] frame = new byte[length];
             byte[] value = new byte[4];
             Array.Copy(BitConverter.GetBytes(input_value), 0, value, 0, 4);
 
             make_header(length, 0x00, 4).CopyTo(frame, 0);
-            value.CopyTo(frame, 11);
+            value.CopyTo(frame, coplink.PACKET_HEADER_SIZE);
             short sum = 0x00;
             for (int i = 0; i < (length - 2); i++)
             {
@@ -1434,13 +1423,13 @@ namespace Lunacher
         /// </summary>
         private byte[] make_a_frame_rate(float input_value, byte cmd_id)
         {
-            int length = 11 + 4 + 2;
+            int length = coplink.PACKET_HEADER_SIZE + 4 + 2;
             byte[] frame = new byte[length];
             byte[] value = new byte[4];
             Array.Copy(BitConverter.GetBytes(input_value), 0, value, 0, 4);
 
             make_header(length, 0x00, cmd_id).CopyTo(frame, 0);
-            value.CopyTo(frame, 11);
+            value.CopyTo(frame, coplink.PACKET_HEADER_SIZE);
             short sum = 0x00;
             for (int i = 0; i < (length - 2); i++)
             {
@@ -1478,7 +1467,7 @@ namespace Lunacher
             writer.Write(make_a_frame_rate(round_cehua_all, 7), 0, 4 + 13);
             writer.Close();
             MessageBox.Show("Save File successfully.");
-            FileInfo[] fileInfos = LoadFiles();
+            LoadFiles();
         }
 
         private void slider_Copy9_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -1505,7 +1494,7 @@ namespace Lunacher
             int ii = 0;
             // Empty or non-numeric text, such as while the user is clearing the box, keeps the
             // last value. The value is parsed with the current culture.
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1513,7 +1502,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 1;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1521,7 +1510,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 2;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1529,7 +1518,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 3;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1537,7 +1526,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 4;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1545,7 +1534,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 5;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1553,7 +1542,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 6;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1561,7 +1550,7 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 7;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
@@ -1569,35 +1558,35 @@ namespace Lunacher
         {
             var textBox = sender as TextBox;
             int ii = 8;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) input_gen[ii] = value;
+            if (float.TryParse(textBox.Text, out float value)) input_gen[ii] = value;
             ui_update();
         }
 
         private void ZHENGDONG_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) zhendong_rate_all = value;
+            if (float.TryParse(textBox.Text, out float value)) zhendong_rate_all = value;
             ui_update();
         }
 
         private void ZHENGDONG_TANXIN_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) bracket_elasticity_all = value;
+            if (float.TryParse(textBox.Text, out float value)) bracket_elasticity_all = value;
             ui_update();
         }
 
         private void ZHUANGXIANG_CEHUA_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) round_cehua_all = value;
+            if (float.TryParse(textBox.Text, out float value)) round_cehua_all = value;
             ui_update();
         }
 
         private void CENTRI_TextChanged(object sender, TextChangedEventArgs e)
         {
             var textBox = sender as TextBox;
-            if (float.TryParse(textBox.Text.ToString(), out float value)) centrifugal_force_all = value;
+            if (float.TryParse(textBox.Text, out float value)) centrifugal_force_all = value;
             ui_update();
         }
 
@@ -1615,7 +1604,7 @@ namespace Lunacher
                 // 创建文件
                 File.WriteAllText(saveFileDialog.FileName, "File content here.");
                 MessageBox.Show("File created successfully.");
-                FileInfo[] fileInfos = LoadBat();
+                LoadBat();
             }
         }
 
@@ -1707,11 +1696,8 @@ namespace Lunacher
 
         private void show_usb_error_windows(string title, string content)
         {
-            string caption = title;
-            string message = content;
-
             // 检查消息是否为空
-            if (string.IsNullOrEmpty(message))
+            if (string.IsNullOrEmpty(content))
             {
                 MessageBox.Show("内容不能为空");
                 return;
@@ -1730,7 +1716,7 @@ namespace Lunacher
             string file_direction = System.AppDomain.CurrentDomain.BaseDirectory + @"//LUNACH_SRC//" + "G" + Game_img_index.ToString() + ".png";
             notice.picture_path = file_direction;
             //通知
-            notice.Show(message, caption, showway, alterformpathiconsize_width, alterformpathiconsize_height, fontsize, GuangHuanRoundRadius, popupwidth);
+            notice.Show(content, title, showway, alterformpathiconsize_width, alterformpathiconsize_height, fontsize, GuangHuanRoundRadius, popupwidth);
         }
 
 
@@ -1856,7 +1842,7 @@ namespace Lunacher
                     };
 
                     // 启动进程
-                    Process process = Process.Start(startInfo);
+                    Process.Start(startInfo);
                     break;
                 case MessageBoxResult.No:
                     break;
@@ -2485,7 +2471,7 @@ namespace Lunacher
                     };
 
                     // 启动进程
-                    Process process = Process.Start(startInfo);
+                    Process.Start(startInfo);
                     break;
                 case MessageBoxResult.No:
                     break;
