@@ -51,11 +51,9 @@ namespace OscilloscopeTool.Models
 
         private async Task ListenForConnections(CancellationToken cancellationToken)
         {
-            string ipStr = "127.0.0.1";
-            UdpClient? udpClient = null;
             // Binding fails if another process already holds the port, and that exception reaches
             // the StartAsync caller.
-            udpClient = _udpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(ipStr),277));
+            UdpClient udpClient = _udpClient = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.1"),277));
 
             IPEndPoint ipep = null;
 

@@ -15,8 +15,7 @@ public partial class ChannelModel : ObservableObject
     {
         // The caller supplies the X index; nothing here increments it, so repeated indices produce
         // duplicate X values.
-        var index = _start_x;
-        DataPoints.Add(new DataPoint(index, value));
+        DataPoints.Add(new DataPoint(_start_x, value));
     }
 
     [ObservableProperty] private string _name = string.Empty;

@@ -159,13 +159,13 @@ namespace OscilloscopeTool.ViewModels
         {
             // One color per channel, evenly spaced around the hue circle, converted to WPF colors
             // for ChannelModel.
-            var Colors = ConvertOxyColorArrayWithLinq(GenerateDistinctColors(count));
+            var colors = ConvertOxyColorArrayWithLinq(GenerateDistinctColors(count));
             for (int i = 0; i < count; i++)
             {
                 Channels.Add(new ChannelModel
                 {
                     Name = key_type[i],
-                    Color = Colors[i],
+                    Color = colors[i],
                     IsVisible = i <= 8 // 默认显示前9个通道，其他隐藏
                 });
             }
