@@ -163,7 +163,6 @@ namespace StewartPlat
             Vector<double> v_len = DenseVector.OfArray(len);
             Vector<double> v_liLen;//反解算出来的长度
             Vector<double> v_x0e = DenseVector.OfArray(new double[6]);//平台位姿误差
-            Vector<double> x0d = DenseVector.OfArray(new double[6]);
 
             Vector<double> x0m = DenseVector.OfArray(eura0);//额定的位姿；作者由于假设电缸长度在零位时应该和液压缸类似，这里假定零位和额定一致。
             while (tips && steps++ < 100)
@@ -197,9 +196,7 @@ namespace StewartPlat
                 
                 x0m += deltar;//增加方向偏移
             }
-            x0d = x0m;
-
-            return x0d.AsArray();
+            return x0m.AsArray();
         }
         /// <summary>
         /// 左手坐标变换，获取变换矩阵

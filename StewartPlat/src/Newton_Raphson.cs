@@ -40,18 +40,14 @@ namespace StewartPlat
             double tolerance = idv_tolerance;//迭代误差
             double MaxNum = iiv_MaxNum;//最大迭代次数
 
-            double[] fny= new double[2];
-
-            fny = fnx(startvalue, coefficient);
+            double[] fny = fnx(startvalue, coefficient);
             // One Newton step is taken before the loop. A zero derivative gives infinity or NaN,
             // and a NaN residual fails the > tolerance test, which ends the loop.
             double endvalue = startvalue - fny[0] / fny[1];
 
             int num = 1;
 
-            double[] tem_y = new double[2];
-
-            tem_y = fnx(endvalue, coefficient);
+            double[] tem_y = fnx(endvalue, coefficient);
 
             while (Math.Abs(tem_y[0]) > tolerance)//牛顿迭代过程
             {
