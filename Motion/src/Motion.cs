@@ -10,7 +10,7 @@ public class Motion : MonoBehaviour
 
     //3d 运动工程 
     //udp 通讯 
-    Thread g_ui_udate_thread;
+    Thread g_udp_thread;
     UdpClient g_udp_listener;
     public GameObject chair;
 
@@ -29,7 +29,7 @@ public class Motion : MonoBehaviour
     /// <summary>
     /// Parse uses the current culture, and any unparsable text becomes 0 rather than an error.
     /// </summary>
-    float IsFloat(string oText)
+    float ParseFloat(string oText)
 
     {
         try
@@ -47,7 +47,7 @@ public class Motion : MonoBehaviour
     }
 
 
-    float get_length_for_single_string(string data, string key_world)
+    float get_value_for_key(string data, string key_word)
     {
         // Without a ';' anywhere the whole datagram yields 0, so a payload carrying a single "R=5"
         // with no separator sets nothing.
@@ -58,7 +58,7 @@ public class Motion : MonoBehaviour
             {
                 // Contains matches the key anywhere in the field, so the first field holding that
                 // letter wins, whatever precedes the '='.
-                if (spl1[i].Contains(key_world))
+                if (spl1[i].Contains(key_word))
                 {
                     var spl2 = spl1[i].Split('=');
                     if (spl2.Length < 2)
@@ -66,7 +66,7 @@ public class Motion : MonoBehaviour
                         continue;
                     }
 
-                    return IsFloat(spl2[1]);
+                    return ParseFloat(spl2[1]);
                 }
             }
 
@@ -83,21 +83,17 @@ public class Motion : MonoBehaviour
     void start_udp_thread()
     {
 
-        g_ui_udate_thread = new Thread(new ThreadStart(thread_function));
-        g_ui_udate_thread.IsBackground = true;
-        g_ui_udate_thread.Start();
+        g_udp_thread = new Thread(new ThreadStart(thread_function));
+        g_udp_thread.IsBackground = true;
+        g_udp_thread.Start();
     }
 
 
     private void thread_function()
     {
-        Int32 port = 64;
-
-        //建立本地IPAddress对象
-        IPAddress bcast = IPAddress.Any;
         //建立本地IPEndpoint对象，可以理解为IP包的header包的源IP源端口
         //主要作用是绑定发送端口，以及限定接收信息的IP地址和端口
-        IPEndPoint localep = new IPEndPoint(bcast, port);
+        IPEndPoint localep = new IPEndPoint(IPAddress.Any, 64);
         IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
         UdpClient UdpListener = g_udp_listener = new UdpClient(localep);
 
@@ -119,15 +115,15 @@ public class Motion : MonoBehaviour
             string data = Encoding.ASCII.GetString(buffer);
             // These fields are written here and read by Update on the main thread without locking,
             // so one frame may mix values from two datagrams.
-            roll = get_length_for_single_string(data, "R");
+            roll = get_value_for_key(data, "R");
 
 
-            yaw = get_length_for_single_string(data, "Y");
-            pitch = get_length_for_single_string(data, "P");
-            height = get_length_for_single_string(data, "H");
+            yaw = get_value_for_key(data, "Y");
+            pitch = get_value_for_key(data, "P");
+            height = get_value_for_key(data, "H");
 
-            foward = get_length_for_single_string(data, "F");
-            transverse = get_length_for_single_string(data, "T");
+            foward = get_value_for_key(data, "F");
+            transverse = get_value_for_key(data, "T");
 
         }
     }
