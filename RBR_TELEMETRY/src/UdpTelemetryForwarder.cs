@@ -55,8 +55,8 @@ public class UdpTelemetryForwarder : IDisposable
                 // Three independent filters for yaw rate, longitudinal acceleration and speed;
                 // they are recreated only when the inner loop exits.
                 ScalarKalman kfyawrate = new ScalarKalman(0.01, 0.1, 1.0, 0.0, 1.0);
-                ScalarKalman kfzoom = new ScalarKalman(0.01, 0.1, 1.0, 0.0, 1.0);
-                ScalarKalman kfhmotion = new ScalarKalman(0.01, 0.1, 1.0, 0.0, 1.0);
+                ScalarKalman kfaccel = new ScalarKalman(0.01, 0.1, 1.0, 0.0, 1.0);
+                ScalarKalman kfspeed = new ScalarKalman(0.01, 0.1, 1.0, 0.0, 1.0);
  
                 while (true)
                 {
@@ -69,8 +69,7 @@ public class UdpTelemetryForwarder : IDisposable
                         else if (_receiver !=null) {
                             // A blocking call with no timeout or cancellation token, so the thread
                             // waits here until a datagram arrives.
-                            var result = _receiver.Receive(ref RemoteIpEndPoint);
-                            byte[] receivedData = result;
+                            byte[] receivedData = _receiver.Receive(ref RemoteIpEndPoint);
  
                             // Only exact-size packets are parsed, so the conversion never reads
                             // past the buffer; any other size is logged and dropped.
@@ -81,8 +80,8 @@ public class UdpTelemetryForwarder : IDisposable
                                 // output axes: [1] is yaw rate and [2] is longitudinal
                                 // acceleration.
                                 forzaData.localAngularVel[1] = (float)kfyawrate.Filter(forzaData.localAngularVel[1]);
-                                forzaData.accG[2] = (float)kfzoom.Filter(forzaData.accG[2]);
-                                forzaData.speedKmh = (float)kfhmotion.Filter(forzaData.speedKmh);
+                                forzaData.accG[2] = (float)kfaccel.Filter(forzaData.accG[2]);
+                                forzaData.speedKmh = (float)kfspeed.Filter(forzaData.speedKmh);
                                 
                                 // 构造输出数据
                                 byte[] outputData = StructureToByteArray(forzaData);
