@@ -51,7 +51,7 @@ namespace CHARTPRO
         private void btnAdd_Click(object sender, EventArgs e)
         {
             if (listColumns.SelectedIndex < 0) return;
-            filepu column = files.filelist[listColumns.SelectedIndex + 1];
+            file_column column = files.filelist[listColumns.SelectedIndex + 1];
             charts.chart_add_serial(column.list_name);
             charts.chart_band_list(column.list_name, files.filelist[0], column);
             show_window(sender, e);

@@ -28,10 +28,10 @@ namespace CHARTPRO
         /// Fixed slots for at most 100 series, kept in step with chart.Series by index; the start
         /// and end index arrays below follow the same slots.
         /// </summary>
-        private filepu[] list_x_local = new filepu[100];
+        private file_column[] list_x_local = new file_column[100];
         private int[] list_x_local_start_index = new int[100];
         private int[] list_x_local_end_index = new int[100];
-        private filepu[] list_y_local = new filepu[100];
+        private file_column[] list_y_local = new file_column[100];
         public CheckBox need_mark;
         public ComboBox line_type;
         public ListBox listBox;
@@ -93,7 +93,7 @@ namespace CHARTPRO
             this.chart.ChartAreas[0].AxisX.ScaleView.SmallScrollMinSize = 0.1;
 
             //设置X轴网格的XX秒间距
-            this.chart.ChartAreas[0].AxisX.Interval = double.Parse(DateTime.Parse("00:00:01").Second.ToString());
+            this.chart.ChartAreas[0].AxisX.Interval = 1;
             //X轴游标按钮样式
             this.chart.ChartAreas[0].AxisX.ScrollBar.ButtonStyle = System.Windows.Forms.DataVisualization.Charting.ScrollBarButtonStyles.All;
             //总比例：1/MinSize
@@ -173,7 +173,7 @@ namespace CHARTPRO
                 }
             }
         }
-        public void chart_band_list(string name, filepu list_x, filepu list_y)
+        public void chart_band_list(string name, file_column list_x, file_column list_y)
         {
             for (int i = 0; i < this.chart.Series.Count; i++)
             {
@@ -304,7 +304,7 @@ namespace CHARTPRO
                 this.listBox.Items.Add("数据名称:" + this.chart.Series[i].Name);
                 this.listBox.Items.Add(">窗口点数:" + list_y_local[i].num.ToString());
                 this.listBox.Items.Add(">窗口累计:" + list_y_local[i].sum.ToString());
-                this.listBox.Items.Add(">当前平均:" + list_y_local[i].arravage.ToString());
+                this.listBox.Items.Add(">当前平均:" + list_y_local[i].average.ToString());
                 this.listBox.Items.Add("---------------------------");
             }
             double start_y = (_max_y - _min_y) * start_y_rate + _min_y;

@@ -4,33 +4,32 @@ using System.Windows.Forms;
 namespace CHARTPRO
 {
     /// <summary>
-    /// Reads one comma-separated file into one filepu per header column.
+    /// Reads one comma-separated file into one file_column per header column.
     /// </summary>
     class file_manege
     {
-        private string file_patch;
+        private string file_path;
         private StreamReader stream_reader;
 
-        public filepu[] filelist;
-        private int IsNumberic(string oText)
+        public file_column[] filelist;
+        private int ParseInt(string oText)
         {
             try
             {
-                int var = Convert.ToInt32(oText);
-                return var;
+                return Convert.ToInt32(oText);
             }
             catch
             {
                 return 0;
             }
         }
-        public void read_file(string file_patch)
+        public void read_file(string file_path)
         {
             // The reader is closed on every return below, but not if reading throws.
-            this.stream_reader = new StreamReader(new FileStream(file_patch, FileMode.Open));
+            this.stream_reader = new StreamReader(new FileStream(file_path, FileMode.Open));
             // The file name is taken after the last backslash and prefixes each column name, e.g.
             // "log.csv_Temp".
-            String[] strArray = file_patch.Split('\\');
+            String[] strArray = file_path.Split('\\');
             int len_s = strArray.Length;
 
             string file_name = strArray[len_s - 1];
@@ -49,10 +48,10 @@ namespace CHARTPRO
                     int ele_num = strArray2.Length;
                     // The header fixes the column count; a data row with more fields indexes past
                     // filelist and throws.
-                    this.filelist = new filepu[ele_num];
+                    this.filelist = new file_column[ele_num];
                     for (int i = 0; i < ele_num; i++)
                     {
-                        filelist[i] = new filepu();
+                        filelist[i] = new file_column();
                         filelist[i].list_name = file_name + "_" + strArray2[i];
                     }
                 }

@@ -7,7 +7,7 @@ namespace CHARTPRO
     /// One column of a log file: values are in list_data, and time columns hold milliseconds since
     /// midnight; windowed copies go into the temp lists.
     /// </summary>
-    class filepu
+    class file_column
     {
 
         //0:0:0:0 => 0 ms
@@ -16,7 +16,7 @@ namespace CHARTPRO
         public List<double> list_data_temp = new List<double>();
         public List<string> list_data_string = new List<string>();
         public List<DateTime> list_data_date = new List<DateTime>();
-        public double arravage;
+        public double average;
         public int max_show = 1000;
         public int start_index;
         public int end_index ;
@@ -41,7 +41,6 @@ namespace CHARTPRO
         }
         private DateTime get_time(double milliseconds)
         {
-            TimeSpan timeSpan = TimeSpan.FromMilliseconds(milliseconds);
             DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             dtStart = dtStart.AddMilliseconds(milliseconds);
             // The time of day as it stands in the file, in no time zone.
@@ -170,7 +169,7 @@ namespace CHARTPRO
                 this.num += 1.0f;
             }
             // num is at least 1 here, since the window is not empty.
-            this.arravage = this.sum / this.num;
+            this.average = this.sum / this.num;
         }
         public void getdata_pro_time(int start_index, int end_index)
         {
