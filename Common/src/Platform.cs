@@ -340,8 +340,7 @@ namespace Common
         /// <returns></returns>
         public int GetCrankPulseByAngle(double angle)
         {
-            int pulse = (int)Math.Round(Parameter.PulsePerAngle_crank * angle, 0);
-            return pulse;
+            return (int)Math.Round(Parameter.PulsePerAngle_crank * angle, 0);
         }
         /// <summary>
         /// 根据角度换算为脉冲
@@ -351,8 +350,7 @@ namespace Common
         /// <returns></returns>
         public int GetPulseByAngle(double angle)
         {
-            int pulse = (int)Math.Round(Parameter.PulsePerAngle * angle, 0);
-            return pulse;
+            return (int)Math.Round(Parameter.PulsePerAngle * angle, 0);
         }
         #endregion
     }
