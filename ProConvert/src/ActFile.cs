@@ -126,8 +126,7 @@ public class ActFile2
     {
         // Rows added by loadfile leave effect empty, so seteffect must have set this row before it
         // is read.
-        int val = Convert.ToInt32(actdata.Rows[index]["effect"]);
-        return val;
+        return Convert.ToInt32(actdata.Rows[index]["effect"]);
     }
 
     /// <summary>
@@ -160,8 +159,7 @@ public class ActFile2
         // give "@C6:1,2,3,0A#", and values above 255 give more digits.
         int effect = Convert.ToInt32(actdata.Rows[index]["effect"]);
 
-        string dd = string.Format(format, actdata.Rows[index]["伸长量"],effect);
-        return dd;
+        return string.Format(format, actdata.Rows[index]["伸长量"],effect);
     }
     /// <summary>
     /// 从xml文件加载实例对象
@@ -173,8 +171,7 @@ public class ActFile2
         // Any read or parse failure returns null, so callers must check the result.
         try
         {
-            ActFile2 obj = XMLSerialHelper.Deserialize(xmlpath, typeof(ActFile2)) as ActFile2;
-            return obj;
+            return XMLSerialHelper.Deserialize(xmlpath, typeof(ActFile2)) as ActFile2;
         }
         catch
         {

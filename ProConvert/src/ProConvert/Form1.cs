@@ -238,9 +238,8 @@ namespace ProConvert
 
             appset = ClassAppset.GetAppSet();
 
-            ProtocalEnum t = new ProtocalEnum();
-            // If the setting does not parse, t stays at the enum's default (zero) value.
-            Enum.TryParse<ProtocalEnum>(appset.数据协议, true, out t);
+            // If the setting does not parse, t is the enum's default (zero) value.
+            Enum.TryParse(appset.数据协议, true, out ProtocalEnum t);
             Common.Executor.数据协议 = t;
 
 

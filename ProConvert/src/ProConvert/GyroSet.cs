@@ -31,11 +31,10 @@ namespace ProConvert
                     return ioob as GyroSet;
                 }
             }
-            catch (Exception e1)
+            catch
             {
                 // Any read or write failure falls back to defaults without reporting it.
-                GyroSet ns = new GyroSet();
-                return ns;
+                return new GyroSet();
             }
         }
 
