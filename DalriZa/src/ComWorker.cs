@@ -104,7 +104,7 @@ namespace DalriZa
             {
                 // A closed port is opened again with the settings, as OpenPort does; without the
                 // device nothing is written.
-                if (!(comPort.IsOpen == true) && !OpenPort())
+                if (!comPort.IsOpen && !OpenPort())
                 {
                     return false;
                 }
