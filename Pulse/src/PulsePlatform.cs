@@ -79,9 +79,7 @@ namespace Pulse
         /// <param name="cmd"></param>
         public override bool ProcessCmd(byte[] cmd)
         {
-            string strCmd = Encoding.Default.GetString(cmd);
-
-            return ProcessCmd(strCmd);
+            return ProcessCmd(Encoding.Default.GetString(cmd));
         }
 
         /// <summary>
