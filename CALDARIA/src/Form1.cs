@@ -108,7 +108,7 @@ namespace CALDARIA
             }
             while (m.is_online == 0)
             {
-                m.fine_serial_port();
+                m.find_serial_port();
                 Thread.Sleep(10);
             }
             m.timer_init();

@@ -69,7 +69,7 @@ namespace CALDARIA
             return "未知模式";
         }
         public int ADDRESS_RPM_START = 2;
-        public int ADDRESS_FASN_1;
+        public int ADDRESS_FANS_1;
         public byte id = 7;
         public int work_mod = MODE_FIND_COM;
         public modbus_common modbusMaster = new modbus_common();
@@ -86,7 +86,7 @@ namespace CALDARIA
                 Console.WriteLine("ctrl_rpm id = " + id.ToString());
 
                 bool read_success = false;
-                ushort address = (ushort)ADDRESS_FASN_1;
+                ushort address = (ushort)ADDRESS_FANS_1;
                 modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, out read_success);
             }
             catch { }
@@ -101,7 +101,7 @@ namespace CALDARIA
             {
                 Console.WriteLine("ctrl_rpm id = " + id.ToString());
                 bool read_success = false;
-                ushort address = (ushort)ADDRESS_FASN_2;
+                ushort address = (ushort)ADDRESS_FANS_2;
                 modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, out read_success);
             }
             catch { }
@@ -255,7 +255,7 @@ namespace CALDARIA
         /// Runs only while offline. Type 0 steps to the next serial port and probes it. Any other
         /// type is marked online even if the probe failed.
         /// </summary>
-        public void fine_serial_port()
+        public void find_serial_port()
         {
             //如果风扇轴承没有掉线，则直接跳过程序
             if (is_online == 0)
@@ -292,7 +292,7 @@ namespace CALDARIA
         public ushort FANS_2 = 40000;
 
 
-        public int ADDRESS_FASN_2 = 1;
+        public int ADDRESS_FANS_2 = 1;
         public void start_thread_of_switch_find_its_port()
         {
             Thread t = new Thread(thread_of_switch_find_its_port) { IsBackground = true };
@@ -349,7 +349,7 @@ namespace CALDARIA
             {
                 if (is_online == 0)
                 {
-                    fine_serial_port();
+                    find_serial_port();
                     Thread.Sleep(10);
                     continue;
                 }

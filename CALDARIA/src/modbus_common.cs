@@ -38,7 +38,7 @@ namespace CALDARIA
         // UDP param
         UdpClient local_Simulate_Client = null;
         IPEndPoint remotePoint_map_client = null;
-        public string lcoal_ip = "192.168.191.80";
+        public string local_ip = "192.168.191.80";
         public int local_port;
         public string remote_ip = "192.168.191.80";
         public int remote_port;
@@ -210,13 +210,13 @@ namespace CALDARIA
             {
                 try
                 {
-                    lcoal_ip = local_ip_in;
+                    local_ip = local_ip_in;
                     local_port = local_port_in;
 
                     remote_ip = remote_ip_in;
                     remote_port = remote_port_in;
                     // 创建本地端点，指定IP地址和端口
-                    IPEndPoint localPoint = new IPEndPoint(IPAddress.Parse(lcoal_ip), local_port);
+                    IPEndPoint localPoint = new IPEndPoint(IPAddress.Parse(local_ip), local_port);
                     // 创建一个UdpClient对象
                     local_Simulate_Client = new UdpClient(localPoint);
                     // 创建一个IPEndPoint对象，用于指定目标设备的IP地址和端口号

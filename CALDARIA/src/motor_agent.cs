@@ -224,7 +224,7 @@ namespace CALDARIA
         /// Returns 0 for null or unparsable text, so a bad field yields a zero target and no
         /// exception.
         /// </summary>
-        private float IsFloat(string? oText)
+        private float ParseFloat(string? oText)
         {
             try
             {
@@ -238,7 +238,7 @@ namespace CALDARIA
         /// <summary>
         /// Returns 0 for unparsable text.
         /// </summary>
-        private int IsNumberic(string? oText)
+        private int ParseInt(string? oText)
         {
             try
             {
@@ -276,7 +276,7 @@ namespace CALDARIA
                         // frames write further into it.
                         for (int i = 1; i < words.Length - 2; i++)
                         {
-                            length_target[i - 1] = IsFloat(words[i]);
+                            length_target[i - 1] = ParseFloat(words[i]);
                         }
 
                     }
@@ -286,24 +286,24 @@ namespace CALDARIA
                     // 16..21 and a timestamp in word 22.
                     if (words.Length == 10)
                     {
-                        zhendong_target[0] = IsNumberic(words[9]);
-                        zhendong_target[1] = IsNumberic(words[9]);
-                        zhendong_target[2] = IsNumberic(words[9]);
-                        zhendong_target[3] = IsNumberic(words[9]);
-                        zhendong_target[4] = IsNumberic(words[9]);
-                        zhendong_target[5] = IsNumberic(words[9]);
+                        zhendong_target[0] = ParseInt(words[9]);
+                        zhendong_target[1] = ParseInt(words[9]);
+                        zhendong_target[2] = ParseInt(words[9]);
+                        zhendong_target[3] = ParseInt(words[9]);
+                        zhendong_target[4] = ParseInt(words[9]);
+                        zhendong_target[5] = ParseInt(words[9]);
 
 
                     }
                     if (words.Length == 16)
                     {
 
-                        zhendong_target[0] = IsNumberic(words[9]) + IsNumberic(words[10]);
-                        zhendong_target[1] = IsNumberic(words[9]) + IsNumberic(words[11]);
-                        zhendong_target[2] = IsNumberic(words[9]) + IsNumberic(words[12]);
-                        zhendong_target[3] = IsNumberic(words[9]) + IsNumberic(words[13]);
-                        zhendong_target[4] = IsNumberic(words[9]) + IsNumberic(words[14]);
-                        zhendong_target[5] = IsNumberic(words[9]) + IsNumberic(words[15]);
+                        zhendong_target[0] = ParseInt(words[9]) + ParseInt(words[10]);
+                        zhendong_target[1] = ParseInt(words[9]) + ParseInt(words[11]);
+                        zhendong_target[2] = ParseInt(words[9]) + ParseInt(words[12]);
+                        zhendong_target[3] = ParseInt(words[9]) + ParseInt(words[13]);
+                        zhendong_target[4] = ParseInt(words[9]) + ParseInt(words[14]);
+                        zhendong_target[5] = ParseInt(words[9]) + ParseInt(words[15]);
 
 
 
@@ -316,12 +316,12 @@ namespace CALDARIA
                             // float.Parse throws on a bad field; the empty catch then keeps any
                             // targets set before the failing field, and the later ones keep their
                             // old values.
-                            zhendong_target[0] = IsNumberic(words[9]) + (int)float.Parse(words[10]);
-                            zhendong_target[1] = IsNumberic(words[9]) + (int)float.Parse(words[11]);
-                            zhendong_target[2] = IsNumberic(words[9]) + (int)float.Parse(words[12]);
-                            zhendong_target[3] = IsNumberic(words[9]) + (int)float.Parse(words[13]);
-                            zhendong_target[4] = IsNumberic(words[9]) + (int)float.Parse(words[14]);
-                            zhendong_target[5] = IsNumberic(words[9]) + (int)float.Parse(words[15]);
+                            zhendong_target[0] = ParseInt(words[9]) + (int)float.Parse(words[10]);
+                            zhendong_target[1] = ParseInt(words[9]) + (int)float.Parse(words[11]);
+                            zhendong_target[2] = ParseInt(words[9]) + (int)float.Parse(words[12]);
+                            zhendong_target[3] = ParseInt(words[9]) + (int)float.Parse(words[13]);
+                            zhendong_target[4] = ParseInt(words[9]) + (int)float.Parse(words[14]);
+                            zhendong_target[5] = ParseInt(words[9]) + (int)float.Parse(words[15]);
 
                         }
                         catch
@@ -342,12 +342,12 @@ namespace CALDARIA
                     {
                         try
                         {
-                            zhendong_target[0] = IsNumberic(words[9]) + (int)float.Parse(words[10]);
-                            zhendong_target[1] = IsNumberic(words[9]) + (int)float.Parse(words[11]);
-                            zhendong_target[2] = IsNumberic(words[9]) + (int)float.Parse(words[12]);
-                            zhendong_target[3] = IsNumberic(words[9]) + (int)float.Parse(words[13]);
-                            zhendong_target[4] = IsNumberic(words[9]) + (int)float.Parse(words[14]);
-                            zhendong_target[5] = IsNumberic(words[9]) + (int)float.Parse(words[15]);
+                            zhendong_target[0] = ParseInt(words[9]) + (int)float.Parse(words[10]);
+                            zhendong_target[1] = ParseInt(words[9]) + (int)float.Parse(words[11]);
+                            zhendong_target[2] = ParseInt(words[9]) + (int)float.Parse(words[12]);
+                            zhendong_target[3] = ParseInt(words[9]) + (int)float.Parse(words[13]);
+                            zhendong_target[4] = ParseInt(words[9]) + (int)float.Parse(words[14]);
+                            zhendong_target[5] = ParseInt(words[9]) + (int)float.Parse(words[15]);
                             // Left-right imbalance, taken from actuators 0 and 2 after the base
                             // value is added.
                             engine_zhendong = zhendong_target[0] - zhendong_target[2];//if the left and right are unbalaced,the vechile will yaw
@@ -448,12 +448,12 @@ namespace CALDARIA
                     string[] words1 = data.Split(':');
                     if (words1.Length >= 2)
                     {
-                        zhendong_target[0] = IsNumberic(words1[1]);
-                        zhendong_target[1] = IsNumberic(words1[1]);
-                        zhendong_target[2] = IsNumberic(words1[1]);
-                        zhendong_target[3] = IsNumberic(words1[1]);
-                        zhendong_target[4] = IsNumberic(words1[1]);
-                        zhendong_target[5] = IsNumberic(words1[1]);
+                        zhendong_target[0] = ParseInt(words1[1]);
+                        zhendong_target[1] = ParseInt(words1[1]);
+                        zhendong_target[2] = ParseInt(words1[1]);
+                        zhendong_target[3] = ParseInt(words1[1]);
+                        zhendong_target[4] = ParseInt(words1[1]);
+                        zhendong_target[5] = ParseInt(words1[1]);
 
 
 

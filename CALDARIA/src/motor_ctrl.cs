@@ -947,7 +947,7 @@ namespace CALDARIA
         /// the drive is assumed present, errors are cleared twice, the speed is set to zero and
         /// speed mode is enabled.
         /// </summary>
-        public void fine_serial_port()//找舵机串口
+        public void find_serial_port()//找舵机串口
         {
             if(bypass_flag == 1)
             {

@@ -116,7 +116,7 @@ public class CaldariaRulesTests
             var m = new motor_ctrl { id = 1, direction = 1, gear_ratio = 1, speed_agc = 150, time_for_speed_up = 100 };
             m.modbusMaster.type = 0;
             m.modbusMaster.motor_init(new[] { new SerialPort(), new SerialPort() }, ports, 115200, 0);
-            for (int i = 0; i < 20 && m.is_online == 0; i++) m.fine_serial_port();
+            for (int i = 0; i < 20 && m.is_online == 0; i++) m.find_serial_port();
             Assert.Equal(1, m.is_online);
             Assert.Equal(m.WAIT_FOR_CMD, m.work_mod);   // and it waits for a command, its errors not yet read
             Assert.Equal(0, bank.Drives[0].Read(0x0200));
@@ -146,7 +146,7 @@ public class CaldariaRulesTests
                     if (++requests > 4) gateway.Send(16011, DriveBank.Answer(drive, request));   // the first four are lost
                 }
             }) { IsBackground = true }.Start();
-            m.fine_serial_port();
+            m.find_serial_port();
             Assert.Equal(1, m.is_online);
             Assert.Equal(m.WAIT_FOR_CMD, m.work_mod);
         }
