@@ -24,7 +24,7 @@ namespace CALDARIA
         /// </summary>
         public void update_current_length(float[] current, double[] min_length, double[] max_length)
         {
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < sticks_num; i++)
             {
                 current[i] = (int)(1100.0 * ((current[i] - 700) / (max_length[i] - min_length[i])) + 700);
                 if (current[i] > 2300)

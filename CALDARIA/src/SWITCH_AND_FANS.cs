@@ -87,7 +87,7 @@ namespace CALDARIA
 
                 bool read_success = false;
                 ushort address = (ushort)ADDRESS_FANS_1;
-                modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, out read_success);
+                modbusMaster.WriteSingleRegisters(id, address, rpm, out read_success);
             }
             catch { }
         }
@@ -102,7 +102,7 @@ namespace CALDARIA
                 Console.WriteLine("ctrl_rpm id = " + id.ToString());
                 bool read_success = false;
                 ushort address = (ushort)ADDRESS_FANS_2;
-                modbusMaster.WriteSingleRegisters(id, address, (ushort)rpm, out read_success);
+                modbusMaster.WriteSingleRegisters(id, address, rpm, out read_success);
             }
             catch { }
         }
@@ -118,10 +118,10 @@ namespace CALDARIA
         public void read_rpm_online()
         {
             ushort address_1 = (ushort)ADDRESS_RPM_START;
-            ushort num_read = (ushort)1;
+            ushort num_read = 1;
             int debug_mode = 0;
             is_online = 0;
-            if (work_mod == 7)
+            if (work_mod == MODE_DEBUG)
             {
                 debug_mode = 1;
             }
@@ -169,7 +169,7 @@ namespace CALDARIA
         public void read_rpm(int index)
         {
             ushort address_1 = (ushort)(ADDRESS_RPM_START + index);
-            ushort num_read = (ushort)(1);
+            ushort num_read = 1;
             if (modbusMaster == null) //未开启成功！
             {
                 return;
@@ -182,14 +182,12 @@ namespace CALDARIA
                 {
                     if (index == 0)
                     {
-                        pwm_rate_1 = (float)(readdata[0]);
+                        pwm_rate_1 = readdata[0];
                     }
-                    ;
                     if (index == 1)
                     {
-                        pwm_rate_2 = (float)(readdata[0]);
+                        pwm_rate_2 = readdata[0];
                     }
-                    ;
 
                     is_online = 1;
                 }
@@ -203,7 +201,7 @@ namespace CALDARIA
         public void read_switch(int index)
         {
             ushort address_1 = (ushort)(ADDRESS_SWITCH_START + index);
-            ushort num_read = (ushort)(1);
+            ushort num_read = 1;
             if (modbusMaster == null) //未开启成功！
             {
                 return;
@@ -216,14 +214,12 @@ namespace CALDARIA
                 {
                     if (index == 0)
                     {
-                        switch_1 = (float)(readdata[0]);
+                        switch_1 = readdata[0];
                     }
-                    ;
                     if (index == 1)
                     {
-                        switch_2 = (float)(readdata[0]);
+                        switch_2 = readdata[0];
                     }
-                    ;
                     // An edge sets the status to -1 on a 1→0 change and +1 on a 0→1 change.
                     // Without a change the last edge value is kept. Both switches are compared on
                     // every call, so the switch not read this time never shows a new edge.

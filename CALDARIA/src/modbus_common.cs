@@ -63,7 +63,7 @@ namespace CALDARIA
         public int parity = 0;
 
         // udp fifo
-        public byte[] udp_receive_fifo = new byte[2048];
+        public byte[] udp_receive_fifo = new byte[fifo_length];
         /// <summary>
         /// Free-running counters. The fill level is write minus read in unsigned arithmetic, which
         /// stays right across wrap-around. Example: write = 5 after wrapping and read = 4294967294

@@ -85,7 +85,7 @@ namespace CALDARIA
         {
             string data;
 
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < sticks_num; i++)
             {
 
                 // Rescales each length around a pivot of 700: with a 200-wide min/max range, an
@@ -120,9 +120,7 @@ namespace CALDARIA
         {
             try
             {
-                string test_data = data;
-
-                byte[] sendBytes = Encoding.Default.GetBytes(test_data);//将该字符串进行字符编码，然后转换为数组
+                byte[] sendBytes = Encoding.Default.GetBytes(data);//将该字符串进行字符编码，然后转换为数组
 
 
                 local_Simulate_Client.Send(sendBytes, sendBytes.Length, remotePoint_map_client);
@@ -333,9 +331,9 @@ namespace CALDARIA
                         // stamp divided by 1000 gives the transit delay in milliseconds. This
                         // relies on both clocks agreeing. A non-numeric stamp throws out to the
                         // caller.
-                        Int64 rtn_int64_gettime = (Int64)(DateTime.UtcNow - new System.DateTime(1970, 1, 1)).Ticks / 10; //UTC时间到1970年1月1日0时0分0秒的微秒数
+                        Int64 rtn_int64_gettime = (DateTime.UtcNow - new System.DateTime(1970, 1, 1)).Ticks / 10; //UTC时间到1970年1月1日0时0分0秒的微秒数
                         Int64 rtn_int64_deal_time = Int64.Parse(words[16]);
-                        time_delay = (float)((rtn_int64_gettime - rtn_int64_deal_time) / 1000.0f);
+                        time_delay = (rtn_int64_gettime - rtn_int64_deal_time) / 1000.0f;
 
                     }
                     if (words.Length == 23)//add agc, double wing
@@ -369,9 +367,9 @@ namespace CALDARIA
 
                         }
 
-                        Int64 rtn_int64_gettime = (Int64)(DateTime.UtcNow - new System.DateTime(1970, 1, 1)).Ticks / 10; //UTC时间到1970年1月1日0时0分0秒的微秒数
+                        Int64 rtn_int64_gettime = (DateTime.UtcNow - new System.DateTime(1970, 1, 1)).Ticks / 10; //UTC时间到1970年1月1日0时0分0秒的微秒数
                         Int64 rtn_int64_deal_time = Int64.Parse(words[22]);
-                        time_delay = (float)((rtn_int64_gettime - rtn_int64_deal_time) / 1000.0f);
+                        time_delay = (rtn_int64_gettime - rtn_int64_deal_time) / 1000.0f;
 
                     }
                     // zhendong_target_real keeps the unclamped magnitude. zhendong_target is

@@ -197,7 +197,7 @@ namespace CALDARIA
                 try
                 {
                     ushort address = 0x605;
-                    ushort num = (ushort)time_for_speed_up;
+                    ushort num = time_for_speed_up;
                     bool isSuccess = false;
                     set_speed_up_num++;
                     this.modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
@@ -218,10 +218,10 @@ namespace CALDARIA
                 try
                 {
                     ushort address = 0x801;
-                    ushort num = (ushort)agc;
+                    ushort num = agc;
                     // The cached value is updated before the write succeeds. The callers compare
                     // against it to skip repeated writes.
-                    speed_time_add_current = (ushort)agc;
+                    speed_time_add_current = agc;
                     bool isSuccess = false;
                     this.modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
                     if (isSuccess == true)
@@ -243,8 +243,8 @@ namespace CALDARIA
                 try
                 {
                     ushort address = 0x800;
-                    ushort num = (ushort)agc;
-                    speed_agc_current = (ushort)agc;
+                    ushort num = agc;
+                    speed_agc_current = agc;
                     bool isSuccess = false;
                     set_agc_num++;
                     this.modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
@@ -264,7 +264,7 @@ namespace CALDARIA
                 try
                 {
                     ushort address = 0xA04;
-                    ushort num = (ushort)time_for_protect;
+                    ushort num = time_for_protect;
                     bool isSuccess = false;
                     modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
                     if (isSuccess == true)
@@ -676,7 +676,7 @@ namespace CALDARIA
                 try
                 {
                     ushort address = 0x709;
-                    ushort num = (ushort)4000;
+                    ushort num = 4000;
                     bool isSuccess = false;
                     this.modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
                     if (isSuccess == true)
@@ -693,7 +693,7 @@ namespace CALDARIA
                 try
                 {
                     ushort address = 0x70A;
-                    ushort num = (ushort)4000;
+                    ushort num = 4000;
                     bool isSuccess = false;
                     this.modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
                     if (isSuccess == true)
@@ -727,7 +727,7 @@ namespace CALDARIA
                 try
                 {
                     ushort address = 0x606;
-                    ushort num = (ushort)time_for_speed_up;
+                    ushort num = time_for_speed_up;
                     bool isSuccess = false;
                     this.modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
                     if (isSuccess == true)
@@ -764,7 +764,7 @@ namespace CALDARIA
                 {
                     ushort address = 0x801;
                     ushort num = 500;
-                    speed_time_add_current = (ushort)num;
+                    speed_time_add_current = num;
                     bool isSuccess = false;
                     this.modbusMaster.WriteSingleRegisters(id, address, num, out isSuccess);
                     if (isSuccess == true)
@@ -1232,11 +1232,11 @@ namespace CALDARIA
                         // relative to position_init alone.
                         if(find_zero_flag == 1)
                         {
-                            this.position = (float)(this.position_init_raw - this.position_init) + (float)this.min_length;
+                            this.position = this.position_init_raw - this.position_init + (float)this.min_length;
                         }
                         else
                         {
-                            this.position = (float)(this.position_init_raw - this.position_init);
+                            this.position = this.position_init_raw - this.position_init;
                         }
                         this.is_online = 1;
                     }
@@ -1718,7 +1718,7 @@ namespace CALDARIA
                             find_zero_flag = 0; //表明超时
                         }
                         no_rpm_cnt = 0;
-                        this.target_rpm = (short)0;
+                        this.target_rpm = 0;
                         ctrl_rpm(this.target_rpm);
                         // disable_motor retries until the write succeeds, so this call blocks the
                         // control thread while the link is down.
@@ -1787,7 +1787,7 @@ namespace CALDARIA
                     }
                     else
                     {
-                        target_rpm = (short)(0);
+                        target_rpm = 0;
                         this.need_torque_flag = 0;
                         this.work_mod = MODE_NORMAL_MOD;
                         set_speed_agc(speed_agc);
@@ -1846,7 +1846,7 @@ namespace CALDARIA
                     {
                         // Within ±1 of the middle, centring ends: fast torque reads stop, normal
                         // mode starts, and the default speed gain is restored.
-                        target_rpm = (short)(0);
+                        target_rpm = 0;
                         this.need_torque_flag = 0;
                         this.work_mod = MODE_NORMAL_MOD;
                         set_speed_agc(speed_agc);
