@@ -39,10 +39,9 @@ namespace Common
             {
                 PlatParameter pa = PlatParameter.LoadFile(platfile) ; 
                 if (pa == null) return null ;                
-                Enum_DriverType mototype = Enum_DriverType.AutoSearch; 
                 // Enum.Parse is case-sensitive and throws on a null or unmatched name, which the
                 // catch turns into null.
-                mototype = (Enum_DriverType)Enum.Parse(mototype.GetType(), pa.PlatDriverType);
+                Enum_DriverType mototype = (Enum_DriverType)Enum.Parse(typeof(Enum_DriverType), pa.PlatDriverType);
                 return CreatPlatform(mototype, pa) ;
             }
             catch {
