@@ -19,7 +19,7 @@ using Xunit;
 public sealed class MainWindow : IDisposable
 {
     /// <summary>The program's source folder, beside the test's output.</summary>
-    public static readonly string Sources = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "015_SIXSTICKPRO");
+    public static readonly string Sources = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "SIXSTICKPRO");
     public readonly string Folder = Path.Combine(Path.GetTempPath(), "sixstick-" + Guid.NewGuid().ToString("N"));
     public readonly UdpPeer View = new UdpPeer(64);
     public readonly UdpPeer Scope = new UdpPeer(277);
