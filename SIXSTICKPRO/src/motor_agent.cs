@@ -218,7 +218,7 @@ namespace SIXSTICKPRO
         /// <summary>
         /// Any text that is not an integer reads as 0.
         /// </summary>
-        int IsNumberic(string oText)
+        int ParseInt(string oText)
         {
             try
             {
@@ -248,7 +248,7 @@ namespace SIXSTICKPRO
                         {
                             for (int i = 1; i < dds.Length && i - 1 < real_stick_length_src_tmp.Length; i++)
                             {
-                                real_stick_length_src_tmp[i - 1] = IsNumberic(dds[i]);
+                                real_stick_length_src_tmp[i - 1] = ParseInt(dds[i]);
                             }
                         }
                     }

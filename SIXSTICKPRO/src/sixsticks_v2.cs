@@ -301,7 +301,7 @@ namespace SIXSTICKPRO
         public int[] handle_flag = new int[20];
         public float[] input_handle = new float[20];
 
-        private coplink colpink_data = new coplink();
+        private coplink coplink_data = new coplink();
         public float input_faccel_temp_max_air = 5;
         public float input_faccel_temp_max_ground = 10;
 
@@ -1882,7 +1882,7 @@ namespace SIXSTICKPRO
         /// Returns the parsed integer, or 0 for text that is not a number or is out of range. A
         /// real 0 and a parse failure cannot be told apart.
         /// </summary>
-        private int IsNumberic(string oText)
+        private int ParseInt(string oText)
         {
             try
             {
@@ -1905,18 +1905,18 @@ namespace SIXSTICKPRO
                 // 1–6. Token 3 is never read.
                 if (str_array.Length >= 9 && str_array[0].Contains("length_data"))
                 {
-                    if (str_array.Length >= 9 && IsNumberic(str_array[1]) == 7)
+                    if (str_array.Length >= 9 && ParseInt(str_array[1]) == 7)
                     {
-                        int num = IsNumberic(str_array[2]);
+                        int num = ParseInt(str_array[2]);
                         if (num <= 6 && num > 0)
                         {
                             // The four byte tokens are put together low byte first. For example
                             // "10 4 0 0" gives 10 + 4 × 256 = 1034. A token that fails to parse
-                            // counts as 0, because IsNumberic returns 0 on error.
-                            int length = IsNumberic(str_array[4]) +
-                            IsNumberic(str_array[5]) * 256 +
-                            IsNumberic(str_array[6]) * 256 * 256 +
-                            IsNumberic(str_array[7]) * 256 * 256 * 256;
+                            // counts as 0, because ParseInt returns 0 on error.
+                            int length = ParseInt(str_array[4]) +
+                            ParseInt(str_array[5]) * 256 +
+                            ParseInt(str_array[6]) * 256 * 256 +
+                            ParseInt(str_array[7]) * 256 * 256 * 256;
                             // Actuator numbers in the frame are 1-based, and the array is 0-based.
                             real_stick_length_src_tmp[num - 1] = length;
                         }
@@ -2019,195 +2019,195 @@ namespace SIXSTICKPRO
         /// </summary>
         private void cop_main()
         {
-            ushort length = colpink_data.u16_get_can_read_length();
+            ushort length = coplink_data.u16_get_can_read_length();
             while (length > 0)
             {
-                colpink_data.cop_put_char_in(colpink_data.read_a_data());
-                if (colpink_data.status == colpink_data.get_E_RECEIVE_DONE_status())
+                coplink_data.cop_put_char_in(coplink_data.read_a_data());
+                if (coplink_data.status == coplink_data.get_E_RECEIVE_DONE_status())
                 {
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 16)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 16)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         // Single-value frames carry one 4-byte float at bytes 11–14. Both the live
                         // value and its raw copy are set, so later rescaling in
                         // set_public_ui_Agent starts from the loaded value.
                         car_gear_change_all = ToFloat(data_rate);
                         car_gear_change_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 15)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 15)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         uav_trye_perruse_all = ToFloat(data_rate);
                         uav_trye_perruse_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 14)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 14)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         wind_speed_all = ToFloat(data_rate);
                         wind_speed_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 13)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 13)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         brake_rate_all = ToFloat(data_rate);
                         brake_rate_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 12)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 12)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         fire_gun_rate_all = ToFloat(data_rate);
                         fire_gun_rate_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 11)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 11)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         reverse_rate_all = ToFloat(data_rate);
                         reverse_rate_raw_all = ToFloat(data_rate);
                     }
 
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 10)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 10)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         flap_rate_all = ToFloat(data_rate);
                         flap_rate_raw_all = ToFloat(data_rate);
                     }
 
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 9)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 9)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         gear_rate_all = ToFloat(data_rate);
                         gear_rate_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 8)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 8)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         vr_offest = ToFloat(data_rate);
                         vr_offest_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 7)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 7)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         round_cehua_all = ToFloat(data_rate);
                         round_cehua_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 6)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 6)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         centrifugal_force_all = ToFloat(data_rate);
                         centrifugal_force_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 5)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 5)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         bracket_elasticity_all = ToFloat(data_rate);
                         bracket_elasticity_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 4)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 4)
                     {
                         byte[] data_rate = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         zhendong_rate_all = ToFloat(data_rate);
                         zhendong_rate_raw_all = ToFloat(data_rate);
                     }
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 3)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 3)
                     {
                         byte[] data_rate_0 = new byte[] {
-                            colpink_data.frame[11],
-                            colpink_data.frame[12],
-                            colpink_data.frame[13],
-                            colpink_data.frame[14]};
+                            coplink_data.frame[11],
+                            coplink_data.frame[12],
+                            coplink_data.frame[13],
+                            coplink_data.frame[14]};
                         byte[] data_rate_1 = new byte[] {
-                            colpink_data.frame[15],
-                            colpink_data.frame[16],
-                            colpink_data.frame[17],
-                            colpink_data.frame[18]};
+                            coplink_data.frame[15],
+                            coplink_data.frame[16],
+                            coplink_data.frame[17],
+                            coplink_data.frame[18]};
                         byte[] data_rate_2 = new byte[] {
-                            colpink_data.frame[19],
-                            colpink_data.frame[20],
-                            colpink_data.frame[21],
-                            colpink_data.frame[22]};
+                            coplink_data.frame[19],
+                            coplink_data.frame[20],
+                            coplink_data.frame[21],
+                            coplink_data.frame[22]};
                         pid[0] = ToFloat(data_rate_0);
                         pid[1] = ToFloat(data_rate_1);
                         pid[2] = ToFloat(data_rate_2);
                     }
                     // Reverse frame: nine single bytes, one per gain channel, copied as they are.
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 1)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 1)
                     {
                         for (int i = 0; i < 9; i++)
                         {
-                            input_reverse[i] = colpink_data.frame[11 + i];
+                            input_reverse[i] = coplink_data.frame[11 + i];
                         }
                     }
                     // Gain frame: nine floats, 4 bytes each, starting at byte 11. The raw copy is
                     // set equal so later UI scaling multiplies from the file value.
-                    if (colpink_data.get_cmd_set() == 0 && colpink_data.get_cmd_id() == 2)
+                    if (coplink_data.get_cmd_set() == 0 && coplink_data.get_cmd_id() == 2)
                     {
                         for (int i = 0; i < 9; i++)
                         {
                             byte[] data_rate = new byte[] {
-                            colpink_data.frame[11+4*i],
-                            colpink_data.frame[12+4*i],
-                            colpink_data.frame[13+4*i],
-                            colpink_data.frame[14+4*i]};
+                            coplink_data.frame[11+4*i],
+                            coplink_data.frame[12+4*i],
+                            coplink_data.frame[13+4*i],
+                            coplink_data.frame[14+4*i]};
                             input_gen[i] = ToFloat(data_rate);
                             input_gen_raw[i] = input_gen[i];
                         }
 
                     }
-                    colpink_data.status = colpink_data.get_E_IDEL_status();
+                    coplink_data.status = coplink_data.get_E_IDEL_status();
                 }
-                length = colpink_data.u16_get_can_read_length();
+                length = coplink_data.u16_get_can_read_length();
             }
         }
         public string cfg_file_name;
@@ -2234,7 +2234,7 @@ namespace SIXSTICKPRO
                     // Only IOException is caught, which includes a missing file.
                     BinaryReader read = new BinaryReader(new FileStream(path, FileMode.Open));
                     long length = read.BaseStream.Length;
-                    colpink_data.write_a_arry(read.ReadBytes((int)length), (int)length);
+                    coplink_data.write_a_arry(read.ReadBytes((int)length), (int)length);
                     cop_main();
                     read.Close();
                     // As in load_desk_info_file_init: the loaded gains replace the built-in defaults.
@@ -2265,7 +2265,7 @@ namespace SIXSTICKPRO
             {
                 BinaryReader read = new BinaryReader(new FileStream(path, FileMode.Open));
                 long length = read.BaseStream.Length;
-                colpink_data.write_a_arry(read.ReadBytes((int)length), (int)length);
+                coplink_data.write_a_arry(read.ReadBytes((int)length), (int)length);
                 cop_main();
                 read.Close();
                 input_gen_config_flag = 1;
