@@ -250,9 +250,9 @@ namespace SIXSTICKPRO
                (byte)((none_default >> 8) & 0xff), 
                (byte)(none_default & 0xff),
                (byte)((none_default >> 8) & 0xff), 
-               (byte)(0xf),
-               (byte)(0x80), 
-               (byte)(0x0),
+               0xf,
+               0x80, 
+               0x0,
     };
             return target;
         }
@@ -279,8 +279,8 @@ namespace SIXSTICKPRO
                 (byte)((dji_channel[5] >> 1) & 0xff),
                 (byte)(((dji_channel[5] >> 9) & 0x03) | ((dji_channel[6] << 2) & 0xfc)),
                 (byte)((dji_channel[6] >> 6) & 0x1f),
-                (byte)(0x0),
-                (byte)(0x02),
+                0x0,
+                0x02,
             };
             return target;
         }
@@ -290,7 +290,7 @@ namespace SIXSTICKPRO
                                                   int dji_channel_roll, int dji_channel_pitch, int dji_channel_throlt, int dji_channel_yaw)
         {
             byte[] target = new byte[17] {
-                (byte) (0x0 ),
+                0x0,
                 (byte)(channe_roll),
                 (byte)(channe_roll >> 8),
                 (byte)(channe_pitch),
@@ -559,10 +559,10 @@ namespace SIXSTICKPRO
             if (buff == null || buff.Length == 0) return null;
 
             UInt16 init_value;
-            init_value = (UInt16)(0x3692);
+            init_value = 0x3692;
             for (int j = 0; j < length; j++)
             {
-                init_value = (UInt16)(init_value ^ (UInt16)buff[j]);
+                init_value = (UInt16)(init_value ^ buff[j]);
                 for (int i = 0; i < 8; i++)
                 {
                     if ((init_value & 0x0001) > 0)
@@ -582,7 +582,7 @@ namespace SIXSTICKPRO
         {
             int length_ = data.Length + 13;
             byte[] frame_ = new byte[length_];
-            frame_[0] = (byte)(HEADER_MAGIC_WORD);
+            frame_[0] = HEADER_MAGIC_WORD;
             frame_[1] = (byte)(length_ & 0xff);
             frame_[2] = (byte)(((length_ >> 8) & 0x03) | (0x04));
             byte crc8 = CRC8_MAXIM(frame_, 3);
@@ -1165,8 +1165,8 @@ namespace SIXSTICKPRO
                 dji_roll = dji_roll_tmp;
             }
 
-            f_dji_pitch = ((float)(dji_pitch)) / 10;
-            f_dji_roll = ((float)(dji_roll)) / 10;
+            f_dji_pitch = dji_pitch / 10;
+            f_dji_roll = dji_roll / 10;
             f_dji_yaw = ((float)(dji_yaw)) / 10;//航向角
         }
         int timer_flag = 0;
@@ -1207,7 +1207,7 @@ namespace SIXSTICKPRO
             int departtime = time_span_1.Milliseconds;                           //转换为毫秒
             if (departtime > 20 )
             {
-                f_dji_forward_speed_accela = ((float)f_dji_forward_speed - f_dji_forward_speed_last) / (departtime / 1000.0f);
+                f_dji_forward_speed_accela = (f_dji_forward_speed - f_dji_forward_speed_last) / (departtime / 1000.0f);
                 f_dji_forward_speed_last = f_dji_forward_speed;
                 date_last_1 = date_now;
             }
@@ -1291,7 +1291,7 @@ namespace SIXSTICKPRO
             int departtime = time_span_1.Milliseconds;                           //转换为毫秒
             if (departtime > 20)
             {
-                f_dji_forward_speed_accela = ((float)f_dji_forward_speed - f_dji_forward_speed_last) / (departtime / 1000.0f);
+                f_dji_forward_speed_accela = (f_dji_forward_speed - f_dji_forward_speed_last) / (departtime / 1000.0f);
                 f_dji_forward_speed_last = f_dji_forward_speed;
                 date_last_1 = date_now;
             }

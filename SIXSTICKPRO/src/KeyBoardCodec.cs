@@ -240,7 +240,7 @@ namespace SIXSTICKPRO
                                 // Offset 12 is neutral, and each step is 1000/12 units. For
                                 // example, 0 gives 2000, 12 gives 3000, 24 gives 4000 and 26 gives
                                 // 4166.
-                                rc_chnanel[i] = (int)(((float)data[1 + i] - 12.0f) / 12.0f * 1000.0f + 3000.0f);
+                                rc_chnanel[i] = (int)((data[1 + i] - 12.0f) / 12.0f * 1000.0f + 3000.0f);
 
                             }
 

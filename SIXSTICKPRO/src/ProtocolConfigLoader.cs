@@ -537,12 +537,12 @@ namespace SIXSTICKPRO
                 else if (s.Contains("HIGH_DIRECTION:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    protocl_Commons[index].HIGH_DIRECTION = (int)(int.Parse(substrs[1]));
+                    protocl_Commons[index].HIGH_DIRECTION = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("VT_DIRECTION:") == true)
                 {
                     string[] substrs = s.Split(new Char[] { ':' });
-                    protocl_Commons[index].VT_DIRECTION = (int)(int.Parse(substrs[1]));
+                    protocl_Commons[index].VT_DIRECTION = int.Parse(substrs[1]);
                 }
                 else if (s.Contains("-----------------end-----------------") == true)
                 {

@@ -79,7 +79,7 @@ namespace SIXSTICKPRO
             Mat thresholdImage = new Mat();
             // Any pixel above 1 becomes 255, so the centre is the centroid of every non-black
             // pixel. avg is not used.
-            CvInvoke.Threshold(binaryImage, thresholdImage, 1.0, (double)255, ThresholdType.Binary);
+            CvInvoke.Threshold(binaryImage, thresholdImage, 1.0, 255, ThresholdType.Binary);
 
             // 使用 Moments 方法计算矩
             Moments moments = CvInvoke.Moments(thresholdImage, false);
@@ -209,7 +209,7 @@ namespace SIXSTICKPRO
         ZXing_adapter zXing_Adapter=new ZXing_adapter();
         public void get_coder(Bitmap bitmap)
         {
-            Bitmap bitmap_t= ((Bitmap)bitmap).Clone() as Bitmap;
+            Bitmap bitmap_t= bitmap.Clone() as Bitmap;
             zXing_Adapter.DecodeQRCodes(bitmap_t);
         }
         /// <summary>
@@ -339,8 +339,8 @@ namespace SIXSTICKPRO
             
             Image<Bgr, byte> resizedImg = null;
             Image< Gray, byte> resizedImg_gray = null;
-            using (Bitmap crop = CropImage(( Image)(Bitmap)bitmap_input, input_x, input_y, width, height)) resizedImg = crop.ToImage<Bgr, byte>();
-            using (Bitmap crop = CropImage((Image)(Bitmap)bitmap_input, input_x, input_y, width, height)) resizedImg_gray = crop.ToImage<Gray, byte>();
+            using (Bitmap crop = CropImage(bitmap_input, input_x, input_y, width, height)) resizedImg = crop.ToImage<Bgr, byte>();
+            using (Bitmap crop = CropImage(bitmap_input, input_x, input_y, width, height)) resizedImg_gray = crop.ToImage<Gray, byte>();
             // Counts colours in the whole input, not the crop; 20 or more only prints a warning,
             // and processing goes on.
             int color_num= CountColorsInImage(bitmap_input);

@@ -232,7 +232,7 @@ namespace SIXSTICKPRO
             byte[] temp2 = Ack2Bytes(uavhome_report);
 
             byte[] real = new byte[temp1.Length + temp2.Length + 4];
-            byte head = (byte)0x55; // 55
+            byte head = 0x55; // 55
             byte cdm = 4; //4
             ushort len = 2;
             real[0] = head;
@@ -900,7 +900,7 @@ namespace SIXSTICKPRO
                     {
                         speed_rate_rate_auto_fly = 0;
                         roll_rate_rate_auto_fly = 0;
-                        pitch_rate_rate_auto_fly = (float)-1;
+                        pitch_rate_rate_auto_fly = -1;
                     }
                     else // 在横纵坐标移动,速度降到最低
                     {
@@ -926,7 +926,7 @@ namespace SIXSTICKPRO
             if (type == 5) // 特殊节点，原地不动，微调
             { 
                     speed_rate_rate_auto_fly = 0.1f;
-                   pitch_rate_rate_auto_fly = (float)-1;
+                   pitch_rate_rate_auto_fly = -1;
             }
             // Type 1 climbs straight up without moving or turning while it is more than 90 m below
             // the target height.
@@ -937,7 +937,7 @@ namespace SIXSTICKPRO
                     speed_rate_rate_auto_fly = 0;
                     roll_rate_rate_auto_fly = 0;
                     yaw_rate_rate_auto_fly = 0;
-                    pitch_rate_rate_auto_fly = (float)1;
+                    pitch_rate_rate_auto_fly = 1;
                 }
             }
             Console.WriteLine("target point = " + name + " type = " + type + " speed_rate = " + speed_rate_rate_auto_fly.ToString("0.0") + " roll_rate = " + roll_rate_rate_auto_fly.ToString("0.0" )+" height_target = "+ height_target + " delt_height="

@@ -229,8 +229,8 @@ namespace SIXSTICKPRO
             {
                 return 0;
             }
-            UInt16 crc16_lsb = (UInt16)(frame[frame_length - 2]);
-            UInt16 crc16_msb = (UInt16)(frame[frame_length - 1]);
+            UInt16 crc16_lsb = frame[frame_length - 2];
+            UInt16 crc16_msb = frame[frame_length - 1];
             return (UInt16)(crc16_lsb + crc16_msb * 256);
         }
         /// <summary>

@@ -15,7 +15,7 @@ namespace SIXSTICKPRO
     class fight_gear_simulate
     {
         ///////FIFO////////////////////
-        static uint max_length = (uint)(1024 * 4);
+        static uint max_length = 1024 * 4;
         /// <summary>
         /// Backing store of the ring buffer; its size is max_length (4096 bytes), and the read and
         /// write positions wrap at that size.
@@ -260,7 +260,7 @@ namespace SIXSTICKPRO
         //获取写入的偏移位置
         private uint get_write_index()
         {
-            return (uint)(get_fifo_write_num() % max_length);
+            return get_fifo_write_num() % max_length;
         }
 
         //写入偏移位置更新
@@ -275,7 +275,7 @@ namespace SIXSTICKPRO
         /// </summary>
         private uint get_read_index(uint max_length)
         {
-            return (uint)(get_fifo_read_num() % max_length);
+            return get_fifo_read_num() % max_length;
         }
 
         //读取偏移位置更新
@@ -311,7 +311,7 @@ namespace SIXSTICKPRO
         /// </summary>
         public void calc_target_to_real_int(ref int real_date, int target_data, int rate)
         {
-            real_date = real_date + (int)(((float)target_data - (float)real_date) / rate);
+            real_date = real_date + (int)((target_data - (float)real_date) / rate);
             if (System.Math.Abs(real_date) < rate)
             {
                 real_date = 0;

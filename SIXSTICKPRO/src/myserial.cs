@@ -258,7 +258,7 @@ namespace SIXSTICKPRO
             if (diff_num > 0)
             {
                 byte[] ret_data = new byte[diff_num];
-                for (int i = 0; i < (UInt32)diff_num; i++)
+                for (int i = 0; i < diff_num; i++)
                 {
                     // read_a_data wraps the read index at the buffer's end, as the write index
                     // wraps.
@@ -542,7 +542,7 @@ namespace SIXSTICKPRO
             int toltal_m = ts.Milliseconds;
             if (toltal_m > 20)
             {
-                f_dji_up_down_speed = (f_dji_heght - f_dji_heght_last) / (float)(toltal_m);
+                f_dji_up_down_speed = (f_dji_heght - f_dji_heght_last) / toltal_m;
                 // Dividing by milliseconds / 100 gives degrees per 100 ms. For example, 10 degrees
                 // over 50 ms gives 10 / 0.5 = 20.
                 f_dji_yaw_speed = path_get_delat_degree(f_dji_yaw_last, f_dji_yaw) / (float)(toltal_m / 100.0);

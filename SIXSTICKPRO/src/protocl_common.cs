@@ -718,7 +718,7 @@ namespace SIXSTICKPRO
                 if (this.t_stick_data[i].Type == "UINT8")
                 {
                     this.t_stick_data[i].u8_data = frame[this.t_stick_data[i].start_index + offest];
-                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u8_data - (float)(this.t_stick_data[i].u8_min_data + (this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2));
+                    this.t_stick_data[i].f_data = (this.t_stick_data[i].u8_data - (float)(this.t_stick_data[i].u8_min_data + (this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2);
                 }
                 else if (this.t_stick_data[i].Type == "UINT16")
                 {
@@ -733,7 +733,7 @@ namespace SIXSTICKPRO
                         this.t_stick_data[i].u16_data = (UInt16)((frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                     }
 
-                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u16_data - (float)(this.t_stick_data[i].u16_min_data + (this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2));
+                    this.t_stick_data[i].f_data = (this.t_stick_data[i].u16_data - (float)(this.t_stick_data[i].u16_min_data + (this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2);
                 }
                 else if (this.t_stick_data[i].Type == "UINT32")
                 {
@@ -745,12 +745,12 @@ namespace SIXSTICKPRO
                     {
                         this.t_stick_data[i].u32_data = (UInt32)((frame[this.t_stick_data[i].start_index + 3 + offest] << 24) | (frame[this.t_stick_data[i].start_index + 2 + offest] << 16) | (frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                     }
-                    this.t_stick_data[i].f_data = (float)(((float)this.t_stick_data[i].u32_data - (float)(this.t_stick_data[i].u32_min_data + (this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2));
+                    this.t_stick_data[i].f_data = (this.t_stick_data[i].u32_data - (float)(this.t_stick_data[i].u32_min_data + (this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / ((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2);
                 }
                 else if (this.t_stick_data[i].Type == "FLOAT")
                 {
                     t_stick_data[i].f_data = byte_data_to_float(frame, offest + this.t_stick_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST);
-                    this.t_stick_data[i].f_data = (float)(((float)t_stick_data[i].f_data - (this.t_stick_data[i].f_min_data + (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2)) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2));
+                    this.t_stick_data[i].f_data = (this.t_stick_data[i].f_data - (this.t_stick_data[i].f_min_data + (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2)) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2);
                 }
             }
         }
@@ -961,7 +961,7 @@ namespace SIXSTICKPRO
                     if (this.t_stick_data[i].Type == "UINT8")
                     {
                         this.t_stick_data[i].u8_data = frame[this.t_stick_data[i].start_index + offest];
-                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u8_data - (float)(this.t_stick_data[i].u8_min_data + (this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (this.t_stick_data[i].u8_data - (float)(this.t_stick_data[i].u8_min_data + (this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2)) / ((this.t_stick_data[i].u8_max_data - this.t_stick_data[i].u8_min_data) / 2);
                     }
                     else if (this.t_stick_data[i].Type == "UINT16")
                     {
@@ -974,7 +974,7 @@ namespace SIXSTICKPRO
                             this.t_stick_data[i].u16_data = (UInt16)((frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                         }
 
-                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u16_data - (float)(this.t_stick_data[i].u16_min_data + (this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (this.t_stick_data[i].u16_data - (float)(this.t_stick_data[i].u16_min_data + (this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2)) / ((this.t_stick_data[i].u16_max_data - this.t_stick_data[i].u16_min_data) / 2);
                     }
                     else if (this.t_stick_data[i].Type == "UINT32")
                     {
@@ -986,12 +986,12 @@ namespace SIXSTICKPRO
                         {
                             this.t_stick_data[i].u32_data = (UInt32)((frame[this.t_stick_data[i].start_index + 3 + offest] << 24) | (frame[this.t_stick_data[i].start_index + 2 + offest] << 16) | (frame[this.t_stick_data[i].start_index + 1 + offest] << 8) | (frame[this.t_stick_data[i].start_index + offest]));
                         }
-                        this.t_stick_data[i].f_data_temp = (float)(((float)this.t_stick_data[i].u32_data - (float)(this.t_stick_data[i].u32_min_data + (this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / (float)((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (this.t_stick_data[i].u32_data - (float)(this.t_stick_data[i].u32_min_data + (this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2)) / ((this.t_stick_data[i].u32_max_data - this.t_stick_data[i].u32_min_data) / 2);
                     }
                     else if (this.t_stick_data[i].Type == "FLOAT")
                     {
                         t_stick_data[i].f_data_temp = byte_data_to_float(frame, offest + this.t_stick_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST);
-                        this.t_stick_data[i].f_data_temp = (float)(((float)t_stick_data[i].f_data_temp - (this.t_stick_data[i].f_min_data + (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2)) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2));
+                        this.t_stick_data[i].f_data_temp = (this.t_stick_data[i].f_data_temp - (this.t_stick_data[i].f_min_data + (float)(this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2)) / (float)((this.t_stick_data[i].f_max_data - this.t_stick_data[i].f_min_data) / 2);
                     }
                 }
             }
@@ -1021,7 +1021,7 @@ namespace SIXSTICKPRO
                     if (this.t_imu_data[i].Type == "UINT8")
                     {
                         this.t_imu_data[i].u8_data = frame[this.t_imu_data[i].start_index + offest];
-                        this.t_imu_data[i].f_data = (float)(this.t_imu_data[i].u8_data);
+                        this.t_imu_data[i].f_data = this.t_imu_data[i].u8_data;
                     }
                     else if (this.t_imu_data[i].Type == "UINT16")
                     {
@@ -1033,19 +1033,19 @@ namespace SIXSTICKPRO
                         {
                             this.t_imu_data[i].u16_data = (UInt16)((frame[this.t_imu_data[i].start_index + 1 + offest] << 8) | (frame[this.t_imu_data[i].start_index + offest]));
                         }
-                        this.t_imu_data[i].f_data = (float)(this.t_imu_data[i].u16_data);
+                        this.t_imu_data[i].f_data = this.t_imu_data[i].u16_data;
                     }
                     else if (this.t_imu_data[i].Type == "UINT32")
                     {
                         if (PAYLOAD_BIGORSMALL_FIRST == 0)
                         {
-                            this.t_imu_data[i].u32_data = (UInt32)(((UInt32)frame[this.t_imu_data[i].start_index + 3 + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 8) | ((UInt32)frame[this.t_imu_data[i].start_index + offest]));
+                            this.t_imu_data[i].u32_data = ((UInt32)frame[this.t_imu_data[i].start_index + 3 + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 8) | frame[this.t_imu_data[i].start_index + offest];
                         }
                         if (PAYLOAD_BIGORSMALL_FIRST == 1)
                         {
-                            this.t_imu_data[i].u32_data = (UInt32)(((UInt32)frame[this.t_imu_data[i].start_index + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 8) | ((UInt32)frame[this.t_imu_data[i].start_index + 3 + offest]));
+                            this.t_imu_data[i].u32_data = ((UInt32)frame[this.t_imu_data[i].start_index + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 8) | frame[this.t_imu_data[i].start_index + 3 + offest];
                         }
-                        this.t_imu_data[i].f_data = (float)(this.t_imu_data[i].u32_data);
+                        this.t_imu_data[i].f_data = this.t_imu_data[i].u32_data;
                     }
                     else if (this.t_imu_data[i].Type == "FLOAT")
                     {
@@ -1063,7 +1063,7 @@ namespace SIXSTICKPRO
                     }
                     else if (this.t_imu_data[i].Type == "FLOAT_KMH")
                     {
-                        this.t_imu_data[i].f_data = (float)(byte_data_to_float(frame, offest + this.t_imu_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST));
+                        this.t_imu_data[i].f_data = byte_data_to_float(frame, offest + this.t_imu_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST);
                     }
                 }
             }
@@ -1077,7 +1077,7 @@ namespace SIXSTICKPRO
                     if (this.t_imu_data[i].Type == "UINT8")
                     {
                         this.t_imu_data[i].u8_data = frame[this.t_imu_data[i].start_index + offest];
-                        this.t_imu_data[i].f_data = (float)(this.t_imu_data[i].u8_data);
+                        this.t_imu_data[i].f_data = this.t_imu_data[i].u8_data;
                     }
                     else if (this.t_imu_data[i].Type == "UINT16")
                     {
@@ -1089,19 +1089,19 @@ namespace SIXSTICKPRO
                         {
                             this.t_imu_data[i].u16_data = (UInt16)((frame[this.t_imu_data[i].start_index + 1 + offest] << 8) | (frame[this.t_imu_data[i].start_index + offest]));
                         }
-                        this.t_imu_data[i].f_data = (float)(this.t_imu_data[i].u16_data);
+                        this.t_imu_data[i].f_data = this.t_imu_data[i].u16_data;
                     }
                     else if (this.t_imu_data[i].Type == "UINT32")
                     {
                         if (PAYLOAD_BIGORSMALL_FIRST == 0)
                         {
-                            this.t_imu_data[i].u32_data = (UInt32)(((UInt32)frame[this.t_imu_data[i].start_index + 3 + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 8) | ((UInt32)frame[this.t_imu_data[i].start_index + offest]));
+                            this.t_imu_data[i].u32_data = ((UInt32)frame[this.t_imu_data[i].start_index + 3 + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 8) | frame[this.t_imu_data[i].start_index + offest];
                         }
                         if (PAYLOAD_BIGORSMALL_FIRST == 1)
                         {
-                            this.t_imu_data[i].u32_data = (UInt32)(((UInt32)frame[this.t_imu_data[i].start_index + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 8) | ((UInt32)frame[this.t_imu_data[i].start_index + 3 + offest]));
+                            this.t_imu_data[i].u32_data = ((UInt32)frame[this.t_imu_data[i].start_index + offest] << 24) | ((UInt32)frame[this.t_imu_data[i].start_index + 1 + offest] << 16) | ((UInt32)frame[this.t_imu_data[i].start_index + 2 + offest] << 8) | frame[this.t_imu_data[i].start_index + 3 + offest];
                         }
-                        this.t_imu_data[i].f_data = (float)(this.t_imu_data[i].u32_data);
+                        this.t_imu_data[i].f_data = this.t_imu_data[i].u32_data;
                     }
                     else if (this.t_imu_data[i].Type == "FLOAT")
                     {
@@ -1117,7 +1117,7 @@ namespace SIXSTICKPRO
                     }
                     else if (this.t_imu_data[i].Type == "FLOAT_KMH")
                     {
-                        this.t_imu_data[i].f_data = (float)(byte_data_to_float(frame, offest + this.t_imu_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST));
+                        this.t_imu_data[i].f_data = byte_data_to_float(frame, offest + this.t_imu_data[i].start_index, PAYLOAD_BIGORSMALL_FIRST);
                     }
                 }
             }

@@ -453,12 +453,12 @@ namespace SIXSTICKPRO
 
             result[0] = (float)(Amplitude * Math.Sin(trigonometric_time[0] * Math.PI));
             result[1] = (float)(Amplitude * Math.Sin(trigonometric_time[0] * Math.PI));
-            result[2] = (float)(0.0f);
+            result[2] = 0.0f;
             // Actuators 3 and 4 lead actuators 0 and 1 by a quarter of π. Actuators 2 and 5 stay
             // still.
             result[3] = (float)(Amplitude * Math.Sin(trigonometric_time[0] * Math.PI + Math.PI / 4));
             result[4] = (float)(Amplitude * Math.Sin(trigonometric_time[0] * Math.PI + Math.PI / 4));
-            result[5] = (float)(0.0f);
+            result[5] = 0.0f;
 
             return result;
         }
@@ -493,15 +493,15 @@ namespace SIXSTICKPRO
             if (input_faccel > 200)
             {
                 input_faccel = 200;
-                real_stick_agc_zhendong_target[0] = (float)(Math.Abs(input_faccel / 10.0f));
-                real_stick_agc_zhendong_target[1] = (float)(Math.Abs(input_faccel / 10.0f));
+                real_stick_agc_zhendong_target[0] = Math.Abs(input_faccel / 10.0f);
+                real_stick_agc_zhendong_target[1] = Math.Abs(input_faccel / 10.0f);
             }
 
             if (input_faccel < -200)
             {
                 input_faccel = -200;
-                real_stick_agc_zhendong_target[3] = (float)(Math.Abs(input_faccel / 10.0f));
-                real_stick_agc_zhendong_target[4] = (float)(Math.Abs(input_faccel / 10.0f));
+                real_stick_agc_zhendong_target[3] = Math.Abs(input_faccel / 10.0f);
+                real_stick_agc_zhendong_target[4] = Math.Abs(input_faccel / 10.0f);
             }
 
             // Turn rate beyond 150 sets actuator 3 (or actuator 4 for the negative side) to 15–25,
@@ -509,13 +509,13 @@ namespace SIXSTICKPRO
             if (input_yspeed > 150)
             {
                 if (input_yspeed > 250) input_yspeed = 250;
-                real_stick_agc_zhendong_target[3] = (float)(Math.Abs(input_yspeed / 10.0f));
+                real_stick_agc_zhendong_target[3] = Math.Abs(input_yspeed / 10.0f);
             }
 
             if (input_yspeed < -150)
             {
                 if (input_yspeed < -250) input_yspeed = -250;
-                real_stick_agc_zhendong_target[4] = (float)(Math.Abs(input_yspeed / 10.0f));
+                real_stick_agc_zhendong_target[4] = Math.Abs(input_yspeed / 10.0f);
             }
 
             for (int i = 0; i < 6; i++)
@@ -1564,7 +1564,7 @@ namespace SIXSTICKPRO
                 max_num = max_num_air;
                 min_num_zhendon = 0;
                 // Air amplitude ceiling: 5 + 20 × speed / max speed.
-                max_num_zhendon = (5 + max_zhendon_in_the_air * ((float)(limit_div / (float)input_fspeed_max_for_zhendon)));
+                max_num_zhendon = (5 + max_zhendon_in_the_air * ((float)(limit_div / input_fspeed_max_for_zhendon)));
                 if (height_last <= 1 && input_up_down == 0)
                 {
                     inut_up_down_happend_num = inut_up_down_happend_num + 1;
@@ -2831,23 +2831,23 @@ namespace SIXSTICKPRO
                 sum = sum + (int)delt_stick[i];
             }
             // All six at 550 gives 6 × 550 / 550 / 30 = 0.2.
-            calc_height_target = (float)sum / (float)max_value / 30.0f;
+            calc_height_target = sum / (float)max_value / 30.0f;
 
             int roll_side_a = (int)(delt_stick[0] + delt_stick[4] + delt_stick[5]);
             int roll_side_b = (int)(delt_stick[1] + delt_stick[2] + delt_stick[3]);
-            calc_roll_target = -2.0f * ((float)(roll_side_b - roll_side_a) / (float)max_value);
+            calc_roll_target = -2.0f * ((roll_side_b - roll_side_a) / (float)max_value);
 
             int pitch_front = (int)(delt_stick[0] + delt_stick[1]);
             int pitch_back = (int)(delt_stick[3] + delt_stick[4]);
-            calc_pitch_target = 10.0f * ((float)(pitch_front - pitch_back) / (float)max_value);
+            calc_pitch_target = 10.0f * ((pitch_front - pitch_back) / (float)max_value);
 
             int yaw_side_a = (int)(delt_stick[0] + delt_stick[2] + delt_stick[4]);
             int yaw_side_b = (int)(delt_stick[1] + delt_stick[3] + delt_stick[5]);
-            calc_yaw_target = 6.0f * ((float)(yaw_side_a - yaw_side_b) / (float)max_value);
+            calc_yaw_target = 6.0f * ((yaw_side_a - yaw_side_b) / (float)max_value);
 
             int forward_outer = (int)((delt_stick[0] + delt_stick[1] + delt_stick[3] + delt_stick[4]) / 4.0f);
             int forward_inner = (int)((delt_stick[2] + delt_stick[5]) / 2.0f);
-            calc_forward_target = -0.2f * ((float)(forward_outer - forward_inner) / (float)max_value);
+            calc_forward_target = -0.2f * ((forward_outer - forward_inner) / (float)max_value);
         }
 
         //计算增益
@@ -3151,9 +3151,9 @@ namespace SIXSTICKPRO
                     }
                     // The target is the plain sum of every effect layer. A layer that was never
                     // assigned this tick keeps its value from the last tick it was computed in.
-                    real_stick_length_target_tmp[index] = (float)((rollStickTarget[index] + temp_0_1[index] + pitchStickTarget[index] + temp_1_1[index] + speedVibrationTarget[index] + forwardBackTarget[index] + temp_5_1[index] + yawStickTarget[index] +
+                    real_stick_length_target_tmp[index] = (rollStickTarget[index] + temp_0_1[index] + pitchStickTarget[index] + temp_1_1[index] + speedVibrationTarget[index] + forwardBackTarget[index] + temp_5_1[index] + yawStickTarget[index] +
                         hspeedStickTarget[index] + forwardBackRealTarget[index] + leftRightRealTarget[index] + upDownRealTarget[index] + rollAccelRealTarget[index] + pitchAccelRealTarget[index] + tanxinTarget[index] + centrifugalTarget[index] + yawLeftRightTarget[index] +
-                        flapMoveTarget[index] + bouncedLandingTarget[index]));
+                        flapMoveTarget[index] + bouncedLandingTarget[index]);
                     if (Math.Abs(real_stick_length_target_tmp[index]) < 0.01f)
                     {
                         real_stick_length_target_tmp[index] = 0;
