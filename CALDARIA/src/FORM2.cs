@@ -108,10 +108,10 @@ namespace CALDARIA
             // If both groups are zero, the weight stays 0 and the box's top-left sits at (-25,
             // -25).
             if (Xdown + Xup != 0) {
-                Xweight = (float)(Xup) / (float)(Xdown + Xup);       
+                Xweight = Xup / (float)(Xdown + Xup);       
             }
             if (Ydown + Yup != 0) {
-                Yweight = (float)(Yup) / (float)(Ydown + Yup);
+                Yweight = Yup / (float)(Ydown + Yup);
             }
             // The 600 matches the 600x600 picture box, and the 25 is half of the 50-pixel box, so
             // the weight marks the box centre. Example: all six equal gives weight 0.5, so x = 300

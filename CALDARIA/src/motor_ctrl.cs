@@ -1991,7 +1991,7 @@ namespace CALDARIA
                         }
                         else
                         {
-                            delt = (short)(80);
+                            delt = 80;
                         }
                         set_time_add_for_speed_ctrl_d_agc((ushort)(430 - delt));
                         this.engine_zhendong_last = this.engine_zhendong;
@@ -2001,7 +2001,7 @@ namespace CALDARIA
                 {
                     if (this.speed_time_add_current != (480))
                     {
-                        set_time_add_for_speed_ctrl_d_agc((ushort)(480));
+                        set_time_add_for_speed_ctrl_d_agc(480);
                     }
                 }
 
@@ -2012,7 +2012,7 @@ namespace CALDARIA
                 target_cnt_for_spped_up_set = 0;
                 if (this.speed_time_add_current != (1000))
                 {
-                    set_time_add_for_speed_ctrl_d_agc((ushort)(1000));
+                    set_time_add_for_speed_ctrl_d_agc(1000);
                 }
             }
             else if (target_cnt_for_spped_up_set >= 10 && uav_gear_mod_flag == 0 && uav_mod_flag == 1)
@@ -2020,21 +2020,21 @@ namespace CALDARIA
                 target_cnt_for_spped_up_set = 0;
                 if (this.speed_time_add_current != (2000))
                 {
-                    set_time_add_for_speed_ctrl_d_agc((ushort)(2000));
+                    set_time_add_for_speed_ctrl_d_agc(2000);
                 }
             }
             else if (uav_gear_mod_flag == 1 && uav_mod_flag == 1 && uav_ground_mod_flag == 1)//直升机拉满速度
             {
                 if (this.speed_time_add_current != (500))
                 {
-                    set_time_add_for_speed_ctrl_d_agc((ushort)(500));
+                    set_time_add_for_speed_ctrl_d_agc(500);
                 }
             }
             else if (uav_gear_mod_flag == 1 && uav_mod_flag == 0 && uav_ground_mod_flag == 1)
             {
                 if (this.speed_time_add_current != (500))
                 {
-                    set_time_add_for_speed_ctrl_d_agc((ushort)(500));
+                    set_time_add_for_speed_ctrl_d_agc(500);
                 }
             }
         }
@@ -2095,12 +2095,12 @@ namespace CALDARIA
                         // the ushort.
                         if(target_zhendong < 400)
                         {
-                            float delt = (float)(target_zhendong);
+                            float delt = target_zhendong;
                             set_time_speed_up((ushort)(time_for_speed_up - delt / 4 ));
                         }
                         else
                         {
-                            float delt = (float)(400);
+                            float delt = 400;
                             set_time_speed_up((ushort)(time_for_speed_up - delt /  4));
                         }
                     }
@@ -2113,16 +2113,16 @@ namespace CALDARIA
                     {
                         if (speed_agc_current != speed_agc)
                         {
-                            set_speed_agc((ushort)(speed_agc));
-                            set_time_speed_up((ushort)(time_for_speed_up));
+                            set_speed_agc(speed_agc);
+                            set_time_speed_up(time_for_speed_up);
                         }
                     }
                     else if(uav_mod_flag == 1)
                     {
                         if (speed_agc_current != 50)
                         {
-                            set_speed_agc((ushort)(50));
-                            set_time_speed_up((ushort)(1000));
+                            set_speed_agc(50);
+                            set_time_speed_up(1000);
                         }
                     }
                 }
