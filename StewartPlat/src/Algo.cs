@@ -211,7 +211,6 @@ namespace StewartPlat
                x = pos[3],
                y = pos[4],
                height = pos[5];
-            Vector<double> vtpos1 = DenseVector.OfArray(new double[] { x, y, height });
 
             double singin = Math.Sin(heading),
                 singn = Math.Sin(pitch),

@@ -63,9 +63,7 @@ namespace StewartPlat
         /// <param name="zpos"></param>偏移位置Z（未使用）
         public static void Get6DofPlatPoints(double R1, double distance1,double R2,double distance2, double[] top,double[] bottom,double xpos,double ypos,double zpos)
         {
-            var pts = new double[12, 3];
             double theta = 0;
-            var curPts = new double[3];
 
             double R = R1 / 2;
             double ret = distance1;
