@@ -93,7 +93,6 @@ namespace SIXSTICKPRO
                     {
                         string deviceName = item.Properties["Name"].Value.ToString();
                         int index1 = deviceName.IndexOf("(");
-                        int index2 = deviceName.IndexOf(")");
                         //从格式化字符串中获取串口号
                         string key = deviceName.Substring(index1 + 1, (deviceName.Length - index1 - 2));
                         string name = deviceName.Substring(0, index1 - 1);
@@ -759,7 +758,6 @@ namespace SIXSTICKPRO
                     {
                         string deviceName = item.Properties["Name"].Value.ToString();
                         int index1 = deviceName.IndexOf("(");
-                        int index2 = deviceName.IndexOf(")");
                         //从格式化字符串中获取串口号
                         string key = deviceName.Substring(index1 + 1, (deviceName.Length - index1 - 2));
                         string name = deviceName.Substring(0, index1 - 1);

@@ -1549,7 +1549,6 @@ namespace SIXSTICKPRO
         {
             float max_num_zhendon = 0;
             float min_num_zhendon = 0;
-            float zhendon_num_temp = 0;
             float limit_div = 0;
             if (input_speed < input_fspeed_max_for_zhendon)
             {
