@@ -33,7 +33,7 @@ namespace SIXSTICKPRO
 
         public ComboBox listbox_for_server;
 
-        public string lcoal_ip = "192.168.191.80";
+        public string local_ip = "192.168.191.80";
         public string remote_ip = "192.168.191.80";
         public UdpClient local_Simulate_Client;
         public IPEndPoint remotePoint_map_client;
@@ -703,11 +703,11 @@ namespace SIXSTICKPRO
             {
                 try
                 {
-                    lcoal_ip = local_ip_in;
+                    local_ip = local_ip_in;
                     local_port = local_port_in;
                     remote_ip = remote_ip_in;
                     remote_port = remote_port_in;
-                    IPEndPoint remotePoint_map = new IPEndPoint(IPAddress.Parse(lcoal_ip), local_port);
+                    IPEndPoint remotePoint_map = new IPEndPoint(IPAddress.Parse(local_ip), local_port);
                     local_Simulate_Client = new UdpClient(remotePoint_map);
 
                     remotePoint_map_client = new IPEndPoint(IPAddress.Parse(remote_ip), remote_port);

@@ -71,7 +71,7 @@ namespace SIXSTICKPRO
         /// </summary>
         public const UInt32 MAX_FRAME_LENGTH = 10240;
         public byte[] frame = new byte[MAX_FRAME_LENGTH];
-        public string lcoal_ip = "192.168.191.80";
+        public string local_ip = "192.168.191.80";
         public byte[] udp_receive_fifo = new byte[fifo_length];
 
         public UdpClient local_Simulate_Client;
@@ -467,11 +467,11 @@ namespace SIXSTICKPRO
             {
                 try
                 {
-                    lcoal_ip = "127.0.0.1";
+                    local_ip = "127.0.0.1";
                     this.local_port = this.RECEIVE_PORT;
                     remote_ip = "127.0.0.1";
                     this.remote_port = FORWARD_PORT;
-                    IPEndPoint localIpep = new IPEndPoint(IPAddress.Parse(lcoal_ip), local_port);
+                    IPEndPoint localIpep = new IPEndPoint(IPAddress.Parse(local_ip), local_port);
                     this.local_Simulate_Client = new UdpClient(localIpep);
                     // This endpoint is passed by ref to Receive, which overwrites it with each
                     // sender's address.
