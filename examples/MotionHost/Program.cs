@@ -1,4 +1,4 @@
-// Does the Unity host's part for 006's Motion script: makes the chair object and the component,
+// Does the Unity host's part for the Motion script: makes the chair object and the component,
 // calls Start() once and Update() every frame (50 per second) by name, as Unity does, and prints the
 // chair's rotation and position whenever they change. Motion listens on UDP port 64; Ctrl+C ends.
 using System;

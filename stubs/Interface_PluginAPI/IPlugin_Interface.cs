@@ -1,4 +1,4 @@
-// Stand-in for the host program's plug-in API (not served): the interface that 011's
+// Stand-in for the host program's plug-in API (not served): the interface that DalriZa's
 // InterfacePlugin implements, with the members a host calls and nothing more.
 namespace Interface_PluginAPI
 {

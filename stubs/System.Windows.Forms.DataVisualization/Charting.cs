@@ -1,6 +1,6 @@
 // Stand-in for System.Windows.Forms.DataVisualization.Charting (not served; Mono's copy throws on
-// BeginInit and DataBindXY and draws nothing). Only the members that 008 CHARTPRO and
-// 015 SIXSTICKPRO's C_CHART call: the chart keeps its areas, series and points and draws each series
+// BeginInit and DataBindXY and draws nothing). Only the members that CHARTPRO and
+// SIXSTICKPRO's C_CHART call: the chart keeps its areas, series and points and draws each series
 // as a plain line (or columns) scaled to the data or to AxisY.Minimum/Maximum; styling is only kept.
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (the Unity engine is a host and is not rebuilt): only what 006's Motion
+// Stand-in for UnityEngine (the Unity engine is a host and is not rebuilt): only what the Motion
 // script uses. A host program creates the objects and calls the script's Start and Update itself.
 namespace UnityEngine
 {
