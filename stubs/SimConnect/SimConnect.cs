@@ -3,7 +3,7 @@
 // or a try) sets Running and the simulation variables; a connection then answers each
 // RequestDataOnSimObjectType with the current value of the variable that AddToDataDefinition
 // registered for that definition. Each answer is queued and announced to the window with the user
-// message, as the simulator does, and ReceiveMessage dispatches it to the handlers.
+// message, as the simulator does, and ReceiveMessage dispatches what is queued to the handlers.
 using System;
 using System.Collections.Concurrent;
 using System.Reflection;
@@ -55,7 +55,9 @@ namespace Microsoft.FlightSimulator.SimConnect
             if (!Running) throw new COMException("no simulator is running");
             window = hWnd;
             userMessage = UserEventWin32;
-            Post(new SIMCONNECT_RECV_OPEN());
+            // The open is only queued: it goes out with the first answer, so it never reaches the
+            // window before the caller has attached its handlers.
+            messages.Enqueue(new SIMCONNECT_RECV_OPEN());
         }
 
         public void AddToDataDefinition(Enum DefineID, string DatumName, string UnitsName, SIMCONNECT_DATATYPE DatumType, float fEpsilon, uint DatumID)
@@ -75,13 +77,15 @@ namespace Microsoft.FlightSimulator.SimConnect
             Post(new SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE { dwRequestID = Convert.ToUInt32(RequestID), dwData = new object[] { value } });
         }
 
-        /// <summary>Dispatches the next queued message to its handler.</summary>
+        /// <summary>Dispatches every queued message to its handler.</summary>
         public void ReceiveMessage()
         {
-            if (!messages.TryDequeue(out SIMCONNECT_RECV message)) return;
-            if (message is SIMCONNECT_RECV_OPEN open) OnRecvOpen?.Invoke(this, open);
-            else if (message is SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE data) OnRecvSimobjectDataBytype?.Invoke(this, data);
-            else OnRecvQuit?.Invoke(this, message);
+            while (messages.TryDequeue(out SIMCONNECT_RECV message))
+            {
+                if (message is SIMCONNECT_RECV_OPEN open) OnRecvOpen?.Invoke(this, open);
+                else if (message is SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE data) OnRecvSimobjectDataBytype?.Invoke(this, data);
+                else OnRecvQuit?.Invoke(this, message);
+            }
         }
 
         /// <summary>Queues a message and sends the user message to the window's WndProc.</summary>
