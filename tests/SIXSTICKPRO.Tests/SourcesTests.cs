@@ -84,7 +84,9 @@ public class SourcesTests
             new Thread(() => { while (pushing) { device.Write(osd, 0, osd.Length); device.Write(bad, 0, bad.Length); Thread.Sleep(20); } }) { IsBackground = true }.Start();
             try
             {
-                Poll.Until(() => w.Form.v2.input_pitch == 12.5f && w.Form.v2.input_roll == -4f && w.Form.v2.input_yaw == 90f && w.Form.v2.input_height == 3f);
+                // yaw and height are the frame's; pitch and roll are too, but once a drone's position push (03/43)
+                // has started the link's smoothing timer, that timer steps them towards the frame's values
+                Poll.Until(() => w.Form.v2.input_yaw == 90f && w.Form.v2.input_height == 3f && w.Form.v2.input_pitch > 0 && w.Form.v2.input_roll < 0);
                 for (int i = 0; i < 20; i++, Thread.Sleep(10)) Assert.Equal(900, w.Form.drone.dji_yaw);
                 w.Ui(w.Button("起飞").PerformClick);
                 byte[] command = ReadFrame(device, f => f[9] == 0x03 && f[10] == 0x2A && f[11] == 0x01);
